@@ -1,0 +1,72 @@
+using Newtonsoft.Json;
+using SLib.Logger;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Web.Http;
+using JalneNia.CustomerBookingAPI.Filters;
+
+namespace JalneNia.CustomerBookingAPI.Controllers
+{
+    [ForceHttps]
+    [Authorize]
+    [CompressContent]
+    public class PortController : BaseController
+    {
+        #region private variables
+
+        private static readonly ILogWrapper m_Log = LogWrapperManager.GetLogWrapper(MethodInfo.GetCurrentMethod().DeclaringType);
+
+        #endregion
+
+        #region public methods
+
+        public async Task<HttpResponseMessage> Get()
+        {
+            try
+            {
+                return await GetPort();
+            }
+            catch (System.Exception ex)
+            {
+                return InternalError(null, ex);
+            }
+        }
+
+        private async Task<HttpResponseMessage> GetPort()
+        {
+            var settings = Settings.Instance;
+
+            if (m_Log.IsDebugEnabled && settings.LogReadRequests)
+            {
+                m_Log.DebugFormat("GetPort");
+            }
+
+            HttpResponseMessage responseMessage;
+            try
+            {
+                var ports = await DataProvider.GetPortList();
+
+                if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
+                {
+                    m_Log.DebugFormat("<== GetRequests result for ports", JsonConvert.SerializeObject(ports, Formatting.Indented), false);
+                }
+
+                responseMessage = Request.CreateResponse(HttpStatusCode.OK, ports);
+            }
+            catch (System.Exception ex)
+            {
+                if (m_Log.IsErrorEnabled && settings.LogReadRequests)
+                {
+                    m_Log.Error("Could not get ports", ex);
+                }
+
+                responseMessage = InternalError("Could not get ports", ex);
+            }
+            return responseMessage;
+        }
+
+        #endregion
+    }
+}

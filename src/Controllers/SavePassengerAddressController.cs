@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Web.Http;
+using SLib.Logger;
+using JalneNia.CustomerBookingAPI.Filters;
+using JalneNia.CustomerBookingAPI.Models.BodyModels;
+
+namespace JalneNia.CustomerBookingAPI.Controllers
+{
+    /// <summary>
+    /// Save a passenger address.
+    /// </summary>
+    [ForceHttps]
+    [Authorize]
+    [CompressContent]
+    public class SavePassengerAddressController : BaseController
+    {
+        private static readonly ILogWrapper m_Log = LogWrapperManager.GetLogWrapper(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType, null);
+
+        /// <summary>
+        /// Save a passenger address.
+        /// </summary>
+        /// <param name="address">Address object to save.</param>
+        /// <returns></returns>
+        [HttpPost]
+        public async Task<HttpResponseMessage> Post([FromBody] SavePassengerAddressBodyModel address)
+        {
+            try
+            {
+                var validationContext = new System.ComponentModel.DataAnnotations.ValidationContext(address);
+                var results = new System.Collections.Generic.List<System.ComponentModel.DataAnnotations.ValidationResult>();
+                var valid = System.ComponentModel.DataAnnotations.Validator.TryValidateObject(address, validationContext, results, validateAllProperties: true);
+                if (!valid)
+                {
+                    var message = string.Join(", ", results.Select(r => r.ErrorMessage));
+                    return InvalidParameterValue(message);
+                }
+
+                return await SavePassengerAddress(address);
+            }
+            catch (Exception ex)
+            {
+                return InternalError(null, ex);
+            }
+        }
+
+        private async Task<HttpResponseMessage> SavePassengerAddress(SavePassengerAddressBodyModel passenger)
+        {
+            try
+            {
+                m_Log.DebugFormat("SavePassengerAddress...", GetUserAgent());
+
+                Settings instance = Settings.Instance;
+                if (m_Log.IsDebugEnabled && instance.LogSaveRequests && instance.LogDetailed)
+                {
+                    m_Log.DebugFormat("SavePassengerAddress: {0}",
+                        Newtonsoft.Json.JsonConvert.SerializeObject(passenger), Newtonsoft.Json.Formatting.Indented);
+                }
+
+                await DataProvider.SavePassengerAddress(passenger);
+
+                return this.Request.CreateResponse(HttpStatusCode.OK, passenger.Id);
+            }
+            catch (Exception ex)
+            {
+
+                return InternalError("Could not SavePassengerAddress", ex);
+            }
+            finally
+            {
+            }
+        }
+
+    }
+}

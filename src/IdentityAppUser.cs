@@ -1,0 +1,7 @@
+namespace JalneNia.CustomerBookingAPI
+{
+    public class IdentityAppUser 
+    {
+        public long Id { get; set; }
+    }
+}
