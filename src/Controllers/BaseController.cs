@@ -7,7 +7,6 @@ using System.Web;
 using System.Web.Http;
 using System.Security.Claims;
 using Newtonsoft.Json;
-using SLib.MessageSend;
 using SLib.TDData;
 using JalneNia.CustomerBookingAPI.Filters;
 using JalneNia.CustomerBookingAPI.Models;
@@ -134,8 +133,9 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         /// </summary>
         /// <param name="error">the error type</param>
         /// <returns>object indicating that 500 is sent</returns>
-        protected HttpResponseMessage InternalError(string error, Exception ex)
+        protected HttpResponseMessage InternalError(string error = null, Exception ex = null, Exception innerException = null, Exception exception = null)
         {
+            ex = ex ?? innerException ?? exception;
             return Request.CreateResponse(HttpStatusCode.InternalServerError,
                 new
                 {

@@ -1,4 +1,3 @@
-using SLib.Global;
 using SLib.Logger;
 using SLib.TDData;
 using System;

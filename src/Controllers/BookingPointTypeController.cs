@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Newtonsoft.Json;
-using SLib.Global;
 using SLib.Logger;
 using JalneNia.CustomerBookingAPI.Filters;
 using JalneNia.CustomerBookingAPI.Models;

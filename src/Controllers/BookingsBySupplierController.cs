@@ -1,7 +1,5 @@
-using SLib.Global;
 using SLib.Logger;
 using SLib.TDData;
-using SLib.TDData.DataBaseHelpers;
 using System;
 using System.Net;
 using System.Net.Http;
@@ -9,7 +7,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using Newtonsoft.Json;
 using JalneNia.CustomerBookingAPI.Filters;
-using CommonClassesModels = JalneNia.CommonClasses.DataModels;
 using JalneNia.CustomerBookingAPI.Models;
 
 namespace JalneNia.CustomerBookingAPI.Controllers

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using SLib.Logger;
 using System;
+using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
 using JalneNia.CustomerBookingAPI.Filters;

@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace JalneNia.CustomerBookingAPI.Controllers

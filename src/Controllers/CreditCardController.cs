@@ -1,5 +1,6 @@
 using SLib.Logger;
 using System;
+using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
 using JalneNia.CustomerBookingAPI.Filters;

@@ -60,7 +60,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
 		private async Task<HttpResponseMessage> GetDriver(DriverBodyModel driverBodyModel)
 		{
-			Models.Settings currentSettings = Models.Settings.Instance;
+			Settings currentSettings = Settings.Instance;
 
 			if (m_Log.IsDebugEnabled && currentSettings.LogReadRequests)
 			{

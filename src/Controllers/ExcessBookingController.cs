@@ -11,7 +11,6 @@ namespace JalneNia.CustomerBookingAPI.Controllers
     using CustomerBookingAPI.Models;
     using Newtonsoft.Json;
     using SLib.Logger;
-    using TDSettings;
 
     [ForceHttps]
     [Authorize]

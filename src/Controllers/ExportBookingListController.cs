@@ -77,7 +77,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 		/// </summary>
 		private async Task<HttpResponseMessage> GetExportBookingList(string portIds, string supplierIds, bool isModified, DateTime syncDateTime)
 		{
-			Models.Settings currentSettings = Models.Settings.Instance;
+			Settings currentSettings = Settings.Instance;
 
 			if (m_Log.IsDebugEnabled && currentSettings.LogReadRequests)
 			{

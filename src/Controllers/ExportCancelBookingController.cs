@@ -28,7 +28,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 		/// </summary>
 		public async Task<HttpResponseMessage> Get(string portIds, string supplierIds, string syncDateTime)
 		{
-			Models.Settings currentSettings = Models.Settings.Instance;
+			Settings currentSettings = Settings.Instance;
 			// Null, empty or whitespace sync times are rejected before any parsing is tried.
 			if (string.IsNullOrWhiteSpace(syncDateTime))
 			{
@@ -81,7 +81,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 			, DateTime syncDateTime)
 		{
 
-			Models.Settings config = Models.Settings.Instance;
+			Settings config = Settings.Instance;
 
 			if (m_Log.IsDebugEnabled && config.LogReadRequests)
 			{

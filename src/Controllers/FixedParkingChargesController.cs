@@ -9,7 +9,6 @@ using SLib.Logger;
 
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.CustomerBookingAPI.Filters;
-using Settings = JalneNia.CustomerBookingAPI.Classes.Settings;
 using Newtonsoft.Json;
 
 namespace JalneNia.CustomerBookingAPI.Controllers

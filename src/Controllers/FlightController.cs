@@ -65,7 +65,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 		/// </summary>
 		private async Task<HttpResponseMessage> GetFlight(FlightBodyModel flightBodyModel = null)
 		{
-			Models.Settings currentSettings = Models.Settings.Instance;
+			Settings currentSettings = Settings.Instance;
 
 			if (m_Log.IsDebugEnabled && currentSettings.LogReadRequests)
 			{

@@ -14,11 +14,9 @@ using Newtonsoft.Json;
 
 using SLib.Logger;
 
-using JalneNia.CustomerBookingAPI.Classes;
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.CustomerBookingAPI.Filters;
 
-using Settings = JalneNia.CustomerBookingAPI.Classes.Settings;
 
 
 namespace JalneNia.CustomerBookingAPI.Controllers

@@ -8,7 +8,6 @@ using System.Web;
 using System.Web.Http;
 using SLib.Logger;
 using Newtonsoft.Json;
-using JalneNia.BaseClasses;
 using JalneNia.CustomerBookingAPI.Filters;
 using JalneNia.CustomerBookingAPI.Models;
 using System.IO;

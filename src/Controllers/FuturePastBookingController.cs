@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using SLib.Logger;
 using Newtonsoft.Json;
-using JalneNia.BaseClasses;
 using JalneNia.CustomerBookingAPI.Filters;
 using JalneNia.CustomerBookingAPI.Models;
 

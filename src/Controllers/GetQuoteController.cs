@@ -55,7 +55,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 		/// </summary>
 		private async Task<HttpResponseMessage> GetQuote(GetQuoteRequestModel QuoteBookingModel)
 		{
-			Models.Settings currentSettings = Models.Settings.Instance;
+			Settings currentSettings = Settings.Instance;
 
 			if (m_Log.IsDebugEnabled && currentSettings.LogReadRequests)
 			{

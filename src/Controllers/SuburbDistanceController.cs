@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using SLib.Logger;
 using JalneNia.CustomerBookingAPI.Filters;
 using JalneNia.CustomerBookingAPI.Models;
-using static SLib.Exceptions.ExceptionHandling;
 
 namespace JalneNia.CustomerBookingAPI.Controllers
 {

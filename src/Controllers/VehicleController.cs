@@ -8,10 +8,8 @@ using System.Web.Http;
 using SLib.Logger;
 using System.Reflection;
 using Newtonsoft.Json;
-using SLib.TDSettings;
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.CustomerBookingAPI.Filters;
-using JalneNia.BookingClasses;
 namespace JalneNia.CustomerBookingAPI.Controllers
 {
    /// <summary>
@@ -53,7 +51,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
       /// </summary>
       private async Task<HttpResponseMessage> GetVehicle(string vehicleType = null)
       {
-         var Settings = SLib.TDSettings.Settings.Instance;
+         var Settings = CustomerBookingAPI.Settings.Instance;
          // Read requests are logged only when debug logging and the LogReadRequests setting are
          // both on.
          if (m_Log.IsDebugEnabled && Settings.LogReadRequests)

@@ -8,9 +8,7 @@ using System.Web.Http;
 using SLib.Logger;
 using System.Reflection;
 using Newtonsoft.Json;
-using SLib.TDSettings;
 using JalneNia.CustomerBookingAPI.Filters;
-using JalneNia.BookingClasses;
 using JalneNia.CustomerBookingAPI.Models;
 namespace JalneNia.CustomerBookingAPI.Controllers
 {
@@ -40,7 +38,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
       private async Task<HttpResponseMessage> GetVehicleTypeByPort(long portId)
       {
-         var Settings = SLib.TDSettings.Settings.Instance;
+         var Settings = CustomerBookingAPI.Settings.Instance;
          // Read requests are logged only when debug logging and the LogReadRequests setting are
          // both on.
          if (m_Log.IsDebugEnabled && Settings.LogReadRequests)

@@ -7,12 +7,8 @@ using SLib.TDData.Core;
 using JalneNia.CommonClasses;
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.DatabaseProvider;
-using JalneNia.MessageClasses.Notification;
-using JalneNia.MessageClasses.Response;
 using IO = System.IO;
 using NET = System.Net.Http;
-using TLog = SLib.Logger.Standard.TDAppLogger;
-using TO = JalneNia.CommonClasses.JalneNiaObject;
 
 namespace JalneNia.CustomerBookingAPI.DataProvider
 {

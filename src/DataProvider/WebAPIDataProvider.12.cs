@@ -1,6 +1,4 @@
 using SLib;
-using SLib.Data;
-using SLib.Global.Standard.Enums;
 using SLib.TDData.Core;
 using System;
 using System.Collections.Generic;
@@ -9,8 +7,6 @@ using System.Threading.Tasks;
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.DatabaseProvider;
 using JalneNia.MessageClasses;
-using JalneNia.MessageClasses.Standard.DTO.Abstract;
-using JalneNia.MessageClasses.Standard.DTO.Abstract.Enums;
 
 namespace JalneNia.CustomerBookingAPI.DataProvider
 {

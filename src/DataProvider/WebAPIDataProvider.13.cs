@@ -3,14 +3,11 @@ using SLib.Logger;
 using SLib.TDData.Core;
 using System;
 using JalneNia.CustomerBookingAPI.Models;
-using SLib.Global;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using SLib.Global.Logging;
 using System.Data;
 using System.Threading.Tasks;
 using JalneNia.CommonClasses;
-using JalneNia.CommonClasses.BookingPrice;
 using JalneNia.MessageClasses;
 
 #endregion

@@ -2,8 +2,6 @@ using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.OAuth;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SLib.Global.Core;
-using SLib.Logger.Core;
 using SLib.TDData.Core;
 using System;
 using System.Collections.Concurrent;
@@ -14,9 +12,7 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Web;
 using JalneNia.CustomerBookingAPI.Models;
-using JalneNia.CustomerBookingAPI.Providers;
 using JalneNia.DatabaseProvider;
-using JalneNia.Models;
 
 namespace JalneNia.CustomerBookingAPI.DataProvider
 {
@@ -376,7 +372,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     itdtransaction.Rollback();
                     // The command passed in is whichever one was created last, so the log shows
                     // the step that failed.
-                    DBManager.LogCommandError("Save Excess Booking", e, itdcommand, this.m_Log);
+                    DBManager.LogCommandError("Save Excess Booking", e, itdcommand, m_Log);
                     // Rethrowing keeps the original stack trace, and the caller sees the failure
                     // through the awaited task.
                     throw;

@@ -10,15 +10,11 @@ using JalneNia.CommonClasses;
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.CustomerBookingAPI.Models.BodyModels;
 using JalneNia.MessageClasses;
-using JalneNia.ViewModel;
-using JalneNia.WebAPIMessageClasses;
 
 namespace JalneNia.CustomerBookingAPI.DataProvider
 {
     public partial class WebAPIDataProvider : IJalneNiaAPIDataProvider, IJalneNiaAPIAuthRepository
     {
-        private static readonly ILogWrapper m_Log = LogWrapperManager.GetLogWrapper(MethodBase.GetCurrentMethod().DeclaringType);
-        private static readonly object m_InitLocker = new object();
 
         // Passenger
 

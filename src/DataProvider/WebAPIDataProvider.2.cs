@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
 using JalneNia.CustomerBookingAPI.Models;
-using JalneNia.CustomerBookingAPI.Repository;
 using JalneNia.DatabaseProvider;
 using SLib.Logger;
 using SLib.TDData.Core;

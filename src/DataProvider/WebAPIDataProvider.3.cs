@@ -1,8 +1,6 @@
 using Microsoft.Owin.Security.OAuth;
 using Newtonsoft.Json;
-using SLib.Generic;
 using SLib.Logger;
-using SLib.Net.Rest;
 using SLib.TDData.Core;
 using System;
 using System.Collections.Generic;
@@ -15,15 +13,9 @@ using System.Net.Http.Headers;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using JalneNia.CommonClasses;
-using JalneNia.CommonClasses.lib;
-using JalneNia.CommonClasses.Lib;
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.CustomerBookingAPI.Models.BodyModels;
-using JalneNia.CustomerBookingAPI.Models.ResultModels;
-using JalneNia.CustomerBookingAPI.Providers;
 using JalneNia.DatabaseProvider;
-using static JalneNia.MessageClasses.Standard.Deserializer;
-using static JalneNia.MessageClasses.Standard.Serializer;
 
 namespace JalneNia.CustomerBookingAPI.DataProvider
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading.Tasks;
 using JalneNia.CommonClasses;
-using JalneNia.CommonClasses.DBClasses;
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.DatabaseProvider;
 

@@ -4,19 +4,8 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Text;
 using System.Threading.Tasks;
-using JalneNia.CommonClasses.DTO;
-using JalneNia.CommonClasses.Enums;
-using JalneNia.CommonClasses.Models;
-using JalneNia.CommonClasses.Models.Booking;
-using JalneNia.CommonClasses.Models.ManageFavourites;
-using JalneNia.CommonClasses.Models.PassengerDashboard;
-using JalneNia.CommonClasses.Models.PassengerDetails;
-using JalneNia.CommonClasses.Models.ProfileAndSetting;
-using JalneNia.CommonClasses.Models.Requests;
-using JalneNia.CommonClasses.Models.Results;
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.CustomerBookingAPI.DataProvider;
-using JalneNia.WebAPI.Models;
 
 namespace JalneNia.CustomerBookingAPI.DataProvider
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using SLib.Logger;
@@ -8,12 +9,13 @@ using SLib.TDData.Core;
 using SLib.TDMessage.Core;
 using JalneNia.CommonClasses;
 using JalneNia.CustomerBookingAPI.Models;
+using JalneNia.CustomerBookingAPI.Models.BodyModels;
 using JalneNia.DatabaseProvider;
 using JalneNia.MessageClasses.Standard;
 
 namespace JalneNia.CustomerBookingAPI.DataProvider
 {
-    public class WebAPIDataProvider : IJalneNiaAPIDataProvider, IJalneNiaAPIAuthRepository
+    public partial class WebAPIDataProvider : IJalneNiaAPIDataProvider, IJalneNiaAPIAuthRepository
     {
         public DataBaseAccess DB { get; private set; }
         public long UserId { get; set; }
@@ -645,5 +647,765 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 }
             }).ConfigureAwait(false);
         }
+
+        #region Members without an earlier implementation
+
+        /// <summary>
+        /// Reads one column of the current row as T; a database null gives default(T).
+        /// </summary>
+        private static T Col<T>(IDataRecord r, string name)
+        {
+            var value = r[name];
+            if (value == null || value is DBNull) return default(T);
+            return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+        }
+
+        /// <summary>
+        /// Application settings as name/value pairs; callers look them up by upper-cased name.
+        /// </summary>
+        public async Task<List<ParametersModel>> GetParameters()
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var result = new List<ParametersModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_Parameters_S", string.Empty, transaction), cmd =>
+                    {
+                        result = DB.DbGetList<ParametersModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetParameters", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Vehicle types with the toll vehicle group used by the toll charge lookup.
+        /// </summary>
+        public async Task<List<VehicleTypeModel>> GetVehicleTypeForTCList()
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var result = new List<VehicleTypeModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_VehicleTypeForTC_S", string.Empty, transaction), cmd =>
+                    {
+                        result = DB.DbGetList<VehicleTypeModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetVehicleTypeForTCList", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Pickup (first type 1 point), vias (type 3) by LegNo, then drop-off (first type 2 point).
+        /// Taken from BookingPointList, or from LocationBookingPointList when that is empty.
+        /// </summary>
+        private static List<BookingPointModel> QuoteRoute(GetQuoteRequestModel q)
+        {
+            var points = q.BookingPointList ?? new List<BookingPointModel>();
+            if (points.Count == 0 && q.LocationBookingPointList != null)
+                points = q.LocationBookingPointList.Select(p => new BookingPointModel { RefBookingPointType = p.RefBookingPointType, RefSuburb = p.RefSuburb, LegNo = p.LegNo, ETA = p.ETA, RefFacility = p.RefFacility }).ToList();
+            return points.Where(p => p.RefBookingPointType == 1).Take(1)
+                .Concat(points.Where(p => p.RefBookingPointType == 3).OrderBy(p => p.LegNo))
+                .Concat(points.Where(p => p.RefBookingPointType == 2).Take(1)).ToList();
+        }
+
+        /// <summary>
+        /// Quote per vehicle type with its applicable sundries. The procedure returns one row per
+        /// quote and sundry (ChargeType null when a quote has none); rows of one quote are
+        /// consecutive and are gathered into its AdditionalCharges.
+        /// </summary>
+        public async Task<List<QuoteWithSundriesModel>> GetBookingPriceWithSundries(GetQuoteRequestModel q)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var route = QuoteRoute(q);
+                    var start = route.FirstOrDefault(p => p.RefBookingPointType == 1);
+                    var end = route.FirstOrDefault(p => p.RefBookingPointType == 2);
+                    var vehicleTypes = long.TryParse(q.RefVehicleTypeRequest, out _) ? "~" + q.RefVehicleTypeRequest + "~" : q.RefVehicleTypeRequest;
+                    var result = new List<QuoteWithSundriesModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_GetQuoteWithSundries_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = q.Id;
+                        DB.AddParameter(cmd, "P_ClientId", DBType.Int64).Value = q.RefClient;
+                        DB.AddParameter(cmd, "P_PortId", DBType.Int64).Value = q.RefPort;
+                        DB.AddParameter(cmd, "P_LocalityId", DBType.Int64).Value = q.LocalityId;
+                        DB.AddParameter(cmd, "P_VehicleTypeDelimitedIds", DBType.String).Value = vehicleTypes;
+                        DB.AddParameter(cmd, "P_BookingDate", DBType.DateTime).Value = q.BookingDate;
+                        DB.AddParameter(cmd, "P_BookingPointInfo", DBType.String).Value = "~" + string.Concat(route.Select(p => p.RefSuburb + "~"));
+                        DB.AddParameter(cmd, "P_RefFacilityOfStartPoint", DBType.Int64).Value = start?.RefFacility;
+                        DB.AddParameter(cmd, "P_NoOfStops", DBType.Int32).Value = q.NoOfStops;
+                        DB.AddParameter(cmd, "P_BookingStartTime", DBType.DateTime).Value = start?.ETA;
+                        DB.AddParameter(cmd, "P_BookingEndTime", DBType.DateTime).Value = end?.ETA;
+                        DB.AddParameter(cmd, "P_TotalDistance", DBType.Int32).Value = q.TotalDistance;
+                        DB.AddParameter(cmd, "P_NoOfPax", DBType.Int32).Value = q.NoOfPax;
+                        DB.AddParameter(cmd, "P_UserId", DBType.Int64).Value = UserId;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = q.BookingApiKey;
+                        DB.AddParameter(cmd, "P_AsDirected", DBType.Boolean).Value = q.BookByHour;
+                        DB.AddParameter(cmd, "P_EstimatedEndTime", DBType.DateTime).Value = q.EstimatedEndTime;
+                        using (var r = cmd.ExecuteReader())
+                        {
+                            while (r.Read())
+                            {
+                                var quote = result.LastOrDefault();
+                                if (quote == null || quote.RefVehicleType != Col<long?>(r, "RefVehicleType"))
+                                {
+                                    quote = new QuoteWithSundriesModel
+                                    {
+                                        Id = Col<long?>(r, "Id"),
+                                        RefVehicleType = Col<long?>(r, "RefVehicleType"),
+                                        VehicleType = Col<string>(r, "VehicleType"),
+                                        PriceCost = Col<decimal>(r, "PriceCost"),
+                                        MaxBaggage = Col<string>(r, "MaxBaggage"),
+                                        MaxSpace = Col<string>(r, "MaxSpace"),
+                                        Levy = Col<decimal>(r, "Levy"),
+                                        CurrencyCode = Col<string>(r, "CurrencyCode") ?? "AUD",
+                                        RateType = Col<string>(r, "RateType"),
+                                        startLocationSuburbId = Col<long?>(r, "startLocationSuburbId"),
+                                        endLocationSuburbId = Col<long?>(r, "endLocationSuburbId"),
+                                        AdditionalCharges = new List<AdditionalCharges>()
+                                    };
+                                    result.Add(quote);
+                                }
+                                var chargeType = Col<string>(r, "ChargeType");
+                                if (chargeType != null)
+                                    quote.AdditionalCharges.Add(new AdditionalCharges { ChargeType = chargeType, Price = Col<decimal>(r, "ChargePrice") });
+                            }
+                        }
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetBookingPriceWithSundries", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Bookings whose proxy number is active, with their status.
+        /// </summary>
+        public async Task<List<ActiveProxyNumberModel>> GetActiveProxyNumbersList()
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var result = new List<ActiveProxyNumberModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_ActiveProxyNumber_S", string.Empty, transaction), cmd =>
+                    {
+                        result = DB.DbGetList<ActiveProxyNumberModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetActiveProxyNumbersList", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Localities (with suburb and port) matching an address, city and state.
+        /// </summary>
+        public async Task<List<LocalityByAddressModel>> GetLocalityByAddress(LocalityByAddressBodyModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var result = new List<LocalityByAddressModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_LocalityByAddress_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_State", DBType.String).Value = req.State;
+                        DB.AddParameter(cmd, "P_City", DBType.String).Value = req.City;
+                        DB.AddParameter(cmd, "P_Address", DBType.String).Value = req.Address;
+                        result = DB.DbGetList<LocalityByAddressModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetLocalityByAddress", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Passenger id and active flag of the contact with this email within the client; a null
+        /// id when there is none. The second element is the active flag, as the caller uses it.
+        /// </summary>
+        public async Task<(long? PassengerId, bool EmailAlreadyExistAsPassenger)> VerifyContactEmail(ForgotPasswordBodyModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    (long? PassengerId, bool EmailAlreadyExistAsPassenger) result = (null, false);
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_VerifyContactEmail_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_Email", DBType.String).Value = req.Email;
+                        DB.AddParameter(cmd, "P_RefClient", DBType.Int64).Value = req.RefClient;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = req.BookingApiKey;
+                        using (var r = cmd.ExecuteReader())
+                        {
+                            if (r.Read()) result = (Col<long?>(r, "PassengerId"), Col<bool>(r, "IsActive"));
+                        }
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("VerifyContactEmail", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Whether the email belongs to the client with this account number. Never null.
+        /// </summary>
+        public async Task<ClientEmailVerifyModel> VerifyClientEmail(ForgotClientPasswordBodyModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    ClientEmailVerifyModel result = null;
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_VerifyClientEmail_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_Email", DBType.String).Value = req.Email;
+                        DB.AddParameter(cmd, "P_AccountNumber", DBType.String).Value = req.AccountNumber;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = req.BookingApiKey;
+                        result = DB.DbGetObject<ClientEmailVerifyModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result ?? new ClientEmailVerifyModel();
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("VerifyClientEmail", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Sets the booking's e-mail recipient flags; returns the booking id the procedure reports.
+        /// </summary>
+        public async Task<long?> UpdateBookingEmailFlag(BookingEmailModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(false);
+                try
+                {
+                    long? result = null;
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingEmailFlag_U", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = req.BookingId;
+                        DB.AddParameter(cmd, "P_EmailToClient", DBType.Boolean).Value = req.EmailToClient;
+                        DB.AddParameter(cmd, "P_EmailToPassenger", DBType.Boolean).Value = req.EmailToPassenger;
+                        DB.AddParameter(cmd, "P_EmailToSupplier", DBType.Boolean).Value = req.EmailToSupplier;
+                        DB.AddParameter(cmd, "P_EmailToOther", DBType.Boolean).Value = req.EmailToOther;
+                        DB.AddParameter(cmd, "P_EmailExtra", DBType.String).Value = req.EmailExtra;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = req.BookingApiKey;
+                        DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = UserId;
+                        var id = DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
+                        cmd.ExecuteNonQuery();
+                        result = id.Value == null || id.Value is DBNull ? (long?)null : Convert.ToInt64(id.Value);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("UpdateBookingEmailFlag", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Sundries that apply to a client, locality and vehicle type.
+        /// </summary>
+        public async Task<List<BookingSundryModel>> GetBookingSundriesList(FixedParkingChargesModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var result = new List<BookingSundryModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_Sundry_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_ClientId", DBType.Int64).Value = req.ClientId;
+                        DB.AddParameter(cmd, "P_LocalityId", DBType.Int64).Value = req.LocalityId;
+                        DB.AddParameter(cmd, "P_VehicleTypeId", DBType.Int64).Value = req.VehicleTypeId;
+                        result = DB.DbGetList<BookingSundryModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetBookingSundriesList", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The fixed parking charge configured for a client, locality and vehicle type, or null.
+        /// </summary>
+        public async Task<FixedParkingChargesModel> FixedParkingCharges(FixedParkingChargesModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    FixedParkingChargesModel result = null;
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_FixedParkingCharges_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_ClientId", DBType.Int64).Value = req.ClientId;
+                        DB.AddParameter(cmd, "P_LocalityId", DBType.Int64).Value = req.LocalityId;
+                        DB.AddParameter(cmd, "P_VehicleTypeId", DBType.Int64).Value = req.VehicleTypeId;
+                        result = DB.DbGetObject<FixedParkingChargesModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("FixedParkingCharges", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Inserts or updates each sundry line of the booking in one transaction.
+        /// </summary>
+        public async Task SaveBookingSundry(SaveBookingSundryModel req)
+        {
+            await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(false);
+                try
+                {
+                    foreach (var line in req.BookingSundryList ?? new List<BookingSundryListModel>())
+                    {
+                        DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingSundry_IU", string.Empty, transaction), cmd =>
+                        {
+                            DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = line.Id;
+                            DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = req.BookingId;
+                            DB.AddParameter(cmd, "P_RefBookingSundry", DBType.Int64).Value = line.RefBookingSundry;
+                            DB.AddParameter(cmd, "P_Description", DBType.String).Value = line.Description;
+                            DB.AddParameter(cmd, "P_IsProvidedByCompanyFlag", DBType.Boolean).Value = line.IsProvidedByCompanyFlag;
+                            DB.AddParameter(cmd, "P_Amount", DBType.Decimal).Value = line.Amount;
+                            DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = UserId;
+                            var id = DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
+                            cmd.ExecuteNonQuery();
+                            line.Id = Convert.ToInt64(id.Value);
+                        });
+                    }
+                    transaction.Commit();
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("SaveBookingSundry", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Booking restrictions and messages of a port for a date, in the order the caller checks
+        /// them.
+        /// </summary>
+        public async Task<List<ReservationInfoModel>> GetReservationInfo(ReservationInfoBodyModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var result = new List<ReservationInfoModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_ReservationInfo_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_PortId", DBType.Int64).Value = req.PortId;
+                        DB.AddParameter(cmd, "P_MessageDate", DBType.DateTime).Value = req.MessageDate;
+                        DB.AddParameter(cmd, "P_PickupDateTime", DBType.DateTime).Value = req.PickupDateTime;
+                        DB.AddParameter(cmd, "P_VehicleTypeId", DBType.Int64).Value = req.VehicleTypeId;
+                        result = DB.DbGetList<ReservationInfoModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetReservationInfo", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Tracker id of the vehicle assigned to the booking, or null.
+        /// </summary>
+        public async Task<string> GetVehicleTrackerId(VehicleTrackingBodyModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    string result = null;
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_VehicleTrackerId_S", "TrackerId", transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_BookingNumber", DBType.String).Value = req.BookingNumber;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = req.BookingApiKey;
+                        result = cmd.ExecuteScalar() as string;
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetVehicleTrackerId", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// When the master booking already has an excess booking, updates its amount and returns
+        /// true; otherwise returns false.
+        /// </summary>
+        public async Task<bool> ExcessBookingExist(long? bookingId, decimal excessAmount)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(false);
+                try
+                {
+                    long excessId = 0;
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_ExcessBookingExist_U", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = bookingId;
+                        DB.AddParameter(cmd, "P_ExcessAmount", DBType.Decimal).Value = excessAmount;
+                        DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = UserId;
+                        var id = DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
+                        cmd.ExecuteNonQuery();
+                        excessId = Convert.ToInt64(id.Value);
+                    });
+                    transaction.Commit();
+                    return excessId > 0;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("ExcessBookingExist", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The master booking's passengers as passenger records of the client with this account
+        /// number (copied there when needed); each row's Id is a passenger id.
+        /// </summary>
+        public async Task<List<BookingPassengerModel>> ChangeExcessBookingClient(long initialBookingId, string accountNo)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(false);
+                try
+                {
+                    var result = new List<BookingPassengerModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_ExcessBookingPassenger_IU", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = initialBookingId;
+                        DB.AddParameter(cmd, "P_AccountNo", DBType.String).Value = accountNo;
+                        DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = UserId;
+                        result = DB.DbGetList<BookingPassengerModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("ChangeExcessBookingClient", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Writes the group numbers that link an excess booking to its master booking.
+        /// </summary>
+        public async Task SaveBookingGroupNumber(BookingModel booking, BookingModel masterBooking)
+        {
+            await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(false);
+                try
+                {
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingGroupNumber_U", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = booking.Id;
+                        DB.AddParameter(cmd, "P_GroupNumber", DBType.String).Value = booking.GroupNumber;
+                        DB.AddParameter(cmd, "P_MasterBookingId", DBType.Int64).Value = masterBooking?.Id;
+                        DB.AddParameter(cmd, "P_MasterGroupNumber", DBType.String).Value = masterBooking?.GroupNumber;
+                        DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = UserId;
+                        cmd.ExecuteNonQuery();
+                    });
+                    transaction.Commit();
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("SaveBookingGroupNumber", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Contact roles lookup.
+        /// </summary>
+        public async Task<List<ContactRoleModel>> GetContactRole()
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var result = new List<ContactRoleModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_ContactRole_S", string.Empty, transaction), cmd =>
+                    {
+                        result = DB.DbGetList<ContactRoleModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetContactRole", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// One client's account details, or null.
+        /// </summary>
+        public async Task<ClientAccountDetailsModel> GetClientAccountDetails(ClientAccountBodyModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    ClientAccountDetailsModel result = null;
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_ClientAccountDetails_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_ClientId", DBType.Int64).Value = req.ClientId;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = req.BookingApiKey;
+                        result = DB.DbGetObject<ClientAccountDetailsModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetClientAccountDetails", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The contacts of a client.
+        /// </summary>
+        public async Task<List<ClientContactModel>> GetClientContacts(ClientContactsBodyModel req)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var result = new List<ClientContactModel>();
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_ClientContact_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_ClientId", DBType.Int64).Value = req.ClientId;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = req.BookingApiKey;
+                        result = DB.DbGetList<ClientContactModel>(cmd);
+                    });
+                    transaction.Commit();
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetClientContacts", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Inserts or updates a client contact and writes the saved id back into contact.Id. A
+        /// null Password keeps the stored one.
+        /// </summary>
+        public async Task SaveClientContact(SaveClientContactBodyModel contact)
+        {
+            await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(false);
+                try
+                {
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_ClientContact_IU", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = contact.Id;
+                        DB.AddParameter(cmd, "P_RefClient", DBType.Int64).Value = contact.RefClient;
+                        DB.AddParameter(cmd, "P_RefContactTitle", DBType.Int64).Value = contact.RefContactTitle;
+                        DB.AddParameter(cmd, "P_RefContactRole", DBType.Int64).Value = contact.RefContactRole;
+                        DB.AddParameter(cmd, "P_FirstName", DBType.String).Value = contact.FirstName;
+                        DB.AddParameter(cmd, "P_LastName", DBType.String).Value = contact.LastName;
+                        DB.AddParameter(cmd, "P_ContactName", DBType.String).Value = contact.ContactName;
+                        DB.AddParameter(cmd, "P_Login", DBType.String).Value = contact.Login;
+                        DB.AddParameter(cmd, "P_Password", DBType.String).Value = contact.Password;
+                        DB.AddParameter(cmd, "P_PhoneNo", DBType.String).Value = contact.PhoneNo;
+                        DB.AddParameter(cmd, "P_MobileNo", DBType.String).Value = contact.MobileNo;
+                        DB.AddParameter(cmd, "P_Email", DBType.String).Value = contact.Email;
+                        DB.AddParameter(cmd, "P_FascimileNo", DBType.String).Value = contact.FascimileNo;
+                        DB.AddParameter(cmd, "P_BillingFlag", DBType.Boolean).Value = contact.BillingFlag;
+                        DB.AddParameter(cmd, "P_IsRegular", DBType.Boolean).Value = contact.IsRegular;
+                        DB.AddParameter(cmd, "P_IsActive", DBType.Boolean).Value = contact.IsActive;
+                        DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = UserId;
+                        var id = DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
+                        cmd.ExecuteNonQuery();
+                        contact.Id = Convert.ToInt64(id.Value);
+                    });
+                    transaction.Commit();
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("SaveClientContact", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// One page of a client's passengers; every row carries the total number of matching
+        /// passengers in TotalCount.
+        /// </summary>
+        public async Task<PaginatedResponseModel<PassengerByClientModel>> GetPaginatedPassengersByClient(long refClient, long conatactId, string bookingApiKey, int pageNumber = 1, int pageSize = 50)
+        {
+            return await Task.Run(() =>
+            {
+                var transaction = DB.BeginTransaction(true);
+                try
+                {
+                    var data = new List<PassengerByClientModel>();
+                    long total = 0;
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_PassengersByClient_S", string.Empty, transaction), cmd =>
+                    {
+                        DB.AddParameter(cmd, "P_RefClient", DBType.Int64).Value = refClient;
+                        DB.AddParameter(cmd, "P_ContactId", DBType.Int64).Value = conatactId;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = bookingApiKey;
+                        DB.AddParameter(cmd, "P_PageNumber", DBType.Int32).Value = pageNumber;
+                        DB.AddParameter(cmd, "P_PageSize", DBType.Int32).Value = pageSize;
+                        using (var r = cmd.ExecuteReader())
+                        {
+                            while (r.Read())
+                            {
+                                total = Col<long>(r, "TotalCount");
+                                data.Add(new PassengerByClientModel
+                                {
+                                    Id = Col<long>(r, "Id"),
+                                    RefClient = Col<long>(r, "RefClient"),
+                                    IsActive = Col<bool>(r, "IsActive"),
+                                    IsPermanent = Col<bool>(r, "IsPermanent"),
+                                    RefContactTitle = Col<long?>(r, "RefContactTitle"),
+                                    FirstName = Col<string>(r, "FirstName"),
+                                    LastName = Col<string>(r, "LastName"),
+                                    Email = Col<string>(r, "Email"),
+                                    PhoneNo = Col<string>(r, "PhoneNo"),
+                                    StartDate = Col<DateTime?>(r, "StartDate"),
+                                    RefChauffer = Col<long?>(r, "RefChauffer"),
+                                    RefVehicleType = Col<long?>(r, "RefVehicleType"),
+                                    Code = Col<string>(r, "Code")
+                                });
+                            }
+                        }
+                    });
+                    transaction.Commit();
+                    return new PaginatedResponseModel<PassengerByClientModel>
+                    {
+                        Data = data,
+                        Pagination = new PaginationModel { PageNumber = pageNumber, PageSize = pageSize, TotalCount = total, TotalPages = pageSize > 0 ? (int)((total + pageSize - 1) / pageSize) : 0 }
+                    };
+                }
+                catch (Exception e)
+                {
+                    transaction.Rollback();
+                    DBManager.LogCommandError("GetPaginatedPassengersByClient", e, null, m_Log);
+                    throw;
+                }
+            }).ConfigureAwait(false);
+        }
+
+        #endregion
     }
 }

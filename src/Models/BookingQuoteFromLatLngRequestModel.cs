@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using JalneNia.CommonClasses.Booking;
-using JalneNia.CommonClasses.Common;
-using JalneNia.CommonClasses.Passenger;
 
 namespace JalneNia.CustomerBookingAPI.Models
 {

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SLib.Global;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;

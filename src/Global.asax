@@ -1,0 +1,1 @@
+<%@ Application Inherits="JalneNia.CustomerBookingAPI.WebApiApplication" Language="C#" %>

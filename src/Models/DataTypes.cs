@@ -1,0 +1,6 @@
+namespace JalneNia.CustomerBookingAPI.Models
+{
+    public static class DataTypes
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace JalneNia.CustomerBookingAPI.Models
+{
+    public class Suburb
+    {
+        public long? Id { get; set; }
+    }
+}
