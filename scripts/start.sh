@@ -5,7 +5,11 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=${CBAPI_RUN:-/tmp/cbapi}
-port=${CBAPI_PORT:-8443}
+port=${CBAPI_PORT:-8443}          # HTTPS (nginx)
+fastcgi=${CBAPI_FASTCGI:-9000}    # fastcgi-mono-server4
+db=${CBAPI_DB:-customerbooking}   # the database; src/Web.config names the same
+http=${CBAPI_HTTP:-8090}          # the stand-in services (HTTP and SMTP); src/Web.config and the
+smtp=${CBAPI_SMTP:-2525}          # parameters rows in db/ point at them
 mkdir -p "$run"
 
 need=()
@@ -23,12 +27,12 @@ pg=$(ls /usr/lib/postgresql | sort -n | tail -1)
 pg_ctlcluster "$pg" main start 2>/dev/null || pg_ctlcluster "$pg" main status >/dev/null
 until su postgres -c "pg_isready -q"; do sleep 1; done
 su postgres -c "psql -q -v ON_ERROR_STOP=1" <<SQL
-DROP DATABASE IF EXISTS customerbooking WITH (FORCE);
+DROP DATABASE IF EXISTS $db WITH (FORCE);
 DO \$\$ BEGIN CREATE ROLE customerbooking LOGIN PASSWORD 'customerbooking'; EXCEPTION WHEN duplicate_object THEN NULL; END \$\$;
-CREATE DATABASE customerbooking OWNER customerbooking;
+CREATE DATABASE $db OWNER customerbooking;
 SQL
 for f in "$root"/db/[0-9]*.sql "$root"/db/sample.sql; do
-  PGPASSWORD=customerbooking psql -q -h 127.0.0.1 -U customerbooking -d customerbooking -v ON_ERROR_STOP=1 -f "$f" >/dev/null
+  PGPASSWORD=customerbooking psql -q -h 127.0.0.1 -U customerbooking -d "$db" -v ON_ERROR_STOP=1 -f "$f" >/dev/null
 done
 
 dotnet build "$root/CustomerBookingAPI.sln" -nologo -v q >"$run/build.log" || { cat "$run/build.log"; exit 1; }
@@ -36,11 +40,11 @@ dotnet build "$root/CustomerBookingAPI.sln" -nologo -v q >"$run/build.log" || { 
 mkdir -p "$root/src/App_Data"
 
 if [ -f "$root/stubs/Services/bin/Services.exe" ]; then
-  (cd "$root/stubs/Services" && nohup mono bin/Services.exe >"$run/services.log" 2>&1 & echo $! >"$run/services.pid")
+  (cd "$root/stubs/Services" && nohup mono bin/Services.exe "$http" "$smtp" "$run/mail" >"$run/services.log" 2>&1 & echo $! >"$run/services.pid")
 fi
 
 export MONO_IOMAP=all
-nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 /printlog=False \
+nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$fastcgi /printlog=False \
   >"$run/fastcgi.log" 2>&1 & echo $! >"$run/fastcgi.pid"
 
 [ -f "$run/cert.pem" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=127.0.0.1" \
@@ -61,7 +65,7 @@ http {
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
-      fastcgi_pass 127.0.0.1:9000;
+      fastcgi_pass 127.0.0.1:$fastcgi;
     }
   }
 }

@@ -6,5 +6,4 @@ for p in fastcgi services; do
   [ -f "$run/$p.pid" ] && kill "$(cat "$run/$p.pid")" 2>/dev/null
   rm -f "$run/$p.pid"
 done
-pkill -f fastcgi-mono-server4 2>/dev/null
 true

@@ -18,7 +18,8 @@ namespace CustomerBookingAPI.Tests
     public static class Api
     {
         public static readonly string BaseUrl = Environment.GetEnvironmentVariable("CBAPI_URL") ?? "https://127.0.0.1:8443/";
-        const string ConnectionString = "Host=127.0.0.1;Database=customerbooking;Username=customerbooking;Password=customerbooking";
+        static readonly string ConnectionString = "Host=127.0.0.1;Username=customerbooking;Password=customerbooking;Database="
+            + (Environment.GetEnvironmentVariable("CBAPI_DB") ?? "customerbooking");
         static readonly HttpClient Http;
 
         static Api()
