@@ -11,3 +11,16 @@ INSERT INTO contact (refclient, refcontactrole, contactname, firstname, lastname
   VALUES (1, 1, 'Dana Demo', 'Dana', 'Demo', 'dana@example.com', 'dana', '08d5e584d2c2510570a83ffc818dc1a4fb83024d'),
          (1, 1, 'Alex Account', 'Alex', 'Account', 'alex@example.com', 'alex', '08d5e584d2c2510570a83ffc818dc1a4fb83024d');
 INSERT INTO appinfo (refcontact, appname, appid, appkey) VALUES (1, 'Demo app', 'demo-app', 'demo-app-key');
+-- Lookups (db/10_lookups.sql): a few list rows, suburbs with distances, a facility with a flight, a voucher.
+INSERT INTO country (code, description) VALUES ('AU', 'Australia');
+INSERT INTO state (code, description, refcountry) VALUES ('NSW', 'New South Wales', 1), ('VIC', 'Victoria', 1);
+INSERT INTO suburb (description, postcode, refstate, refport, latitude, longitude) VALUES
+  ('Mascot', '2020', 1, 1, -33.93, 151.19), ('Marrickville', '2204', 1, 1, -33.91, 151.15), ('Bondi', '2026', 1, 1, -33.89, 151.27);
+INSERT INTO suburbdistance VALUES (1, 2, 6), (2, 3, 14);
+INSERT INTO vehicletype (code, description, seatcapacity) VALUES ('SED', 'Sedan', 4), ('VAN', 'Van', 10);
+INSERT INTO portvehicletype VALUES (1, 1), (1, 2), (2, 1);
+INSERT INTO facility (code, description, addressdescription, addressline, instruction, refsuburb, refport)
+  VALUES ('SYDT1', 'Sydney International', 'Terminal 1', 'Airport Drive', 'Meet at door A', 1, 1);
+INSERT INTO flight (flightno, instruction, reffacility) VALUES ('QF1', 'Arrivals hall', 1);
+INSERT INTO voucher (code, vouchervalue, issingleuse, expirydate) VALUES ('SAVE10', 10, true, '2030-12-31');
+INSERT INTO costcenter (refclient, description) VALUES (1, 'Sales'), (1, 'Operations');
