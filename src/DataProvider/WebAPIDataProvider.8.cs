@@ -468,7 +468,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 }
                 catch (Exception ex)
                 {
-                    tran.Commit();
+                    tran.Rollback();
                     // The failure is logged with the command so its parameters can be inspected.
                     // The exception is then rethrown unchanged.
                     DBManager.LogCommandError("UpdateCard", ex, cmd, m_Log);
