@@ -24,3 +24,7 @@ INSERT INTO facility (code, description, addressdescription, addressline, instru
 INSERT INTO flight (flightno, instruction, reffacility) VALUES ('QF1', 'Arrivals hall', 1);
 INSERT INTO voucher (code, vouchervalue, issingleuse, expirydate) VALUES ('SAVE10', 10, true, '2030-12-31');
 INSERT INTO costcenter (refclient, description) VALUES (1, 'Sales'), (1, 'Operations');
+-- Sydney's payment-gateway merchant; id and password encrypted with the EncryptionKey of src/Web.config
+-- (api/Merchant answers DEMO-MERCHANT-7 / gateway-pass).
+INSERT INTO merchant (refport, brandid, merchantid, password, merchanturi) VALUES (1, 3,
+  'ksjyERLO3Yjo7fwVHlVr76tuPTwkHfdvASGHvSS00BA=', 'yXUMX3SXF7JbUn9LSy4CT3hkF2ZVhDRvI1T4z+4JCVE=', 'https://gateway.example/pay');
