@@ -40,7 +40,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 {
                     m_Log.Debug("Supplier Code could not be empty.", false, "Post");
                 }
-                return InvalidParameterValue("=Supplier Code could not be empty. Please request Maintenance data first.");
+                return InvalidParameterValue("Supplier Code could not be empty. Please request Maintenance data first.");
             }
 
             try
