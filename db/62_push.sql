@@ -1,6 +1,5 @@
 -- Push messages: a contact's device subscription and the messages (inbox) sent to contacts.
 
-CREATE TABLE IF NOT EXISTS subscriptionlevel (id bigserial PRIMARY KEY, description text);
 CREATE TABLE pushnotification (id bigserial PRIMARY KEY, refcontact bigint NOT NULL REFERENCES contact,
   deviceinformation text, delimitedsubscriptionlevelids text, subscriptionstatus text, refuser bigint,
   modified timestamp NOT NULL DEFAULT localtimestamp);
@@ -18,9 +17,6 @@ BEGIN
   END IF;
   RETURN p_contact;
 END $$;
-
-CREATE OR REPLACE FUNCTION CustomerAPI_SubscriptionLevelFull_S() RETURNS TABLE ("Id" bigint, "Description" text)
-LANGUAGE sql STABLE AS $$ SELECT id, description FROM subscriptionlevel ORDER BY id $$;
 
 -- Registers a contact's device, or updates the levels and status of a device already registered.
 CREATE FUNCTION CustomerAPI_PushNotification_IU(P_RefContact bigint DEFAULT NULL, P_DeviceInformation text DEFAULT NULL,
