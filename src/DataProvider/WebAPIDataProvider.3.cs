@@ -195,10 +195,6 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
         {
             return await Task.Run(() =>
             {
-                // The transaction opens before validation, so the early null return below leaves
-                // it uncommitted and not rolled back.
-                var tran = DB.BeginTransaction(true);
-
                 // A purely numeric vehicle type is wrapped as "~5~" to match the tilde-delimited
                 // id format the procedure expects. A value that is already delimited or
                 // non-numeric is passed on unchanged. Note that the request object itself is
@@ -232,6 +228,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 // "~10~~30~". This keeps the positions aligned with the points.
                 listOfRefSuburb.ForEach(bp => bookingPoints = $"{bookingPoints}{bp.RefSuburb}~");
 
+                // The transaction opens after validation, so the early null return above holds
+                // no connection.
+                var tran = DB.BeginTransaction(true);
                 try
                 {
                     var result = new List<QuoteModel>();

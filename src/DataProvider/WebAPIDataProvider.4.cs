@@ -63,7 +63,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     var startPoint = booking.LocationBookingPointList.FirstOrDefault(bp => bp.RefBookingPointType == 1L);
                     var endPoint = booking.LocationBookingPointList.FirstOrDefault(bp => bp.RefBookingPointType == 2L);
                     if (startPoint == null || endPoint == null)
+                    {
+                        tdTran.Rollback();
                         return null;
+                    }
                     // Type 3 points are the intermediate stops, sorted by LegNo so the route keeps
                     // the caller's leg order whatever the list order.
                     List<LocationBookingPointModel> list = new List<LocationBookingPointModel>(booking.LocationBookingPointList.Where(bp => bp.RefBookingPointType == 3L).OrderBy(bp => bp.LegNo).ToList());
