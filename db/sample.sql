@@ -28,18 +28,16 @@ INSERT INTO costcenter (refclient, description) VALUES (1, 'Sales'), (1, 'Operat
 -- (api/Merchant answers DEMO-MERCHANT-7 / gateway-pass).
 INSERT INTO merchant (refport, brandid, merchantid, password, merchanturi) VALUES (1, 3,
   'ksjyERLO3Yjo7fwVHlVr76tuPTwkHfdvASGHvSS00BA=', 'yXUMX3SXF7JbUn9LSy4CT3hkF2ZVhDRvI1T4z+4JCVE=', 'https://gateway.example/pay');
--- Quotes: the maps helpers' stand-ins (stubs/Services on its default port), two suburbs of Sydney
--- with the distance between them, two vehicle types with their rates, a locality with a sundry and
+-- Quotes: the maps helpers' stand-ins (stubs/Services on its default port), a suburb of Sydney
+-- with its distance from Mascot, the toll groups and rates of the two vehicle types, a locality with a sundry and
 -- a fixed parking charge.
 INSERT INTO parameters (name, value) VALUES ('HEREMAP.REVERSEGEOCODE', 'http://127.0.0.1:8090/geocode'),
   ('HEREMAP.TOLLAPI', 'http://127.0.0.1:8090/toll'), ('HEREMAP.APIKEY', 'demo-maps-key');
-INSERT INTO state (code, description) VALUES ('NSW', 'New South Wales');
 INSERT INTO suburb (description, postcode, refstate, refport)
-  SELECT v.d, v.p, (SELECT max(id) FROM state WHERE code = 'NSW'), 1 FROM (VALUES ('Mascot', '2020'), ('Sydney', '2000')) v(d, p);
+  SELECT 'Sydney', '2000', (SELECT max(id) FROM state WHERE code = 'NSW'), 1;
 INSERT INTO suburbdistance SELECT a.id, b.id, 9 FROM suburb a, suburb b WHERE a.description = 'Mascot' AND b.description = 'Sydney';
-INSERT INTO vehicletype (code, description, seatcapacity, tollvehicletype, maxbaggage, maxspace)
-  VALUES ('SED', 'Sedan', 3, 'car', '2 large', 'boot'), ('VAN', 'People mover', 7, 'truck', '6 large', 'rear');
-INSERT INTO portvehicletype SELECT 1, id FROM vehicletype WHERE code IN ('SED', 'VAN');
+UPDATE vehicletype SET tollvehicletype = v.t, maxbaggage = v.b, maxspace = v.s
+  FROM (VALUES ('SED', 'car', '2 large', 'boot'), ('VAN', 'truck', '6 large', 'rear')) v(c, t, b, s) WHERE code = v.c;
 INSERT INTO quoterate (refport, refvehicletype, ratetype, basefare, perkm, perstop, perhour, minimumhours, levy)
   SELECT 1, id, 'Standard', v.b, v.k, 10, v.h, 2, 5.5 FROM vehicletype JOIN (VALUES ('SED', 50, 2.5, 80), ('VAN', 70, 3.2, 110)) v(c, b, k, h) ON code = v.c;
 INSERT INTO facility (code, description, refsuburb, refport) SELECT 'SYDAIR', 'Sydney Airport', id, 1 FROM suburb WHERE description = 'Mascot';

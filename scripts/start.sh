@@ -74,7 +74,7 @@ nginx -c "$run/nginx.conf"
 
 # The first request starts the application; wait until it answers.
 for i in $(seq 1 60); do
-  curl -ks -o /dev/null "https://127.0.0.1:$port/api/About" && break
+  curl -ksf -o /dev/null "https://127.0.0.1:$port/api/About" && break
   sleep 2
 done
 echo "Back end is up at https://127.0.0.1:$port/"

@@ -155,7 +155,7 @@ namespace CustomerBookingAPI.Tests
             var (status, body) = Api.Get("api/CreditCardDetails", null);
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Equal(id, (long)body["CardId"]);
-            Assert.Equal("4000000000000002", Decrypt(body["CardNumber"]));
+            Assert.Equal("4000000000000002", Decrypt((string)body["CardNumber"]));
         }
 
         [Fact]
