@@ -244,10 +244,13 @@ CREATE FUNCTION BookingRejectReason_IUD(P_BookingId bigint DEFAULT NULL, P_Rejec
 
 -- Reading a booking back: by id, or by number when no id is given, within the API key's client.
 CREATE FUNCTION CustomerAPI_Booking_S(P_Id bigint DEFAULT NULL, P_BookingNumber text DEFAULT NULL, P_BookingApiKey text DEFAULT NULL)
-RETURNS SETOF bookingview LANGUAGE sql STABLE AS $$
-  SELECT * FROM bookingview WHERE "RefClient" = apikey_client(P_BookingApiKey)
+RETURNS SETOF bookingview LANGUAGE plpgsql STABLE AS $$
+DECLARE v_client bigint := apikey_client(P_BookingApiKey);
+BEGIN
+  RETURN QUERY SELECT * FROM bookingview WHERE "RefClient" = v_client
     AND CASE WHEN P_Id IS NOT NULL THEN "Id" = P_Id ELSE "BookingNumber" = P_BookingNumber END
-  ORDER BY "Id" DESC LIMIT 1 $$;
+  ORDER BY "Id" DESC LIMIT 1;
+END $$;
 
 CREATE VIEW bookingclientview AS
   SELECT id AS "Id", code AS "Code", description AS "Description", accountno AS "AccountNo",
@@ -328,20 +331,23 @@ END $$;
 CREATE FUNCTION CustomerAPI_BookingEmailFlag_U(P_BookingId bigint DEFAULT NULL, P_EmailToClient boolean DEFAULT NULL,
   P_EmailToPassenger boolean DEFAULT NULL, P_EmailToSupplier boolean DEFAULT NULL, P_EmailToOther boolean DEFAULT NULL,
   P_EmailExtra text DEFAULT NULL, P_BookingApiKey text DEFAULT NULL, P_RefUser bigint DEFAULT NULL)
-RETURNS TABLE ("P_Result" bigint) LANGUAGE sql AS $$
-  WITH u AS (UPDATE booking SET emailtoclient = coalesce(P_EmailToClient, false), emailtopassenger = coalesce(P_EmailToPassenger, false),
+RETURNS TABLE ("P_Result" bigint) LANGUAGE plpgsql AS $$
+DECLARE v_client bigint := apikey_client(P_BookingApiKey);
+BEGIN
+  RETURN QUERY WITH u AS (UPDATE booking SET emailtoclient = coalesce(P_EmailToClient, false), emailtopassenger = coalesce(P_EmailToPassenger, false),
       emailtosupplier = coalesce(P_EmailToSupplier, false), emailtoother = coalesce(P_EmailToOther, false), emailextra = P_EmailExtra,
       refmodifieduser = P_RefUser, modified = localtimestamp
-    WHERE id = P_BookingId AND refclient = apikey_client(P_BookingApiKey) RETURNING id)
-  SELECT (SELECT id FROM u) $$;
+    WHERE id = P_BookingId AND refclient = v_client RETURNING id)
+  SELECT (SELECT id FROM u);
+END $$;
 
 -- The pickup time: the pickup point's ETA and the booking date, for the booking of that id or number.
 CREATE FUNCTION CustomerAPI_BookingPickupTime_U(P_BookingId bigint DEFAULT NULL, P_BookingNumber text DEFAULT NULL,
   P_PickupTime timestamp DEFAULT NULL, P_BookingApiKey text DEFAULT NULL, P_RefUser bigint DEFAULT NULL)
 RETURNS TABLE ("P_Result" bigint) LANGUAGE plpgsql AS $$
-DECLARE v_id bigint;
+DECLARE v_id bigint; v_client bigint := apikey_client(P_BookingApiKey);
 BEGIN
-  SELECT id INTO v_id FROM booking WHERE refclient = apikey_client(P_BookingApiKey)
+  SELECT id INTO v_id FROM booking WHERE refclient = v_client
     AND CASE WHEN P_BookingId > 0 THEN id = P_BookingId ELSE bookingnumber = P_BookingNumber END;
   IF v_id IS NULL THEN RAISE EXCEPTION 'Booking not found.'; END IF;
   UPDATE bookingpoint SET eta = P_PickupTime WHERE refbooking = v_id AND refbookingpointtype = 1;
@@ -355,13 +361,13 @@ CREATE FUNCTION CustomerAPI_CancelBookingStatus_U(P_BookingId bigint DEFAULT NUL
   P_BookingIsDespatched boolean DEFAULT NULL, P_Notes text DEFAULT NULL, P_CancelReason text DEFAULT NULL,
   P_CancelUser text DEFAULT NULL, P_UserId bigint DEFAULT NULL, P_BookingApiKey text DEFAULT NULL)
 RETURNS TABLE ("P_CancelNumber" text) LANGUAGE plpgsql AS $$
-DECLARE v_number text;
+DECLARE v_number text; v_client bigint := apikey_client(P_BookingApiKey);
 BEGIN
   UPDATE booking SET refbookingstatus = P_BookingStatusId, bookingstatusdate = coalesce(P_BookingStatusDate, localtimestamp),
     cancelreason = P_CancelReason, canceluser = P_CancelUser, bookingcanceldate = coalesce(P_BookingStatusDate, localtimestamp),
     cancelnumber = 'CX' || coalesce(bookingnumber, id::text),
     refmodifieduser = P_UserId, modified = localtimestamp
-  WHERE id = P_BookingId AND refclient = apikey_client(P_BookingApiKey) RETURNING cancelnumber INTO v_number;
+  WHERE id = P_BookingId AND refclient = v_client RETURNING cancelnumber INTO v_number;
   IF v_number IS NULL THEN RAISE EXCEPTION 'Booking not found.'; END IF;
   RETURN QUERY SELECT v_number;
 END $$;
