@@ -1,6 +1,6 @@
 -- Bookings: save (api/Booking, api/ExcessBooking), read back (api/ReadBooking and the child
 -- loaders every booking list shares), sundries, e-mail flags, pickup time, cancel and reinstate.
-ALTER TABLE booking ADD COLUMN rejectreason bigint;
+ALTER TABLE booking ADD COLUMN IF NOT EXISTS rejectreason bigint;
 INSERT INTO bookingstatus VALUES (2, 'Confirmed'), (5, 'Dispatched') ON CONFLICT DO NOTHING;
 
 -- Sundry (extra charge) lines of a booking; the quotes area may create the same table.

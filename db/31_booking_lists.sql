@@ -4,9 +4,9 @@
 -- sent a key; an unknown key raises "Invalid API key.".
 
 -- The masked phone number that connects a passenger with the driver of a booking.
-CREATE TABLE proxynumber (refbooking bigint PRIMARY KEY REFERENCES booking, proxynumber text, sessionid text,
+CREATE TABLE IF NOT EXISTS proxynumber (refbooking bigint PRIMARY KEY REFERENCES booking, proxynumber text, sessionid text,
   isproxynumberactive boolean NOT NULL DEFAULT false, refuser text, modified timestamp NOT NULL DEFAULT localtimestamp);
-CREATE TABLE tripfeedback (refbooking bigint PRIMARY KEY REFERENCES booking, feedback text, rating bigint NOT NULL DEFAULT 0,
+CREATE TABLE IF NOT EXISTS tripfeedback (refbooking bigint PRIMARY KEY REFERENCES booking, feedback text, rating bigint NOT NULL DEFAULT 0,
   refuser text, modified timestamp NOT NULL DEFAULT localtimestamp);
 
 -- A contact's bookings from one day to another (both days included).
