@@ -209,14 +209,11 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                         var result = DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
                         cmd.ExecuteNonQuery();
-                        // Convert.ToInt64 gives 0 when the output value is null, so Id is never
-                        // null after this line, and the insert below runs even when the procedure
-                        // reports 0.
                         registerAppModel.Id = Convert.ToInt64(result.Value);
                     });
                     // The procedure's result only reaches this check through registerAppModel.Id,
-                    // so the caller's model is changed as a side effect.
-                    if (registerAppModel.Id != null)
+                    // so the caller's model is changed as a side effect. It reports 0 for a bad login.
+                    if (registerAppModel.Id > 0)
                     {
                         // The two values come from separate Guid.NewGuid calls, so the AppKey
                         // cannot be derived from the AppId.

@@ -171,7 +171,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 {
                     throw new ArgumentNullException("register user is Empty");
                 }
-                if (registerUserBodyModel.Id == 0)
+                if ((registerUserBodyModel.Id ?? 0) == 0)
                 {
                     throw new ArgumentNullException("Contact id cannot be null or zero");
                 }
