@@ -40,5 +40,6 @@ namespace JalneNia.CustomerBookingAPI
         public static string VechicleTrackerUri => Read("VechicleTrackerUri");
         public static string VehicleTrackerUsername => Read("VehicleTrackerUsername");
         public static string VechicleTrackerPassword => Read("VechicleTrackerPassword");
+        public static string ShortenerUri => Read("ShortenerUri") ?? "https://tinyurl.com/api-create.php?url=";
     }
 }

@@ -61,7 +61,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 {
                     using (var httpClient = new HttpClient())
                     {
-                        var tinyurlRequest = $"https://tinyurl.com/api-create.php?url={HttpUtility.UrlEncode(url)}";
+                        var tinyurlRequest = $"{Settings.ShortenerUri}{HttpUtility.UrlEncode(url)}";
                         var response = await httpClient.GetStringAsync(tinyurlRequest);
                         var data = new
                         {

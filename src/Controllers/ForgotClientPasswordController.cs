@@ -118,7 +118,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     var token = clientActivationModel.GenerateToken();
                     var linkUrl = string.Format("{0}://{1}{2}/WebBooking/PasswordReset/{3}", request.RequestUri.Scheme, request.RequestUri.Authority, request.RequestUri.AbsolutePath, HttpUtility.UrlEncode(token));
 
-                    var uri = new Uri("https://tinyurl.com/api-create.php?url=" + linkUrl);
+                    var uri = new Uri(Settings.ShortenerUri + HttpUtility.UrlEncode(linkUrl));
 
                     using (var client = new WebClient())
                     {

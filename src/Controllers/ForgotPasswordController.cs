@@ -87,7 +87,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                  
                 string token = model.GenerateToken();
                 string rootUrl = $"{request.RequestUri.Scheme}://{request.RequestUri.Authority}{request.RequestUri.AbsolutePath}/WebBooking/ResetPassword/{HttpUtility.UrlEncode(token)}";
-                Uri tinyUrlAPI = new Uri("http://tinyurl.com/api-create.php?url=" + rootUrl);
+                Uri tinyUrlAPI = new Uri(Settings.ShortenerUri + HttpUtility.UrlEncode(rootUrl));
                 var webClient = new System.Net.WebClient();
                 string tinyUrl = webClient.DownloadString(tinyUrlAPI);
                  

@@ -93,9 +93,10 @@ namespace JalneNia.CustomerBookingAPI.Models
                 throw new Exception(string.Format("{0} Email is empty", TOKEN_ERROR));
             }
 
-            // Copies Id into a serialized member, since Id and Email themselves are not
+            // Copies Id and Email into serialized members, since Id and Email themselves are not
             // DataMembers.
             HiddenRefClient = Id;
+            HiddenEmail = Email;
             TokenDate = DateTime.Now.ToString(DATE_TIME_FORMAT);
 
             // Serializes the whole object, so every public property, including the password fields
