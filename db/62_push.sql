@@ -18,6 +18,16 @@ BEGIN
   RETURN p_contact;
 END $$;
 
+-- A contact's device subscriptions, as the profile lists them (level names as "[a,b]").
+CREATE FUNCTION CustomerAPI_GetPuNotification_S(P_UserId text DEFAULT NULL)
+RETURNS TABLE ("Id" bigint, "UserId" bigint, "DeviceInformation" text, "SubscriptionLevels" text, "SubscriptionStatus" text)
+LANGUAGE sql STABLE AS $$
+  SELECT p.id, p.refcontact, p.deviceinformation,
+         '[' || (SELECT string_agg(l.description, ',' ORDER BY l.id) FROM subscriptionlevel l
+                 WHERE p.delimitedsubscriptionlevelids LIKE '%~' || l.id || '~%') || ']',
+         p.subscriptionstatus
+  FROM pushnotification p WHERE p.refcontact::text = trim(P_UserId) ORDER BY p.id $$;
+
 -- Registers a contact's device, or updates the levels and status of a device already registered.
 CREATE FUNCTION CustomerAPI_PushNotification_IU(P_RefContact bigint DEFAULT NULL, P_DeviceInformation text DEFAULT NULL,
   P_DelimitedSubscriptionLevelIds text DEFAULT NULL, P_SubscriptionStatus text DEFAULT NULL,

@@ -44,3 +44,10 @@ INSERT INTO facility (code, description, refsuburb, refport) SELECT 'SYDAIR', 'S
 INSERT INTO sundry (code, description, amount, reffacility) SELECT 'PARK', 'Airport parking', 12.5, id FROM facility WHERE code = 'SYDAIR';
 INSERT INTO fixedparkingcharge (refclient, reffacility, refvehicletype, amount)
   SELECT 1, f.id, v.id, 15 FROM facility f, vehicletype v WHERE f.code = 'SYDAIR' AND v.code = 'SED';
+-- Password-reset mail settings: the stand-in SMTP receiver of scripts/start.sh (CBAPI_SMTP, 2525 by
+-- default) and the web site's address that the reset links lead to.
+INSERT INTO parameters (name, value) VALUES
+  ('BOOKING.SENDERADDRESS', 'bookings@example.com'), ('BOOKING.EMAILSUPPLIERLOGIN', 'mailer'),
+  ('BOOKING.EMAILSUPPLIERPASSWORD', 'mailer-secret'), ('BOOKING.EMAILSUPPLIERUSESSL', 'false'),
+  ('BOOKING.EMAILSUPPLIERPORT', '2525'), ('BOOKING.EMAILSUPPLIERSMTP', '127.0.0.1'),
+  ('CUSTOMERAPI.FORGOTPSWDURI', 'https://booking.example.com/customer');

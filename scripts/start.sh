@@ -40,7 +40,7 @@ dotnet build "$root/CustomerBookingAPI.sln" -nologo -v q >"$run/build.log" || { 
 mkdir -p "$root/src/App_Data"
 
 if [ -f "$root/stubs/Services/bin/Services.exe" ]; then
-  (cd "$root/stubs/Services" && nohup mono bin/Services.exe "$http" "$smtp" "$run/mail" >"$run/services.log" 2>&1 & echo $! >"$run/services.pid")
+  (cd "$root/stubs/Services" && exec nohup mono bin/Services.exe "$http" "$smtp" "$run/mail" >"$run/services.log" 2>&1 & echo $! >"$run/services.pid")
 fi
 
 export MONO_IOMAP=all

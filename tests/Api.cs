@@ -45,6 +45,47 @@ namespace CustomerBookingAPI.Tests
 
         public static long Id(string sql, params object[] values) => Convert.ToInt64(Sql(sql, values));
 
+        /// <summary>The EncryptionKey of src/Web.config, which the program encrypts with.</summary>
+        public static readonly string EncryptionKey = ReadKey();
+
+        static string ReadKey()
+        {
+            var dir = new System.IO.DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!System.IO.File.Exists(System.IO.Path.Combine(dir.FullName, "src", "Web.config"))) dir = dir.Parent;
+            var config = new System.Xml.XmlDocument();
+            config.Load(System.IO.Path.Combine(dir.FullName, "src", "Web.config"));
+            return config.SelectSingleNode("//appSettings/add[@key='EncryptionKey']/@value").Value;
+        }
+
+        // AES as the program does it: key = SHA-256 of the key text, a random IV leading the base64 result.
+        static Aes NewAes(string key)
+        {
+            var aes = Aes.Create();
+            using (var sha = SHA256.Create()) aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(key));
+            return aes;
+        }
+
+        public static string Encrypt(string text)
+        {
+            using (var aes = NewAes(EncryptionKey))
+            using (var encryptor = aes.CreateEncryptor())
+            {
+                var bytes = Encoding.UTF8.GetBytes(text);
+                return Convert.ToBase64String(aes.IV.Concat(encryptor.TransformFinalBlock(bytes, 0, bytes.Length)).ToArray());
+            }
+        }
+
+        public static string Decrypt(object text, string key = null)
+        {
+            var data = Convert.FromBase64String(text.ToString());
+            using (var aes = NewAes(key ?? EncryptionKey))
+            {
+                aes.IV = data.Take(16).ToArray();
+                using (var decryptor = aes.CreateDecryptor())
+                    return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 16, data.Length - 16));
+            }
+        }
+
         public static string Hash(string password)
         {
             using (var sha = SHA1.Create())

@@ -1,10 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
-using System.Xml;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -13,47 +10,6 @@ namespace CustomerBookingAPI.Tests
     /// <summary>Cards and payments: stored cards, their decryption, merchants and gateway answers.</summary>
     public class CardTests
     {
-        // The program's key (src/Web.config) and its AES as stubs/SLib/Security.cs does it: key = SHA-256 of
-        // the key text, a random IV leading the base64 result.
-        static readonly string Key = ReadKey();
-
-        static string ReadKey()
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "src", "Web.config"))) dir = dir.Parent;
-            var config = new XmlDocument();
-            config.Load(Path.Combine(dir.FullName, "src", "Web.config"));
-            return config.SelectSingleNode("//appSettings/add[@key='EncryptionKey']/@value").Value;
-        }
-
-        static Aes NewAes()
-        {
-            var aes = Aes.Create();
-            using (var sha = SHA256.Create()) aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(Key));
-            return aes;
-        }
-
-        static string Encrypt(string text)
-        {
-            using (var aes = NewAes())
-            using (var encryptor = aes.CreateEncryptor())
-            {
-                var bytes = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(aes.IV.Concat(encryptor.TransformFinalBlock(bytes, 0, bytes.Length)).ToArray());
-            }
-        }
-
-        static string Decrypt(object text)
-        {
-            var data = Convert.FromBase64String((string)text);
-            using (var aes = NewAes())
-            {
-                aes.IV = data.Take(16).ToArray();
-                using (var decryptor = aes.CreateDecryptor())
-                    return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 16, data.Length - 16));
-            }
-        }
-
         static JObject Card(Account a, string number, long? passenger = null) => JObject.FromObject(new
         {
             BookingApiKey = a.ApiKey, RefClient = a.ClientId, RefCardType = 2, CreditCardNumber = number, NameOnCard = "Pat Rider",
@@ -81,7 +37,7 @@ namespace CustomerBookingAPI.Tests
 
         static long Merchant(Account a, string merchantId) =>
             Api.Id("INSERT INTO merchant (refport, brandid, merchantid, password, merchanturi) VALUES (@p0, 9, @p1, @p2, 'https://gw.example/') RETURNING id",
-                a.PortId, Encrypt(merchantId), Encrypt("pw-" + merchantId));
+                a.PortId, Api.Encrypt(merchantId), Api.Encrypt("pw-" + merchantId));
 
         [Fact]
         public void CreditCardStoresTheCardEncryptedWithItsPreAuthorisation()
@@ -90,10 +46,10 @@ namespace CustomerBookingAPI.Tests
             var id = StoreCard(a, "4111111111111111");
             var number = Api.Sql("SELECT creditcardnumber FROM creditcard WHERE id = @p0 AND refclient = @p1", id, a.ClientId);
             Assert.NotEqual("4111111111111111", number);
-            Assert.Equal("4111111111111111", Decrypt(number));
-            Assert.Equal("tok-4111111111111111", Decrypt(Api.Sql("SELECT crnnumber FROM creditcard WHERE id = @p0", id)));
-            Assert.Equal("2029", Decrypt(Api.Sql("SELECT expiryyear FROM creditcard WHERE id = @p0", id)));
-            Assert.Equal("PAN-4111111111111111", Decrypt(Api.Sql("SELECT pan FROM creditcardtransaction WHERE refcreditcard = @p0 AND txnid = 'T-4111111111111111'", id)));
+            Assert.Equal("4111111111111111", Api.Decrypt(number));
+            Assert.Equal("tok-4111111111111111", Api.Decrypt(Api.Sql("SELECT crnnumber FROM creditcard WHERE id = @p0", id)));
+            Assert.Equal("2029", Api.Decrypt(Api.Sql("SELECT expiryyear FROM creditcard WHERE id = @p0", id)));
+            Assert.Equal("PAN-4111111111111111", Api.Decrypt(Api.Sql("SELECT pan FROM creditcardtransaction WHERE refcreditcard = @p0 AND txnid = 'T-4111111111111111'", id)));
         }
 
         [Fact]
@@ -133,7 +89,7 @@ namespace CustomerBookingAPI.Tests
             var (status, body) = Api.Post("api/UpdateCard", UpdateCard(a, "Add", null, "378282246310005", pat), a.Token);
             Assert.Equal(HttpStatusCode.OK, status);
             var id = (long)body;
-            Assert.Equal("378282246310005", Decrypt(Api.Sql("SELECT creditcardnumber FROM creditcard WHERE id = @p0", id)));
+            Assert.Equal("378282246310005", Api.Decrypt(Api.Sql("SELECT creditcardnumber FROM creditcard WHERE id = @p0", id)));
             var added = Assert.Single(Api.Post("api/GetCardsByPassenger", new { BookingApiKey = a.ApiKey, PassengerId = pat }, a.Token).Body);
             Assert.Equal(a.ContactId, (long)added["UserId"]);
             Assert.Equal("u-378282246310005", (string)added["UniqueId"]);
@@ -155,7 +111,7 @@ namespace CustomerBookingAPI.Tests
             var (status, body) = Api.Get("api/CreditCardDetails", null);
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Equal(id, (long)body["CardId"]);
-            Assert.Equal("4000000000000002", Decrypt((string)body["CardNumber"]));
+            Assert.Equal("4000000000000002", Api.Decrypt((string)body["CardNumber"]));
         }
 
         [Fact]
@@ -291,7 +247,7 @@ namespace CustomerBookingAPI.Tests
             var (status, body) = Api.Post("api/UpdateCard", UpdateCard(a, "Edit", foreign, "1111"), a.Token);
             Assert.Equal(HttpStatusCode.InternalServerError, status);
             Assert.Equal("Could not update card", (string)body["error"]);
-            Assert.Equal("4000000000000002", Decrypt(Api.Sql("SELECT creditcardnumber FROM creditcard WHERE id = @p0", foreign)));
+            Assert.Equal("4000000000000002", Api.Decrypt(Api.Sql("SELECT creditcardnumber FROM creditcard WHERE id = @p0", foreign)));
             Assert.Equal(HttpStatusCode.InternalServerError, Api.Post("api/UpdateCard", UpdateCard(a, "Swap", null, "1111"), a.Token).Status);
             Assert.Empty(Api.Post("api/GetCardsByPassenger", new { BookingApiKey = a.ApiKey, PassengerId = Passenger(other) }, a.Token).Body);
             // No merchant for the client's port, and another client's id with one's own key: no row, so the controller fails.
