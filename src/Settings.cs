@@ -6,7 +6,7 @@ using SLib.TDMessage.Core;
 namespace JalneNia.CustomerBookingAPI
 {
     /// <summary>
-    /// The application's settings, read once from the appSettings of Web.config.
+    /// The application's settings, read from the appSettings of Web.config.
     /// </summary>
     public class Settings : IDBSettings, IMessengerSettings
     {
