@@ -166,13 +166,7 @@ namespace CustomerBookingAPI.Tests
         // {key} is the account's own API key.
         [Theory]
         [MemberData(nameof(Mistakes))]
-        public void MistakesGetTheControllersAnswers(string path, string body, int status, string expected)
-        {
-            var a = Api.NewAccount();
-            var json = body == "null" ? body : JObject.Parse(body.Replace("{key}", a.ApiKey)).ToString();
-            var (code, answer) = Api.Post(path, json, a.Token);
-            Assert.Equal((HttpStatusCode)status, code);
-            Assert.Contains(expected, answer.ToString(Newtonsoft.Json.Formatting.None));
-        }
+        public void MistakesGetTheControllersAnswers(string path, string body, int status, string expected) =>
+            BookingTests.PostMistake(path, body, status, expected);
     }
 }

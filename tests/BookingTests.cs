@@ -174,7 +174,10 @@ namespace CustomerBookingAPI.Tests
         [InlineData("api/ReinstateBooking", "{'BookingId':1,'BookingApiKey':'wrong-key'}", 500, "Invalid API key.")]
         [InlineData("api/CancelBooking", "{'BookingId':-5,'BookingApiKey':'{key}'}", 500, "Could not Cancel Booking")]
         [InlineData("api/UpdateBookingPickupTime", "{'BookingNumber':'none','BookingApiKey':'{key}'}", 500, "Update Fail: Could not update booking pickup time.")]
-        public void MistakesGetTheControllersAnswers(string path, string body, int status, string expected)
+        public void MistakesGetTheControllersAnswers(string path, string body, int status, string expected) => PostMistake(path, body, status, expected);
+
+        // Posts body ({key} being a new account's API key) and checks the status and a part of the answer.
+        public static void PostMistake(string path, string body, int status, string expected)
         {
             var a = Api.NewAccount();
             var json = body == "null" ? body : JObject.Parse(body.Replace("{key}", a.ApiKey)).ToString();
