@@ -10,7 +10,7 @@ namespace JalneNia.CustomerBookingAPI
     {
         public static string Version => Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
-        public static string Encrypt(string text) => TransCrypt.Encrypt(text, TransCrypt.CryptAlgorithmEnum.AES, Settings.EncryptionKey);
+        public static string Encrypt(string text) => text == null ? null : TransCrypt.Encrypt(text, TransCrypt.CryptAlgorithmEnum.AES, Settings.EncryptionKey);
 
         public static string Decrypt(this string text) => TransCrypt.Decrypt(text, TransCrypt.CryptAlgorithmEnum.AES, Settings.EncryptionKey);
 

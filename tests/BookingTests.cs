@@ -103,6 +103,7 @@ namespace CustomerBookingAPI.Tests
             Assert.True((bool)e["IsQuote"]);
             Assert.Equal(number, (string)e["GroupNumber"]);
             Assert.Equal(new[] { "ANN", "BOB" }, e["BookingPassengerList"].Select(p => (string)p["FirstName"]));
+            Assert.Empty(e["BookingRequestList"]);
 
             body["ExcessAmount"] = 50;
             var (_, again) = Api.Post("api/ExcessBooking", body, a.Token);
@@ -121,6 +122,10 @@ namespace CustomerBookingAPI.Tests
             Assert.Equal("Saved Successfully!!", (string)Api.Post("api/SaveBookingSundry", sundries, a.Token).Body);
             var email = new { BookingId = id, EmailToClient = true, EmailToOther = true, EmailExtra = "x@example.com", BookingApiKey = a.ApiKey };
             Assert.Equal(id, (long)Api.Post("api/BookingEmail", email, a.Token).Body);
+            var other = Api.NewAccount();
+            var (status, none) = Api.Post("api/BookingEmail", new { BookingId = id, EmailToClient = false, BookingApiKey = other.ApiKey }, other.Token);
+            Assert.Equal(HttpStatusCode.OK, status);
+            Assert.Equal(JTokenType.Null, none.Type);
             var pickup = new { BookingNumber = number, PickupTime = new DateTime(2027, 5, 2, 8, 15, 0), BookingApiKey = a.ApiKey };
             Assert.Equal("Success", (string)Api.Post("api/UpdateBookingPickupTime", pickup, a.Token).Body);
 

@@ -99,7 +99,8 @@ namespace CustomerBookingAPI.Tests
             Assert.Equal("378282246310099", (string)edited["PAN"]);
             Assert.Equal("01/2031", edited["ExpiryMonth"] + "/" + edited["ExpiryYear"]);
 
-            Assert.Equal(id, (long)Api.Post("api/UpdateCard", UpdateCard(a, "Delete", id, "378282246310099"), a.Token).Body);
+            // A delete by id alone, without the card fields.
+            Assert.Equal(id, (long)Api.Post("api/UpdateCard", new { BookingApiKey = a.ApiKey, CardId = id, Action = "Delete" }, a.Token).Body);
             Assert.Empty(GetCards(a, id));
         }
 

@@ -91,12 +91,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     m_Log.DebugFormat(" Setting Flag of Booking Email {0}", JsonConvert.SerializeObject(bookingEmailModel, Formatting.Indented));
                 }
 
-                // The id returned here is not used; the response echoes the BookingId from the
-                // request body.
+                // The id of the updated booking; null when none of the key's bookings matched.
                 long? BookingId = await DataProvider.UpdateBookingEmailFlag(bookingEmailModel);
 
-                // The caller gets back the id it sent.
-                return Request.CreateResponse(HttpStatusCode.OK, bookingEmailModel.BookingId);
+                return Request.CreateResponse(HttpStatusCode.OK, BookingId);
 
             }
             catch (Exception ex)

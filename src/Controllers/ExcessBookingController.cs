@@ -150,6 +150,8 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                         ExcessBooking.BookingRequestList.Clear();
                     }
 
+                    ExcessBooking.delimitedRequestId = null;
+
                     if (ExcessBooking.BookingSundryList != null)
                     {
                         ExcessBooking.BookingSundryList.Clear();
