@@ -68,7 +68,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 }
 
                 if (m_Log.IsDebugEnabled && tdSettings.LogReadRequests && tdSettings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for AccountLogin",
+                    m_Log.DebugFormat("<== GetRequests result for AccountLogin: {0}",
                         JsonConvert.SerializeObject(accountLogin, Formatting.Indented), false);
 
                 // return the AccountLogin

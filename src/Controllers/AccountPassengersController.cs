@@ -50,7 +50,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 var result = await DataProvider.GetPaginatedPassengersByClient(req.ClientId.Value, req.ContactId.Value, req.BookingApiKey, req.pageNumber, req.pageSize);
 
                 if (m_Log.IsDebugEnabled && _settings.LogReadRequests && _settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for GetPassengersByClient", JsonConvert.SerializeObject(result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for GetPassengersByClient: {0}", JsonConvert.SerializeObject(result, Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, result);
             }

@@ -63,7 +63,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 // indenting large lists is costly.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for Airline Bookings", JsonConvert.SerializeObject(result, Formatting.Indented));
+                    m_Log.DebugFormat("<== GetRequests result for Airline Bookings: {0}", JsonConvert.SerializeObject(result, Formatting.Indented));
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, result);

@@ -45,7 +45,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for airlines", JsonConvert.SerializeObject(airlines, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for airlines: {0}", JsonConvert.SerializeObject(airlines, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, airlines);

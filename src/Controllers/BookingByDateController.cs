@@ -55,7 +55,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 List<BookingModel> result = await DataProvider.BookingByDate(booking.FromDate, booking.ToDate, booking.UserId, booking.BookingApiKey);
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for booking by date", JsonConvert.SerializeObject(result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for booking by date: {0}", JsonConvert.SerializeObject(result, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, result);

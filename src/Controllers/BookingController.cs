@@ -57,7 +57,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat(("Saving booking ..."), GetUserAgent());
+                m_Log.DebugFormat(("Saving booking ... {0}"), GetUserAgent());
                 var settings = Settings.Instance;
                 if (m_Log.IsDebugEnabled && settings.LogSaveRequests && settings.LogDetailed)
                 {

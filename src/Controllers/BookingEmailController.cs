@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Web.Http;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SLib.Logger;
 using JalneNia.CustomerBookingAPI.Filters;
 using JalneNia.CustomerBookingAPI.Models;
@@ -84,11 +85,16 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             try
             {
                 // This trace is written regardless of the read/save logging settings.
-                m_Log.DebugFormat("Updating flag of booking email ...", GetUserAgent());
+                m_Log.DebugFormat("Updating flag of booking email ... {0}", GetUserAgent());
                 var settings = Settings.Instance;
                 if (m_Log.IsDebugEnabled && settings.LogSaveRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat(" Setting Flag of Booking Email {0}", JsonConvert.SerializeObject(bookingEmailModel, Formatting.Indented));
+                    var loggedModel = JObject.FromObject(bookingEmailModel);
+                    if (loggedModel["BookingApiKey"] != null)
+                    {
+                        loggedModel["BookingApiKey"] = "***";
+                    }
+                    m_Log.DebugFormat(" Setting Flag of Booking Email {0}", loggedModel.ToString(Formatting.Indented));
                 }
 
                 // The id of the updated booking; null when none of the key's bookings matched.

@@ -55,7 +55,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for Booking Notice Hours", JsonConvert.SerializeObject(bookingNoticeHourList, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for Booking Notice Hours: {0}", JsonConvert.SerializeObject(bookingNoticeHourList, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, bookingNoticeHourList);

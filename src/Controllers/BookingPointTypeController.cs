@@ -54,7 +54,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for Booking Point Type", JsonConvert.SerializeObject(bookingPointTypeList, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for Booking Point Type: {0}", JsonConvert.SerializeObject(bookingPointTypeList, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, bookingPointTypeList);

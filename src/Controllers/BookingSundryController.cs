@@ -84,7 +84,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 // the cost off normal requests.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for booking sundry", JsonConvert.SerializeObject(result,
+                    m_Log.DebugFormat("<== GetRequests result for booking sundry: {0}", JsonConvert.SerializeObject(result,
                         Formatting.Indented));
                 }
                 return Request.CreateResponse(HttpStatusCode.OK, result);

@@ -72,7 +72,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 // Serialising the result is costly, so it happens only with detailed logging on.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for bookings by bookingIds",
+                    m_Log.DebugFormat("<== GetRequests result for bookings by bookingIds: {0}",
                         JsonConvert.SerializeObject(bookings, Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, bookings);

@@ -77,7 +77,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 // The full booking list is logged only when detailed read logging is on.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for booking by client",
+                    m_Log.DebugFormat("<== GetRequests result for booking by client: {0}",
                         JsonConvert.SerializeObject(bookings, Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, bookings);

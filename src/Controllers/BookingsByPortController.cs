@@ -67,7 +67,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 // Detailed result logging needs debug, read-request and detailed flags all
                 // enabled.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for booking by port",
+                    m_Log.DebugFormat("<== GetRequests result for booking by port: {0}",
                         JsonConvert.SerializeObject(bookings, Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, bookings);

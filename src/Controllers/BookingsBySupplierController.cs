@@ -71,7 +71,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for supplier bookings", JsonConvert.SerializeObject(supplierBookingModelList, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for supplier bookings: {0}", JsonConvert.SerializeObject(supplierBookingModelList, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, supplierBookingModelList);

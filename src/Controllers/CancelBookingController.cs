@@ -65,7 +65,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                                m_Log.DebugFormat("Saving BookingStatus...", GetUserAgent());
+                                m_Log.DebugFormat("Saving BookingStatus... {0}", GetUserAgent());
 
                 var settings = Settings.Instance;
                 // The whole model is written to the log only when debug logging, save-request

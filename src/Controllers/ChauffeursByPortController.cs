@@ -71,7 +71,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
                     m_Log.DebugFormat(
-                        "<== GetRequests result for GetChauffeursByPort",
+                        "<== GetRequests result for GetChauffeursByPort: {0}",
                         JsonConvert.SerializeObject(chauffeurList, Formatting.Indented),
                         false);
                 }

@@ -51,7 +51,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 var result = await DataProvider.GetClientAccountDetails(req);
 
                 if (m_Log.IsDebugEnabled && _settings.LogReadRequests && _settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for ClientAccount", JsonConvert.SerializeObject(result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for ClientAccount: {0}", JsonConvert.SerializeObject(result, Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, result);
             }

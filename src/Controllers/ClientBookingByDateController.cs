@@ -75,7 +75,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 // The full result is serialised only when detailed logging is also on, because
                 // indented JSON of every booking can be large.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for client booking by date",
+                    m_Log.DebugFormat("<== GetRequests result for client booking by date: {0}",
                         JsonConvert.SerializeObject(bookings, Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, bookings);

@@ -52,7 +52,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 var result = await DataProvider.GetClientContacts(req);
 
                 if (m_Log.IsDebugEnabled && _settings.LogReadRequests && _settings.LogDetailed)
-                    m_Log.DebugFormat("<== POSTRequests result for GetClientContacts", JsonConvert.SerializeObject(result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== POSTRequests result for GetClientContacts: {0}", JsonConvert.SerializeObject(result, Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, result);
             }

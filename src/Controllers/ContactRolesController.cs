@@ -52,7 +52,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 List<ContactRoleModel> contactRoleModelList = await DataProvider.GetContactRole();
 
                 if (m_Log.IsDebugEnabled && st.LogReadRequests && st.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for ContactRoles", JsonConvert.SerializeObject(contactRoleModelList, Newtonsoft.Json.Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for ContactRoles: {0}", JsonConvert.SerializeObject(contactRoleModelList, Newtonsoft.Json.Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, contactRoleModelList);
             }

@@ -43,7 +43,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             {
                 var Result = await DataProvider.GetContactTitleList();
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for contact titles", JsonConvert.SerializeObject(Result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for contact titles: {0}", JsonConvert.SerializeObject(Result, Formatting.Indented), false);
                 return Request.CreateResponse(System.Net.HttpStatusCode.OK, Result);
             }
             catch (Exception e)

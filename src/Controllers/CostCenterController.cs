@@ -54,7 +54,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests CostCenter Details", JsonConvert.SerializeObject(costCenter, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests CostCenter Details: {0}", JsonConvert.SerializeObject(costCenter, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, costCenter);

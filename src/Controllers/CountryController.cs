@@ -53,7 +53,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 // Indented serialization of the whole list costs time, so it runs only when debug,
                 // read-request and detailed logging are all enabled.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for countries", JsonConvert.SerializeObject(response, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for countries: {0}", JsonConvert.SerializeObject(response, Formatting.Indented), false);
 
                 // An empty list still returns 200 OK.
                 return Request.CreateResponse(HttpStatusCode.OK, response);

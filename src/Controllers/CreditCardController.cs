@@ -81,7 +81,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("Saving CreditCard...", GetUserAgent());
+                m_Log.DebugFormat("Saving CreditCard... {0}", GetUserAgent());
 
                 var settings = Settings.Instance;
                 if (m_Log.IsDebugEnabled && settings.LogSaveRequests && settings.LogDetailed)

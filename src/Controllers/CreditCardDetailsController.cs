@@ -45,7 +45,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for credit card details", JsonConvert.SerializeObject(Cards, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for credit card details: {0}", JsonConvert.SerializeObject(Cards, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, Cards);

@@ -60,7 +60,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             {
                 var Result = await DataProvider.GetCreditCardTypeList(description);
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for CreditCardType", JsonConvert.SerializeObject(Result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for CreditCardType: {0}", JsonConvert.SerializeObject(Result, Formatting.Indented), false);
                 return Request.CreateResponse(System.Net.HttpStatusCode.OK, Result);
             }
             catch (Exception e)

@@ -52,14 +52,14 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     {
                         
                         if (m_Log.IsDebugEnabled && currentSettings.LogReadRequests && currentSettings.LogDetailed)
-                            m_Log.DebugFormat("<== GetRequests result for discount",
+                            m_Log.DebugFormat("<== GetRequests result for discount: {0}",
                                 JsonConvert.SerializeObject(discountModel, Formatting.Indented));
                         return Request.CreateResponse(HttpStatusCode.OK, discountModel);
                     }
                     else
                     {
                         if (m_Log.IsDebugEnabled && currentSettings.LogReadRequests && currentSettings.LogDetailed)
-                            m_Log.DebugFormat("<== GetRequests result for discount",
+                            m_Log.DebugFormat("<== GetRequests result for discount: {0}",
                                 JsonConvert.SerializeObject("Invalid Voucher Code.", Formatting.Indented));
                         return Request.CreateResponse(HttpStatusCode.OK, "Invalid Voucher Code.");
                     }

@@ -75,7 +75,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 				if (m_Log.IsDebugEnabled && currentSettings.LogReadRequests && currentSettings.LogDetailed)
 				{
 					string loggerMessage = JsonConvert.SerializeObject(response, Formatting.Indented);
-					m_Log.DebugFormat("<== GetRequests result for Driver", loggerMessage);
+					m_Log.DebugFormat("<== GetRequests result for Driver: {0}", loggerMessage);
 				}
 				return Request.CreateResponse(HttpStatusCode.OK, response);
 

@@ -71,7 +71,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
             try
             {
-                m_Log.DebugFormat("Saving booking ...", GetUserAgent(null));
+                m_Log.DebugFormat("Saving booking ... {0}", GetUserAgent(null));
 
                 var settings = Settings.Instance;
 

@@ -96,7 +96,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 				if (m_Log.IsDebugEnabled && config.LogReadRequests && config.LogDetailed)
 				{
 					string loggerMessage = JsonConvert.SerializeObject(response, Formatting.Indented);
-					m_Log.DebugFormat("<== GetRequests result for exported cancel booking", loggerMessage);
+					m_Log.DebugFormat("<== GetRequests result for exported cancel booking: {0}", loggerMessage);
 				}
 				return Request.CreateResponse(System.Net.HttpStatusCode.OK, response);
 

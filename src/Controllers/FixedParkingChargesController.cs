@@ -89,7 +89,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 #region Logging
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for fixed parking charges", JsonConvert.SerializeObject(model, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for fixed parking charges: {0}", JsonConvert.SerializeObject(model, Formatting.Indented), false);
                 }
                 #endregion Logging
                 return Request.CreateResponse(HttpStatusCode.OK, model);

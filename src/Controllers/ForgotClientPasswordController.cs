@@ -149,7 +149,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                             #region Logging
                             if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                             {
-                                m_Log.DebugFormat("<== GetRequests result for ForgotClientPassword", JsonConvert.SerializeObject(yClientEmail.ClientId, Formatting.Indented), false);
+                                m_Log.DebugFormat("<== GetRequests result for ForgotClientPassword: {0}", JsonConvert.SerializeObject(yClientEmail.ClientId, Formatting.Indented), false);
                             }
                             #endregion Logging
                             return Request.CreateResponse(HttpStatusCode.OK, yClientEmail.ClientId);

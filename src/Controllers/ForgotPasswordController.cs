@@ -117,7 +117,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 {
                     if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                     {
-                        m_Log.DebugFormat("<== GetRequests result for ForgotPassword", JsonConvert.SerializeObject(id, Formatting.Indented), false);
+                        m_Log.DebugFormat("<== GetRequests result for ForgotPassword: {0}", JsonConvert.SerializeObject(id, Formatting.Indented), false);
                     }
                     return Request.CreateResponse(HttpStatusCode.OK, id);
                 }

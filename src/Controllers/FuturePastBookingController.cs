@@ -69,7 +69,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 List<BookingModel> result = await DataProvider.GetFuturePastBooking(booking.BookingDates, booking.UserId, booking.NoOfBookings, booking.Page, booking.BookingApiKey);                
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for future past booking", JsonConvert.SerializeObject(result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for future past booking: {0}", JsonConvert.SerializeObject(result, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, result);

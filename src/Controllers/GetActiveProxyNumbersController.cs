@@ -46,7 +46,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for Active Proxy Numbers.", JsonConvert.SerializeObject(proxyNumbers, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for Active Proxy Numbers. {0}", JsonConvert.SerializeObject(proxyNumbers, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, proxyNumbers);

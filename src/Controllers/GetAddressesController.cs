@@ -37,7 +37,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         
         private async Task<HttpResponseMessage> GetAddresses(int[] ids)
         {
-            m_Log.DebugFormat("Get Addresses...", GetUserAgent(null));
+            m_Log.DebugFormat("Get Addresses... {0}", GetUserAgent(null));
             Settings settings = Settings.Instance;
 
             try
@@ -46,7 +46,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for Addresses", JsonConvert.SerializeObject(addresses, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for Addresses: {0}", JsonConvert.SerializeObject(addresses, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, addresses);

@@ -74,7 +74,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         if (m_Log.IsDebugEnabled && instance.LogReadRequests && instance.LogDetailed)
         {
-          m_Log.DebugFormat("<== GetRequests result for AllNotificationMessage",JsonConvert.SerializeObject(allNotificationMessage, Formatting.Indented),false);
+          m_Log.DebugFormat("<== GetRequests result for AllNotificationMessage: {0}",JsonConvert.SerializeObject(allNotificationMessage, Formatting.Indented),false);
         }
 
         response = Request.CreateResponse(HttpStatusCode.OK, allNotificationMessage);

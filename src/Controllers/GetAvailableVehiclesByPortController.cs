@@ -94,7 +94,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && current.LogReadRequests && current.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== Get available vehicles by port.", JsonConvert.SerializeObject(list, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== Get available vehicles by port. {0}", JsonConvert.SerializeObject(list, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, list);

@@ -76,7 +76,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && current.LogReadRequests && current.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for GetBookingsByClientId", JsonConvert.SerializeObject(result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for GetBookingsByClientId: {0}", JsonConvert.SerializeObject(result, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, result);

@@ -59,7 +59,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         private async Task<HttpResponseMessage> GetCardsByPassenger(CreditCardBodyModel creditCardBodyModel)
         {
-            m_Log.DebugFormat("Get cards by passenger...", GetUserAgent());
+            m_Log.DebugFormat("Get cards by passenger... {0}", GetUserAgent());
             try
             {
                 List<GetCardsModel> lstResults = new List<GetCardsModel>();

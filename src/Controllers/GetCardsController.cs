@@ -45,7 +45,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("Get Cards...", GetUserAgent());
+                m_Log.DebugFormat("Get Cards... {0}", GetUserAgent());
 
                 var responseInformation = new List<GetCardsModel>();
                 var _settings = Settings.Instance;
@@ -65,7 +65,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 }
 
                 if (m_Log.IsDebugEnabled && _settings.LogReadRequests && _settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for Cards", JsonConvert.SerializeObject(responseInformation, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for Cards: {0}", JsonConvert.SerializeObject(responseInformation, Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, responseInformation);
             }

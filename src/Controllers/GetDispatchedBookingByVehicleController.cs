@@ -88,7 +88,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     {
                         // The full result is serialised only when LogDetailed is also on, which
                         // keeps the indented JSON cost off normal requests.
-                        m_Log.DebugFormat("<== GetRequests result for bookings by vehicle code", JsonConvert.SerializeObject(bookingResults, Formatting.Indented), false);
+                        m_Log.DebugFormat("<== GetRequests result for bookings by vehicle code: {0}", JsonConvert.SerializeObject(bookingResults, Formatting.Indented), false);
                     }
                 }
 

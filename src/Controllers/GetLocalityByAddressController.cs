@@ -83,7 +83,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     {
                         // Detailed logging serialises the whole result and runs only when
                         // LogDetailed is also set.
-                        m_Log.DebugFormat("<== GetRequests result for locality by address", JsonConvert.SerializeObject(localityResults, Formatting.Indented), false);
+                        m_Log.DebugFormat("<== GetRequests result for locality by address: {0}", JsonConvert.SerializeObject(localityResults, Formatting.Indented), false);
                     }
                 }
 

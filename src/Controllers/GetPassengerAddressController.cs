@@ -77,7 +77,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 {
                     if (gs.LogDetailed)
                     {
-                        m_Log.DebugFormat("<== GetRequests result for PassengerAddress", JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented), false);
+                        m_Log.DebugFormat("<== GetRequests result for PassengerAddress: {0}", JsonConvert.SerializeObject(result, Newtonsoft.Json.Formatting.Indented), false);
                     }
                 }
 

@@ -64,7 +64,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     if (gs.LogDetailed)
                     {
                         // Detailed logging writes the proxy number itself into the debug log.
-                        m_Log.DebugFormat("<== GetRequests result for proxy number", JsonConvert.SerializeObject(result, Formatting.Indented), false);
+                        m_Log.DebugFormat("<== GetRequests result for proxy number: {0}", JsonConvert.SerializeObject(result, Formatting.Indented), false);
                     }
                 }
 

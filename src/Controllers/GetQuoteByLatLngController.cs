@@ -77,7 +77,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     if (gs.LogDetailed)
                     {
 
-                        m_Log.DebugFormat("<== GetRequests result for GetQuoteByLatLng", JsonConvert.SerializeObject(quoteResults, Formatting.Indented), false);
+                        m_Log.DebugFormat("<== GetRequests result for GetQuoteByLatLng: {0}", JsonConvert.SerializeObject(quoteResults, Formatting.Indented), false);
                     }
                 }
 

@@ -69,7 +69,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 				if (m_Log.IsDebugEnabled && currentSettings.LogReadRequests && currentSettings.LogDetailed)
 				{
 					string loggerMessage = JsonConvert.SerializeObject(response, Formatting.Indented);
-					m_Log.DebugFormat("<== GetRequests result for Quote", loggerMessage);
+					m_Log.DebugFormat("<== GetRequests result for Quote: {0}", loggerMessage);
 				}
 				return Request.CreateResponse(System.Net.HttpStatusCode.OK, response);
 			}

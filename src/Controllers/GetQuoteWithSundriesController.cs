@@ -62,7 +62,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 List<QuoteWithSundriesModel> QuoteBookingModelsList = await DataProvider.GetBookingPriceWithSundries(QuoteBookingModel);
 
                 if (m_Log.IsDebugEnabled && st.LogReadRequests && st.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for Quote", JsonConvert.SerializeObject(QuoteBookingModelsList, Newtonsoft.Json.Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for Quote: {0}", JsonConvert.SerializeObject(QuoteBookingModelsList, Newtonsoft.Json.Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, QuoteBookingModelsList);
             }

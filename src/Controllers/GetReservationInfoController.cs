@@ -145,7 +145,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 
                 if (m_Log.IsDebugEnabled && st.LogReadRequests && st.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for reservation info", JsonConvert.SerializeObject(reservationInfoModelList, Newtonsoft.Json.Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for reservation info: {0}", JsonConvert.SerializeObject(reservationInfoModelList, Newtonsoft.Json.Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, reservationInfoModelList);
             }

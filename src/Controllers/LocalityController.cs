@@ -67,7 +67,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for locality", JsonConvert.SerializeObject(locations, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for locality: {0}", JsonConvert.SerializeObject(locations, Formatting.Indented), false);
                 }
 
                 responseMessage = Request.CreateResponse(HttpStatusCode.OK, locations);

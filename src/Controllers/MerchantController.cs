@@ -63,7 +63,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     result.Password = null;
                     var loggedResult = JsonConvert.SerializeObject(result, Formatting.Indented);
                     result.Password = password;
-                    m_Log.DebugFormat("<== GetRequests Merchant Details", loggedResult, false);
+                    m_Log.DebugFormat("<== GetRequests Merchant Details: {0}", loggedResult, false);
                 }
 
                 responseMessage = Request.CreateResponse(HttpStatusCode.OK, result);

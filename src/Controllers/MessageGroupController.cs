@@ -64,7 +64,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         if (m_Log.IsDebugEnabled && instance.LogReadRequests && instance.LogDetailed)
         {
-          m_Log.DebugFormat("<== GetRequests result for Message Group",JsonConvert.SerializeObject(allMessageGroups, Formatting.Indented),false);
+          m_Log.DebugFormat("<== GetRequests result for Message Group: {0}",JsonConvert.SerializeObject(allMessageGroups, Formatting.Indented),false);
         }
 
         response = Request.CreateResponse(HttpStatusCode.OK, allMessageGroups);

@@ -68,7 +68,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 List<BookingModel> otherBookingsList = await DataProvider.GetOtherBookings(otherBookingsBodyModel);
 
                 if (m_Log.IsDebugEnabled && st.LogReadRequests && st.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for other bookings", JsonConvert.SerializeObject(otherBookingsList, Newtonsoft.Json.Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for other bookings: {0}", JsonConvert.SerializeObject(otherBookingsList, Newtonsoft.Json.Formatting.Indented), false);
 
                 return Request.CreateResponse(HttpStatusCode.OK, otherBookingsList);
             }

@@ -63,7 +63,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         if (m_Log.IsDebugEnabled && instance.LogReadRequests && instance.LogDetailed)
         {
-          m_Log.DebugFormat("<== GetRequests result for passengers", JsonConvert.SerializeObject(allPassengers, Formatting.Indented), false);
+          m_Log.DebugFormat("<== GetRequests result for passengers: {0}", JsonConvert.SerializeObject(allPassengers, Formatting.Indented), false);
         }
 
         response = Request.CreateResponse(HttpStatusCode.OK, allPassengers);

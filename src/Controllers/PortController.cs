@@ -50,7 +50,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for ports", JsonConvert.SerializeObject(ports, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for ports: {0}", JsonConvert.SerializeObject(ports, Formatting.Indented), false);
                 }
 
                 responseMessage = Request.CreateResponse(HttpStatusCode.OK, ports);

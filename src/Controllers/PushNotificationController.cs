@@ -45,7 +45,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("Update Notification...", GetUserAgent(null));
+                m_Log.DebugFormat("Update Notification... {0}", GetUserAgent(null));
                 Settings tdSettings = Settings.Instance;
                 if (m_Log.IsDebugEnabled && tdSettings.LogSaveRequests && tdSettings.LogDetailed)
                     m_Log.DebugFormat("Update notification: {0}", JsonConvert.SerializeObject(pushNotificationBody, Formatting.Indented));

@@ -44,7 +44,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("Create Message...", GetUserAgent(null));
+                m_Log.DebugFormat("Create Message... {0}", GetUserAgent(null));
                 Settings tdSettings = Settings.Instance;
                 if (m_Log.IsDebugEnabled && tdSettings.LogSaveRequests && tdSettings.LogDetailed)
                     m_Log.DebugFormat("Create message: {0}", JsonConvert.SerializeObject(messageBodyModel, Formatting.Indented));

@@ -62,7 +62,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         if (m_Log.IsDebugEnabled && instance.LogReadRequests && instance.LogDetailed)
         {
-          m_Log.DebugFormat("<== GetRequests result for Push Notification Status.",JsonConvert.SerializeObject(allPushStatus, Formatting.Indented),false);
+          m_Log.DebugFormat("<== GetRequests result for Push Notification Status. {0}",JsonConvert.SerializeObject(allPushStatus, Formatting.Indented),false);
         }
 
         response = Request.CreateResponse(HttpStatusCode.OK, allPushStatus);

@@ -63,7 +63,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 // logging is also enabled.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for push status", JsonConvert.SerializeObject(result,
+                    m_Log.DebugFormat("<== GetRequests result for push status: {0}", JsonConvert.SerializeObject(result,
                         Formatting.Indented));
                 }
                 return Request.CreateResponse(HttpStatusCode.OK, result);

@@ -69,7 +69,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for booking", JsonConvert.SerializeObject(result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for booking: {0}", JsonConvert.SerializeObject(result, Formatting.Indented), false);
                 }
 
                 responseMessage = Request.CreateResponse(HttpStatusCode.OK, result);

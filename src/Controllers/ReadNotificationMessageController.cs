@@ -75,7 +75,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for Message", JsonConvert.SerializeObject(result,
+                    m_Log.DebugFormat("<== GetRequests result for Message: {0}", JsonConvert.SerializeObject(result,
                         Formatting.Indented));
                 }
                 return Request.CreateResponse(HttpStatusCode.OK, result);

@@ -45,7 +45,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             try
             {
 
-                m_Log.DebugFormat("Registering app ...", GetUserAgent(null));
+                m_Log.DebugFormat("Registering app ... {0}", GetUserAgent(null));
                 Settings tdSettings = Settings.Instance;
                 if (m_Log.IsDebugEnabled && tdSettings.LogSaveRequests && tdSettings.LogDetailed)
                 {

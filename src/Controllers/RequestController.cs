@@ -60,7 +60,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for requests", Newtonsoft.Json.JsonConvert.SerializeObject(requests, Newtonsoft.Json.Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for requests: {0}", Newtonsoft.Json.JsonConvert.SerializeObject(requests, Newtonsoft.Json.Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, requests);

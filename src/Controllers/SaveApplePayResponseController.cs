@@ -48,7 +48,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             {
                 // This entry line is not gated by the Settings flags. Only the logger's own level
                 // decides whether it is written.
-                m_Log.DebugFormat("Saving apple pay response ...", GetUserAgent());
+                m_Log.DebugFormat("Saving apple pay response ... {0}", GetUserAgent());
                 var settings = Settings.Instance;
                 // Saves use the LogSaveRequests flag here, unlike the read controllers, which use
                 // LogReadRequests.

@@ -75,7 +75,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                await DataProvider.SaveBookingSundry(bookingSundry);
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for save booking sundry", JsonConvert.SerializeObject("",
+                    m_Log.DebugFormat("<== GetRequests result for save booking sundry: {0}", JsonConvert.SerializeObject("",
                         Formatting.Indented));
                 }
                 // The body is fixed text, not the saved data, so callers learn nothing beyond

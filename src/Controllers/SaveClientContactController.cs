@@ -52,7 +52,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("SaveClientContact...", GetUserAgent());
+                m_Log.DebugFormat("SaveClientContact... {0}", GetUserAgent());
 
                 Settings instance = Settings.Instance;
                 if (m_Log.IsDebugEnabled && instance.LogSaveRequests && instance.LogDetailed)

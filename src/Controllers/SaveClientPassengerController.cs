@@ -53,7 +53,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("SaveClientpassenger...", GetUserAgent());
+                m_Log.DebugFormat("SaveClientpassenger... {0}", GetUserAgent());
 
                 Settings instance = Settings.Instance;
                 if (m_Log.IsDebugEnabled && instance.LogSaveRequests && instance.LogDetailed)

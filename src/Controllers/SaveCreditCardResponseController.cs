@@ -46,7 +46,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             try
             {
                // Runs unguarded, so this entry line does not depend on LogSaveRequests.
-               m_Log.DebugFormat("Saving credit card response ...", GetUserAgent(null));
+               m_Log.DebugFormat("Saving credit card response ... {0}", GetUserAgent(null));
 
                 Settings settings = Settings.Instance;
                 // The full payment model is serialized only when save logging and detailed logging

@@ -51,7 +51,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("SavePassengerAddress...", GetUserAgent());
+                m_Log.DebugFormat("SavePassengerAddress... {0}", GetUserAgent());
 
                 Settings instance = Settings.Instance;
                 if (m_Log.IsDebugEnabled && instance.LogSaveRequests && instance.LogDetailed)

@@ -41,7 +41,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("Saving paypal response ...", GetUserAgent());
+                m_Log.DebugFormat("Saving paypal response ... {0}", GetUserAgent());
 
                 Settings instance = Settings.Instance;
                 if (m_Log.IsDebugEnabled && instance.LogSaveRequests && instance.LogDetailed)

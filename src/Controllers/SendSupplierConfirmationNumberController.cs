@@ -48,7 +48,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             try
             {
                // Written on every call whatever the save logging settings are.
-               m_Log.DebugFormat("Send supplier confirmation number...", GetUserAgent(null));
+               m_Log.DebugFormat("Send supplier confirmation number... {0}", GetUserAgent(null));
 
                 Settings settings = Settings.Instance;
                 // Serializing the model costs time, so it happens only when both save flags and

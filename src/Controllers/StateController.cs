@@ -54,7 +54,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for state", Newtonsoft.Json.JsonConvert.SerializeObject(states, Newtonsoft.Json.Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for state: {0}", Newtonsoft.Json.JsonConvert.SerializeObject(states, Newtonsoft.Json.Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, states);

@@ -55,7 +55,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 // Detailed output needs debug level, LogReadRequests and LogDetailed all at once.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for subscriptionLevel", Newtonsoft.Json.JsonConvert.SerializeObject(subscriptionLevels, Newtonsoft.Json.Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for subscriptionLevel: {0}", Newtonsoft.Json.JsonConvert.SerializeObject(subscriptionLevels, Newtonsoft.Json.Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, subscriptionLevels);

@@ -56,7 +56,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         private async Task<HttpResponseMessage> GetTollCharges(TollChargesModel tollChargesModel)
         {
-            m_Log.DebugFormat("Getting toll charges ...", this.GetUserAgent());
+            m_Log.DebugFormat("Getting toll charges ... {0}", this.GetUserAgent());
 
             try
             {

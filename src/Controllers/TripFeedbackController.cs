@@ -45,7 +45,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for feedback", JsonConvert.SerializeObject(data, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for feedback: {0}", JsonConvert.SerializeObject(data, Formatting.Indented), false);
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, data);

@@ -53,7 +53,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         private async Task<HttpResponseMessage> UpdateBookingPickupTime(BookingPickupTimeModel bookingPickupTimeModel)
         {
-            m_Log.DebugFormat("update booking pickup time...", this.GetUserAgent());
+            m_Log.DebugFormat("update booking pickup time... {0}", this.GetUserAgent());
 
             try
             {

@@ -43,7 +43,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         private async Task<HttpResponseMessage> UpdateCard(UpdateCardBodyModel updateCard)
         { 
-            m_Log.DebugFormat("Update Card...", this.GetUserAgent());
+            m_Log.DebugFormat("Update Card... {0}", this.GetUserAgent());
 
             try
             {

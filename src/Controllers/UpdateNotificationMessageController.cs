@@ -53,7 +53,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         private async Task<HttpResponseMessage> UpdateMessage(List<PushNotificationMessageBodyModel> messageBodyModelList)
         {
-            m_Log.DebugFormat("Update Message...", this.GetUserAgent());
+            m_Log.DebugFormat("Update Message... {0}", this.GetUserAgent());
 
             try
             {

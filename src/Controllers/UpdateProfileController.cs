@@ -52,7 +52,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("Update Profile...", GetUserAgent());
+                m_Log.DebugFormat("Update Profile... {0}", GetUserAgent());
                 Settings currentSettings = Settings.Instance;
 
                 if (m_Log.IsDebugEnabled && currentSettings.LogSaveRequests && currentSettings.LogDetailed)

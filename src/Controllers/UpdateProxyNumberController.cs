@@ -47,7 +47,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("Update Proxy Number...", GetUserAgent());
+                m_Log.DebugFormat("Update Proxy Number... {0}", GetUserAgent());
                 Settings currentSettings = Settings.Instance;
 
                 if (m_Log.IsDebugEnabled && currentSettings.LogSaveRequests && currentSettings.LogDetailed) 

@@ -47,7 +47,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("Update Trip feedback...", GetUserAgent());
+                m_Log.DebugFormat("Update Trip feedback... {0}", GetUserAgent());
                 Settings currentSettings = Settings.Instance;
 
                 if (m_Log.IsDebugEnabled && currentSettings.LogSaveRequests && currentSettings.LogDetailed) 

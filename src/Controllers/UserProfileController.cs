@@ -47,13 +47,13 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                m_Log.DebugFormat("Get Profile...", GetUserAgent());
+                m_Log.DebugFormat("Get Profile... {0}", GetUserAgent());
                 Settings currentSettings = Settings.Instance;
 
                 UserProfileModel userData = await BaseController.DataProvider.GetProfile(userProfile.UserId);
 
                 if (m_Log.IsDebugEnabled && currentSettings.LogReadRequests && currentSettings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for Quote",
+                    m_Log.DebugFormat("<== GetRequests result for Quote: {0}",
                      JsonConvert.SerializeObject(userData, Formatting.Indented));
 
                 return Request.CreateResponse(HttpStatusCode.OK, userData);

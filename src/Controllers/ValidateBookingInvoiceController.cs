@@ -61,7 +61,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 var data = await DataProvider.GetValidateBookingInvoice(validateBookingInvoiceBodyModel);
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                 {
-                    m_Log.DebugFormat("<== GetRequests result for validate booking invoice", JsonConvert.SerializeObject(data, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for validate booking invoice: {0}", JsonConvert.SerializeObject(data, Formatting.Indented), false);
                 }
                 return Request.CreateResponse(HttpStatusCode.OK, data);
             }

@@ -65,7 +65,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             // work is skipped otherwise.
             if (m_Log.IsDebugEnabled && Settings.LogReadRequests && Settings.LogDetailed)
             {
-               m_Log.DebugFormat("<== GetRequests result for vehicles", JsonConvert.SerializeObject(vehicles, Newtonsoft.Json.Formatting.Indented), false);
+               m_Log.DebugFormat("<== GetRequests result for vehicles: {0}", JsonConvert.SerializeObject(vehicles, Newtonsoft.Json.Formatting.Indented), false);
             }
             return Request.CreateResponse(HttpStatusCode.OK, vehicles);
          }

@@ -51,7 +51,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             // The result is serialised for the log only when detailed logging is also on.
             if (m_Log.IsDebugEnabled && Settings.LogReadRequests && Settings.LogDetailed)
             {
-               m_Log.DebugFormat("<== GetRequests result for vehicle type by port", JsonConvert.SerializeObject(vehicleTypes, Newtonsoft.Json.Formatting.Indented), false);
+               m_Log.DebugFormat("<== GetRequests result for vehicle type by port: {0}", JsonConvert.SerializeObject(vehicleTypes, Newtonsoft.Json.Formatting.Indented), false);
             }
             return Request.CreateResponse(HttpStatusCode.OK, vehicleTypes);
          }

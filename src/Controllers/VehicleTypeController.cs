@@ -49,7 +49,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             // The list is serialised for the log only when detailed logging is also on.
             if (m_Log.IsDebugEnabled && Settings.LogReadRequests && Settings.LogDetailed)
             {
-               m_Log.DebugFormat("<== GetRequests result for vehicle type", JsonConvert.SerializeObject(vehicleTypes, Newtonsoft.Json.Formatting.Indented), false);
+               m_Log.DebugFormat("<== GetRequests result for vehicle type: {0}", JsonConvert.SerializeObject(vehicleTypes, Newtonsoft.Json.Formatting.Indented), false);
             }
             return Request.CreateResponse(HttpStatusCode.OK, vehicleTypes);
          }

@@ -70,7 +70,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
         if (m_Log.IsDebugEnabled && instance.LogReadRequests && instance.LogDetailed)
         {
-          m_Log.DebugFormat("<== Get vehicles by port.", JsonConvert.SerializeObject(allVehiclesByPort, Formatting.Indented), false);
+          m_Log.DebugFormat("<== Get vehicles by port. {0}", JsonConvert.SerializeObject(allVehiclesByPort, Formatting.Indented), false);
         }
 
         response = Request.CreateResponse(HttpStatusCode.OK, allVehiclesByPort);

@@ -43,7 +43,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 // The country list is serialized for the log only when debug, read-request and
                 // detailed logging are all enabled.
                 if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for countries", JsonConvert.SerializeObject(Result, Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for countries: {0}", JsonConvert.SerializeObject(Result, Formatting.Indented), false);
                 return Request.CreateResponse(System.Net.HttpStatusCode.OK, Result);
             }
             catch (Exception e)
