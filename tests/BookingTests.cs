@@ -174,6 +174,7 @@ namespace CustomerBookingAPI.Tests
         [InlineData("api/BookingEmail", "{'BookingId':1,'EmailToOther':true,'BookingApiKey':'{key}'}", 400, "Invalid or empty email address.")]
         [InlineData("api/BookingEmail", "{'BookingId':1,'EmailExtra':'not-an-address','BookingApiKey':'{key}'}", 400, "Invalid or empty email address.")]
         [InlineData("api/UpdateBookingPickupTime", "{'BookingId':0,'BookingApiKey':'{key}'}", 400, "Invalid booking id or booking number.")]
+        [InlineData("api/ExcessBooking", "{'ExcessAmount':5,'BookingApiKey':'{key}','BookingPointList':null}", 400, "Invalid or empty Booking Point List")]
         [InlineData("api/ExcessBooking", "{'Id':1,'ExcessAmount':0,'BookingApiKey':'{key}','BookingPointList':[{'RefBookingPointType':1},{'RefBookingPointType':2}]}", 400, "Excess amount is not valid.")]
         [InlineData("api/ReadBooking", "{'Id':1,'BookingApiKey':'wrong-key'}", 500, "{\"message\":\"Could not get booking.\",\"detail\":\"Invalid API Key.\"}")]
         [InlineData("api/ReinstateBooking", "{'BookingId':1,'BookingApiKey':'wrong-key'}", 500, "Invalid API key.")]

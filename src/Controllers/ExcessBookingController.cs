@@ -191,8 +191,8 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         /// <returns>The <see cref="bool"/>.</returns>
         private bool InvalidBookingPointList(List<BookingPointModel> bookingPointList)
         {
-            BookingPointModel pickUpPoint = bookingPointList.FirstOrDefault(bp => bp.RefBookingPointType == 1);
-            BookingPointModel destinationPoint = bookingPointList.FirstOrDefault(bp => bp.RefBookingPointType == 2);
+            BookingPointModel pickUpPoint = bookingPointList?.FirstOrDefault(bp => bp.RefBookingPointType == 1);
+            BookingPointModel destinationPoint = bookingPointList?.FirstOrDefault(bp => bp.RefBookingPointType == 2);
 
             if (pickUpPoint == null || destinationPoint == null)
             {

@@ -225,10 +225,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                                 }
                             );
                         }
-                        // The commit sits inside the null check, so it runs only when the
-                        // chauffeur list query returned a list.
-                        txn.Commit();
                     }
+                    // The commit sits after the null check, so the transaction ends whether or
+                    // not the chauffeur list query returned a list.
+                    txn.Commit();
                     return results;
                 }
                 catch (Exception)

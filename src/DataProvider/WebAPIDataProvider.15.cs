@@ -44,11 +44,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                 try
                 {
-                    // Pickup is the point with type 1. This runs before the null check on
-                    // BookingPointList further down, so a null list throws here and the
-                    // transaction is rolled back. Find returns null when there is no pickup, and
-                    // that null is handled below.
-                    BookingPointModel pickupPoint = booking.BookingPointList.Find(o => o.RefBookingPointType == 1L);
+                    // Pickup is the point with type 1. A null list, which the check on
+                    // BookingPointList further down allows, gives no pickup, as does a list
+                    // without one; that null is handled below.
+                    BookingPointModel pickupPoint = booking.BookingPointList?.Find(o => o.RefBookingPointType == 1L);
                     // This procedure both inserts and updates: a positive Id updates that booking,
                     // and any other Id is sent as null so a new row is made.
                     itdcommand = DB.CreateCommand("CustomerAPI_ExcessBooking_IU", "@P_Result", itdtransaction);

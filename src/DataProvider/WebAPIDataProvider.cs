@@ -445,9 +445,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 {
                     command = DB.CreateCommand("BookingAPI_GetAPIKey_S", "Apikey", transaction);
                     command.Parameters.Add("P_RefUser", DBType.Int64).Value = Id;
-                    // The cast gives null when the procedure returns no row or a database null; it
-                    // throws if the column is not a string.
-                    var result = (string)command.ExecuteScalar();
+                    // The result is null when the procedure returns no row or a database null.
+                    var result = command.ExecuteScalar() as string;
                     transaction.Commit();
                     return result;
                 }
