@@ -128,6 +128,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         // This command is built once and its parameters are reset for each point.
                         // A new value must be set for every parameter on every pass, or the
                         // previous point's value is sent again.
+                        cmd.Dispose();
                         cmd = DB.CreateCommand("CustomerAPI_BookingPoint_IU", "P_Result", tran);
                         DB.AddParameter(cmd, "P_Id", DBType.Int64);
                         DB.AddParameter(cmd, "P_RefBooking", DBType.Int64);
@@ -219,6 +220,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
                         // Like the point command, this is prepared once and all its parameters are
                         // reset for each passenger.
+                        cmd.Dispose();
                         cmd = DB.CreateCommand("Passenger_IU", string.Empty, tran);
                         DB.AddParameter(cmd, "@P_ID", DBType.Int64);
                         DB.AddParameter(cmd, "@P_RefClient", DBType.Int64);
@@ -279,6 +281,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             delimitedpassengerId += "~" + bookingPassenger.Id;
                         }
 
+                        cmd.Dispose();
                         cmd = DB.CreateCommand("BookingPassenger_IU", string.Empty, tran);
                         DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = booking.Id;
                         // A closing separator is added, so ids 12 and 15 become "~12~15~". Each id
@@ -292,6 +295,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // These extension details are written only once the booking has a positive id.
                     if (booking.Id > 0)
                     {
+                        cmd.Dispose();
                         cmd = DB.CreateCommand("CustomerAPI_BookingExtension_IU", string.Empty, tran);
                         DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = booking.Id;
                         DB.AddParameter(cmd, "P_RefCostCenter", DBType.Int64).Value = booking.CostCenterId;
@@ -302,6 +306,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                     // Requests are written even when delimitedRequestId is null or empty, so the
                     // procedure always gets the booking's request list.
+                    cmd.Dispose();
                     cmd = DB.CreateCommand("CustomerAPI_BookingRequest_IU", string.Empty, tran);
                     DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = booking.Id;
                     DB.AddParameter(cmd, "P_RequestIdList", DBType.String).Value = booking.delimitedRequestId;
@@ -313,6 +318,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // id and the booking has a positive id.
                     if (booking.Discount != null && booking.Discount.Id > 0 && booking.Id > 0)
                     {
+                        cmd.Dispose();
                         cmd = DB.CreateCommand("CustomerAPI_Discount_IU", string.Empty, tran);
                         DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = booking.Id;
                         DB.AddParameter(cmd, "P_VoucherId", DBType.Int64).Value = booking.Discount.Id;
@@ -322,6 +328,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                     // This runs after the passenger block. It receives the "~"-wrapped id list
                     // when passengers were saved, or an empty string when there were none.
+                    cmd.Dispose();
                     cmd = DB.CreateCommand("ApiBookingMisc_U", string.Empty, tran);
                     DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = booking.Id;
                     DB.AddParameter(cmd, "P_RefPassenger", DBType.String).Value = delimitedpassengerId;
@@ -333,6 +340,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     if (booking.Id > 0)
                     {
                         //update booking reject reason to NULL
+                        cmd.Dispose();
                         cmd = DB.CreateCommand("BookingRejectReason_IUD", string.Empty, tran);
                         // This clears any reject reason and sets charge status 3, the same value
                         // given to P_RefChargeStatus on the booking row.

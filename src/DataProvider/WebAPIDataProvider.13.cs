@@ -129,7 +129,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
         /// <summary>
         /// Lists the available vehicles at a port. Unlike GetVehicleTypeByPortList, this method
-        /// neither logs failures nor disposes the command, so errors reach the caller unlogged.
+        /// does not log failures, so errors reach the caller unlogged.
         /// </summary>
         public async Task<List<AvailableVehiclesByPort>> GetAvailableVehicles(PortBodyModel portBodyModel)
         {
@@ -139,10 +139,11 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 try
                 {
                     // cmd is declared inside the try, so it is not reachable from a catch or
-                    // finally block.
+                    // finally block; the using below disposes it.
                     var cmd = DB.CreateCommand("CustomerAPI_AvailableVehiclesByPort_S", "VehicleId, RegoNumber, Code, VehicleType, Colour, Make, Model", transaction);
                     DB.AddParameterWithValue(cmd, "P_PortId", portBodyModel.PortId);
                     var list = new List<AvailableVehiclesByPort>();
+                    using (cmd)
                     using (IDataReader rdr = cmd.ExecuteReader())
                     {
                         int iVehicleId = rdr.GetOrdinal("VehicleId");
@@ -196,6 +197,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     var cmd = DB.CreateCommand("CustomerAPI_NextBookingForVehicle_S", "BookingId, BookingNumber, BookingDate, PickupTime, RefVehicle, RefBookingStatus, ClientSensitivityLevel, PortDateTime", transaction);
                     DB.AddParameterWithValue(cmd, "P_PortId", portBodyModel.PortId);
                     var list = new List<NextBooking>();
+                    using (cmd)
                     using (IDataReader rdr = cmd.ExecuteReader())
                     {
                         int iBookingId = rdr.GetOrdinal("BookingId");
@@ -247,6 +249,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     var cmd = DB.CreateCommand("CustomerAPI_VehiclesByPort_S", "RegoNumber, Code, VehicleType, Colour, Make, Model, Longitude, Latitude, Speed, LastLocationUpdate, ChauffeurId, ChauffeurStatusId", transaction);
                     DB.AddParameterWithValue(cmd, "P_PortId", portBodyModel.PortId);
                     var list = new List<VehiclesByPortModel>();
+                    using (cmd)
                     using (IDataReader rdr = cmd.ExecuteReader())
                     {
                         int iRegoNumber = rdr.GetOrdinal("RegoNumber");

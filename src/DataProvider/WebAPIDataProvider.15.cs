@@ -135,6 +135,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
                         // One command is prepared once and reused for every point. Only the values
                         // change in each pass.
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("CustomerAPI_BookingPoint_IU", "P_Result", itdtransaction);
                         DB.AddParameter(itdcommand, "P_Id", DBType.DBInt64);
                         DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64);
@@ -224,6 +225,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
 
                         // firstly save the passenger details
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("Passenger_IU", string.Empty, itdtransaction);
                         DB.AddParameter(itdcommand, "@P_ID", DBType.DBInt64);
                         DB.AddParameter(itdcommand, "@P_RefClient", DBType.DBInt64);
@@ -289,6 +291,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         }
 
                         // then save the bridge table
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("BookingPassenger_IU", string.Empty, itdtransaction);
                         itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
 
@@ -312,6 +315,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // skips the step if that output was zero or negative.
                     if (booking.Id > 0)
                     {
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("CustomerAPI_BookingExtension_IU", string.Empty, itdtransaction);
                         itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
                         itdcommand.DB.AddParameter(itdcommand, "P_RefCostCenter", DBType.DBInt64).Value = booking.CostCenterId;
@@ -322,6 +326,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                     // This runs even when booking.Id is not positive and when the request list is
                     // empty, so the procedure is expected to cope with both.
+                    itdcommand.Dispose();
                     itdcommand = DB.CreateCommand("CustomerAPI_BookingRequest_IU", string.Empty, itdtransaction);
                     itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
                     itdcommand.DB.AddParameter(itdcommand, "P_RequestIdList", DBType.DBString).Value = booking.delimitedRequestId;
@@ -333,6 +338,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // booking has a key.
                     if (booking.Discount != null && booking.Discount.Id > 0 && booking.Id > 0)
                     {
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("CustomerAPI_Discount_IU", string.Empty, itdtransaction);
                         itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
                         itdcommand.DB.AddParameter(itdcommand, "P_VoucherId", DBType.DBInt64).Value = booking.Discount.Id;
@@ -342,6 +348,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                     // This gets the same "~"-wrapped passenger list as the bridge table. When the
                     // booking has no passengers it gets an empty string.
+                    itdcommand.Dispose();
                     itdcommand = DB.CreateCommand("ApiBookingMisc_U", string.Empty, itdtransaction);
                     itdcommand.DB.AddParameter(itdcommand, "P_BookingId", DBType.DBInt64).Value = booking.Id;
                     itdcommand.DB.AddParameter(itdcommand, "P_RefPassenger", DBType.DBString).Value = passengerListReference;
@@ -353,6 +360,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     if (booking.Id > 0)
                     {
                         // Records no reject reason and sets charge status 3 on the booking.
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("BookingRejectReason_IUD", string.Empty, itdtransaction);
                         itdcommand.DB.AddParameter(itdcommand, "P_BookingId", DBType.DBInt64).Value = booking.Id;
                         itdcommand.DB.AddParameter(itdcommand, "P_RejectReason", DBType.DBInt64).Value = null;
@@ -379,7 +387,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 finally
                 {
                     // Only the last command created is released here. Each command that was
-                    // replaced earlier is left for the garbage collector.
+                    // replaced earlier was disposed before it was replaced.
                     if (itdcommand != null)
                     {
                         itdcommand.Dispose();

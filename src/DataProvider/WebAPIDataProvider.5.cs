@@ -469,6 +469,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     }
 
                     // BOOKING SUNDRIES
+                    cmd.Dispose();
                     cmd = DB.CreateCommand("ImportBookingSundries_IU", string.Empty, tran);
                     DB.AddParameter(cmd, "P_Description", SLib.TDData.Core.DBType.VarChar);
                     DB.AddParameter(cmd, "P_Amount", SLib.TDData.Core.DBType.Numeric);

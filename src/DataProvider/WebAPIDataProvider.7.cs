@@ -65,6 +65,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     creditCard.Id = Convert.ToInt64(lcID.Value);
 
                     //save in ApiCreditCardResponse_I 
+                    cmd.Dispose();
                     cmd = DB.CreateCommand("ApiCreditCardResponse_I", "@P_Result", trans);
                     // CreditCardResponse is read without a null check. If it is null, a
                     // NullReferenceException is thrown, the catch block rolls back the card
@@ -118,7 +119,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 finally
                 {
                     // Only the last command created is disposed here. The card insert command is
-                    // replaced when the response command is assigned to cmd.
+                    // disposed before the response command is assigned to cmd.
                     cmd?.Dispose();
                 }
             }).ConfigureAwait(false);

@@ -42,18 +42,20 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
             // Fast path for an existing instance: waits up to 50 x 100 ms (about 5 seconds) for
             // the database to report Ready, blocking the calling thread, then returns the shared
             // instance or throws with the current status. This check runs outside the lock, so
-            // callers can read the instance while another thread is still assigning it.
-            if (m_Instance != null)
+            // callers can read the instance while another thread is still assigning it. The field
+            // is read once, so a KillInstance on another thread cannot null it midway.
+            var instance = m_Instance;
+            if (instance != null)
             {
                 for (var t = 0; t < 50; t++)
                 {
-                    if (m_Instance.DB.Status == TDDBCore.TDDBCoreStatusEnum.Ready) break;
+                    if (instance.DB.Status == TDDBCore.TDDBCoreStatusEnum.Ready) break;
                     System.Threading.Thread.Sleep(100);
                 }
 
-                if (m_Instance.DB.Status == TDDBCore.TDDBCoreStatusEnum.Ready) return m_Instance;
+                if (instance.DB.Status == TDDBCore.TDDBCoreStatusEnum.Ready) return instance;
 
-                throw new Exception($"Could not continue. DataProvider {m_Instance.DB.Status}");
+                throw new Exception($"Could not continue. DataProvider {instance.DB.Status}");
             }
 
 
@@ -67,8 +69,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 // it.
                 if (m_Instance == null)
                     m_Instance = new WebAPIDataProvider(settings);
+                instance = m_Instance;
             }
-            return m_Instance;
+            return instance;
         }
         /// <summary>
         /// Only drops the static reference; nothing is disposed here, and the next GetInstance call
@@ -182,9 +185,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
         {
             if (messages == null || messages.Count == 0) return;
 
-            // Reads m_MessengerSettings without a null check; this relies on the settings object
-            // implementing IMessengerSettings.
-            if (!m_MessengerSettings.MessengerEnabled)
+            // Settings without IMessengerSettings leave the messenger unconfigured.
+            if (m_MessengerSettings == null || !m_MessengerSettings.MessengerEnabled)
             {
                 m_Log.Warn("Could not send Messages. Messenger was not configured");
                 return;
