@@ -44,11 +44,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                 try
                 {
-                    // Pickup is the point with type 1. This runs before the null check on
-                    // BookingPointList further down, so a null list throws here and the
-                    // transaction is rolled back. Find returns null when there is no pickup, and
-                    // that null is handled below.
-                    BookingPointModel pickupPoint = booking.BookingPointList.Find(o => o.RefBookingPointType == 1L);
+                    // Pickup is the point with type 1. A null list, which the check on
+                    // BookingPointList further down allows, gives no pickup, as does a list
+                    // without one; that null is handled below.
+                    BookingPointModel pickupPoint = booking.BookingPointList?.Find(o => o.RefBookingPointType == 1L);
                     // This procedure both inserts and updates: a positive Id updates that booking,
                     // and any other Id is sent as null so a new row is made.
                     itdcommand = DB.CreateCommand("CustomerAPI_ExcessBooking_IU", "@P_Result", itdtransaction);
@@ -136,6 +135,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
                         // One command is prepared once and reused for every point. Only the values
                         // change in each pass.
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("CustomerAPI_BookingPoint_IU", "P_Result", itdtransaction);
                         DB.AddParameter(itdcommand, "P_Id", DBType.DBInt64);
                         DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64);
@@ -225,6 +225,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
 
                         // firstly save the passenger details
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("Passenger_IU", string.Empty, itdtransaction);
                         DB.AddParameter(itdcommand, "@P_ID", DBType.DBInt64);
                         DB.AddParameter(itdcommand, "@P_RefClient", DBType.DBInt64);
@@ -290,6 +291,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         }
 
                         // then save the bridge table
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("BookingPassenger_IU", string.Empty, itdtransaction);
                         itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
 
@@ -313,6 +315,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // skips the step if that output was zero or negative.
                     if (booking.Id > 0)
                     {
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("CustomerAPI_BookingExtension_IU", string.Empty, itdtransaction);
                         itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
                         itdcommand.DB.AddParameter(itdcommand, "P_RefCostCenter", DBType.DBInt64).Value = booking.CostCenterId;
@@ -323,6 +326,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                     // This runs even when booking.Id is not positive and when the request list is
                     // empty, so the procedure is expected to cope with both.
+                    itdcommand.Dispose();
                     itdcommand = DB.CreateCommand("CustomerAPI_BookingRequest_IU", string.Empty, itdtransaction);
                     itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
                     itdcommand.DB.AddParameter(itdcommand, "P_RequestIdList", DBType.DBString).Value = booking.delimitedRequestId;
@@ -334,6 +338,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // booking has a key.
                     if (booking.Discount != null && booking.Discount.Id > 0 && booking.Id > 0)
                     {
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("CustomerAPI_Discount_IU", string.Empty, itdtransaction);
                         itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
                         itdcommand.DB.AddParameter(itdcommand, "P_VoucherId", DBType.DBInt64).Value = booking.Discount.Id;
@@ -343,6 +348,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                     // This gets the same "~"-wrapped passenger list as the bridge table. When the
                     // booking has no passengers it gets an empty string.
+                    itdcommand.Dispose();
                     itdcommand = DB.CreateCommand("ApiBookingMisc_U", string.Empty, itdtransaction);
                     itdcommand.DB.AddParameter(itdcommand, "P_BookingId", DBType.DBInt64).Value = booking.Id;
                     itdcommand.DB.AddParameter(itdcommand, "P_RefPassenger", DBType.DBString).Value = passengerListReference;
@@ -354,6 +360,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     if (booking.Id > 0)
                     {
                         // Records no reject reason and sets charge status 3 on the booking.
+                        itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("BookingRejectReason_IUD", string.Empty, itdtransaction);
                         itdcommand.DB.AddParameter(itdcommand, "P_BookingId", DBType.DBInt64).Value = booking.Id;
                         itdcommand.DB.AddParameter(itdcommand, "P_RejectReason", DBType.DBInt64).Value = null;
@@ -380,7 +387,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 finally
                 {
                     // Only the last command created is released here. Each command that was
-                    // replaced earlier is left for the garbage collector.
+                    // replaced earlier was disposed before it was replaced.
                     if (itdcommand != null)
                     {
                         itdcommand.Dispose();
