@@ -1,5 +1,5 @@
 -- Dispatch and vehicles: the chauffeur and car of a booking, a port's chauffeurs and fleet, the
--- vehicles free at a port with their next booking, and the tracker of a booking's car.
+-- vehicles free at a port with their next booking, the vehicle list, and the tracker of a booking's car.
 
 ALTER TABLE vehicle ADD COLUMN IF NOT EXISTS speed double precision;
 ALTER TABLE chauffeur ADD COLUMN IF NOT EXISTS refchauffeurstatus bigint;
@@ -64,6 +64,12 @@ LANGUAGE sql STABLE AS $$
   SELECT v.id, v.regonumber, v.code, vt.description, v.colour, v.make, v.model
   FROM vehicle v LEFT JOIN vehicletype vt ON vt.id = v.refvehicletype
   WHERE v.refport = P_PortId AND v.isavailable ORDER BY v.code, v.id $$;
+
+-- All vehicles, or those of the vehicle type with this code (an empty filter means all).
+CREATE FUNCTION BookingAPI_Vehicle_S(P_VehicleTypeFilter text DEFAULT NULL)
+RETURNS TABLE ("Id" bigint, "Code" text) LANGUAGE sql STABLE AS $$
+  SELECT v.id, v.code FROM vehicle v LEFT JOIN vehicletype vt ON vt.id = v.refvehicletype
+  WHERE coalesce(P_VehicleTypeFilter, '') = '' OR vt.code = P_VehicleTypeFilter ORDER BY v.code, v.id $$;
 
 -- For each vehicle of a port, its next booking (the earliest active one whose pickup is not yet
 -- past at the port's time), with the port's time and the highest sensitivity level of its passengers.

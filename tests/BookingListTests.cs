@@ -115,13 +115,14 @@ namespace CustomerBookingAPI.Tests
         }
 
         [Fact]
-        public void TripFeedbackIsStoredAndReadWithoutAToken()
+        public void TripFeedbackIsStoredAndReadWithAToken()
         {
             var (a, ids) = Bookings(Day);
-            Assert.Equal(JTokenType.Null, Api.Get($"api/TripFeedback?BookingId={ids[0]}", null).Body.Type);
+            Assert.Equal(HttpStatusCode.Unauthorized, Api.Get($"api/TripFeedback?BookingId={ids[0]}", null).Status);
+            Assert.Equal(JTokenType.Null, Api.Get($"api/TripFeedback?BookingId={ids[0]}", a.Token).Body.Type);
             foreach (var rating in new[] { 3, 5 })
                 Assert.Equal("Success", (string)Api.Post("api/UpdateTripFeedback", new { BookingId = ids[0], Feedback = "Rated " + rating, Rating = rating }, a.Token).Body);
-            var feedback = Api.Get($"api/TripFeedback?BookingId={ids[0]}", null).Body;
+            var feedback = Api.Get($"api/TripFeedback?BookingId={ids[0]}", a.Token).Body;
             Assert.Equal("Rated 5", (string)feedback["Feedback"]);
             Assert.Equal(5, (long)feedback["Rating"]);
         }

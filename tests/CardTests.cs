@@ -109,7 +109,8 @@ namespace CustomerBookingAPI.Tests
         {
             var a = Api.NewAccount();
             var id = StoreCard(a, "4000000000000002");
-            var (status, body) = Api.Get("api/CreditCardDetails", null);
+            Assert.Equal(HttpStatusCode.Unauthorized, Api.Get("api/CreditCardDetails", null).Status);
+            var (status, body) = Api.Get("api/CreditCardDetails", a.Token);
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Equal(id, (long)body["CardId"]);
             Assert.Equal("4000000000000002", Api.Decrypt((string)body["CardNumber"]));

@@ -34,6 +34,7 @@ namespace CustomerBookingAPI.Tests
         [Theory]
         [InlineData("api/State", "state", "Id", "code:Code,description:Description")]
         [InlineData("api/countries", "country", "Id", "code:Code,description:Description")]
+        [InlineData("api/Country", "country", "Id", "code:Code,description:Description")]
         [InlineData("api/ContactTitle", "contacttitle", "Id", "code:Code,description:Description")]
         [InlineData("api/ContactRoles", "contactrole", "Id", "description:Description")]
         [InlineData("api/Request", "request", "Id", "code:Code,description:Description")]

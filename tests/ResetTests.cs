@@ -102,7 +102,7 @@ namespace CustomerBookingAPI.Tests
         [InlineData("api/ForgotPassword", "{'RefClient':0,'Email':'{email}'}", 400, "Invalid or empty refClient.")]
         [InlineData("api/ForgotPassword", "{'RefClient':{client},'Email':''}", 400, "Invalid or empty email.")]
         [InlineData("api/ForgotPassword", "{'RefClient':{client},'Email':'nobody@example.com'}", 203, "Invalid email address.")]
-        [InlineData("api/ForgotPassword", "{'RefClient':{client},'Email':'{email}'}", 203, "Account is inactive.")]
+        [InlineData("api/ForgotPassword", "{'RefClient':{client},'Email':'{email}'}", 203, "Invalid email address.")]
         [InlineData("api/ForgotClientPassword", "null", 400, "Invalid or empty forgot password.")]
         [InlineData("api/ForgotClientPassword", "{'AccountNumber':'','Email':'{email}'}", 400, "Invalid or empty refClient.")]
         [InlineData("api/ForgotClientPassword", "{'AccountNumber':'{acc}','Email':''}", 400, "Invalid or empty email.")]

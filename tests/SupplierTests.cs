@@ -206,16 +206,31 @@ namespace CustomerBookingAPI.Tests
             var soon = Vehicle(a, "AV002");
             var later = Vehicle(a, "AV003");
             Vehicle(a, "AV004", available: false);
+            var sensitive = Vehicle(a, "AV005");
             Booking(a, vehicle: soon, minutes: 30);
             var next = Booking(a, vehicle: later, minutes: 180);
             Booking(a, vehicle: later, minutes: 240);
+            // A booking soon, but of a passenger at sensitivity level 3, leaves the car available.
+            var passenger = Api.Id("INSERT INTO passenger (refclient, refsensitivitylevel) VALUES (@p0, 3) RETURNING id", a.ClientId);
+            Api.Sql("INSERT INTO bookingpassenger (refbooking, refpassenger) VALUES (@p0, @p1)", Booking(a, vehicle: sensitive, minutes: 30).Id, passenger);
 
             var (status, body) = Api.Post("api/GetAvailableVehiclesByPort", new { PortId = a.PortId }, a.Token);
 
             Assert.Equal(HttpStatusCode.OK, status);
-            Assert.Equal(new[] { free, later }, body.Select(v => (long)v["VehicleId"]));
+            Assert.Equal(new[] { free, later, sensitive }, body.Select(v => (long)v["VehicleId"]));
             Assert.Equal(JTokenType.Null, body[0]["NextBooking"].Type);
             Assert.Equal(next.Number, (string)body[1]["NextBooking"]["BookingNumber"]);
+            Assert.Equal(3, (long)body[2]["NextBooking"]["ClientSensitivityLevel"]);
+        }
+
+        [Fact]
+        public void VehicleListsAllCarsOrThoseOfOneType()
+        {
+            var a = Api.NewAccount();
+            var id = Vehicle(a, Api.Unique("VL"));
+            Assert.Contains(Api.Get("api/Vehicle", a.Token).Body, v => (long)v["Id"] == id);
+            Assert.Contains(Api.Get("api/Vehicle?vehicleType=SED", a.Token).Body, v => (long)v["Id"] == id);
+            Assert.Empty(Api.Get("api/Vehicle?vehicleType=" + Api.Unique("T"), a.Token).Body);
         }
 
         [Fact]

@@ -273,6 +273,7 @@ namespace CustomerBookingAPI.Tests
         [InlineData("api/Address", "{'AddressId':999999999,'Action':'Delete','BookingApiKey':'{key}'}", 500, "Address 999999999 does not exist.")]
         [InlineData("api/GetAddresses", "{}", 400, "Invalid or empty addressModel")]
         [InlineData("api/GetPassengerAddress", "{'PassengerId':1,'BookingApiKey':'wrong'}", 500, "Invalid API key.")]
+        [InlineData("api/GetPassengerAddress", "null", 400, "Invalid or empty PassengerAddress")]
         [InlineData("api/SavePassengerAddress", "{'RefPassenger':1,'RefSuburb':0}", 400, "RefSuburb must be a positive number")]
         public void MistakesGetTheResponseTheCodeGives(string path, string body, int status, string text)
         {

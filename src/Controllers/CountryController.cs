@@ -25,7 +25,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         /// <summary>
         /// Gets the country.
         /// </summary>
-        private async Task<HttpResponseMessage> Get()
+        public async Task<HttpResponseMessage> Get()
         {
             try
             {

@@ -12,6 +12,7 @@ using JalneNia.CustomerBookingAPI.Models;
 namespace JalneNia.CustomerBookingAPI.Controllers
 {
     [ForceHttpsAttribute]
+    [Authorize]
     [CompressContent]
     public class CreditCardDetailsController : BaseController
     {

@@ -63,13 +63,9 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             {
                 email = forgotPasswordBodyModel.Email;
                 var (id, isActive) = await DataProvider.VerifyContactEmail(forgotPasswordBodyModel);
-                if (!id.HasValue)
+                if (!id.HasValue || !isActive)
                 {
                     return Request.CreateResponse(HttpStatusCode.NonAuthoritativeInformation, "Invalid email address.");
-                }
-                else if (!isActive)
-                {
-                    return Request.CreateResponse(HttpStatusCode.NonAuthoritativeInformation, "Account is inactive.");
                 }
 
                 List<ParametersModel> allSetting =  new List<ParametersModel>();

@@ -81,7 +81,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                             list.Add(vehicle);
                         }
                         else if (vehicleHasNextBooking.PortDateTime != null &&
-                                 vehicleHasNextBooking.PickupTime >= vehicleHasNextBooking.PortDateTime.Value.AddMinutes(60))
+                                 vehicleHasNextBooking.PickupTime < vehicleHasNextBooking.PortDateTime.Value.AddMinutes(60))
                         {
                             if (vehicleHasNextBooking.ClientSensitivityLevel == 3)
                             {

@@ -29,6 +29,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         [HttpPost]
         public async Task<HttpResponseMessage> POST(PassengerAddressBodyModel req)
         {
+            if (req == null)
+            {
+                return InvalidParameterValue("Invalid or empty PassengerAddress");
+            }
 
             // Validation comes from the data annotations on PassengerAddressBodyModel rather than
             // hand-written checks.

@@ -12,6 +12,7 @@ using JalneNia.CustomerBookingAPI.Models;
 namespace JalneNia.CustomerBookingAPI.Controllers
 {
     [ForceHttps]
+    [Authorize]
     [CompressContent]
     public class TripFeedbackController : BaseController
     {

@@ -21,7 +21,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
    public class VehicleController : BaseController
    {
 
-      private async Task<HttpResponseMessage> Get()
+      public async Task<HttpResponseMessage> Get()
       {
          try
          {
@@ -33,7 +33,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
          }
       }
 
-      private async Task<HttpResponseMessage> GetVehicleByVehicleType(string vehicleType)
+      public async Task<HttpResponseMessage> GetVehicleByVehicleType(string vehicleType)
       {
          try
          {

@@ -61,7 +61,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     return Request.CreateResponse(HttpStatusCode.OK, $"Couldn't get vehicle tracker Id for booking. {vehicleTrackingBodyModel.BookingNumber}");
                 }
 
-                var httpClient = new HttpClient
+                using (var httpClient = new HttpClient
                 {
                     BaseAddress = new Uri(Settings.VechicleTrackerUri),
                     DefaultRequestHeaders =
@@ -70,18 +70,18 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                         Authorization = new AuthenticationHeaderValue("Basic",
                             Convert.ToBase64String(Encoding.ASCII.GetBytes($"{Settings.VehicleTrackerUsername}:{Settings.VechicleTrackerPassword}")))
                     }
-                };
-
-                var response = httpClient.GetAsync($"{Settings.VechicleTrackerUri}{trackerId}").Result;
-
-                if (!response.IsSuccessStatusCode)
+                })
+                using (var response = httpClient.GetAsync($"{Settings.VechicleTrackerUri}{trackerId}").Result)
                 {
-                    return Request.CreateResponse(HttpStatusCode.OK, $"Vehicle Trip not statrted yet.");
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        return Request.CreateResponse(HttpStatusCode.OK, $"Vehicle Trip not statrted yet.");
+                    }
+
+                    var vehicleTrackingModel = response.Content.ReadAsAsync<VehicleTrackingModel>().Result;
+
+                    return Request.CreateResponse(HttpStatusCode.OK, vehicleTrackingModel);
                 }
-
-                var vehicleTrackingModel = response.Content.ReadAsAsync<VehicleTrackingModel>().Result;
-
-                return Request.CreateResponse(HttpStatusCode.OK, vehicleTrackingModel);
             }
             catch (Exception ex)
             {
