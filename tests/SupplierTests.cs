@@ -374,6 +374,7 @@ namespace CustomerBookingAPI.Tests
         [InlineData("VehicleTracking", "{\"BookingApiKey\":\"k\"}", "Please provide booking number to track vehicle.")]
         [InlineData("PushNotification", "null", "Invalid or empty UpdateNotification")]
         [InlineData("PushNotification", "{\"UserId\":1,\"SubscriptionLevel\":[]}", "Invalid or empty api key")]
+        [InlineData("PushNotification", "{\"UserId\":1,\"SubscriptionLevel\":[\"NoSuchLevel\"],\"BookingApiKey\":\"k\"}", "Invalid subscription level")]
         [InlineData("PushNotificationMessage", "null", "Invalid or empty MessageBody")]
         [InlineData("UpdateNotificationMessage", "[null]", "Invalid or empty MessageBody")]
         [InlineData("UpdateNotificationMessage", "[{\"Id\":1}]", "Invalid or empty api key")]
@@ -418,8 +419,6 @@ namespace CustomerBookingAPI.Tests
             Assert.Equal("Could not get chauffeurs by port. / Invalid Port Id.", Error("ChauffeursByPort", new { PortId = long.MaxValue }));
             Assert.Equal("Could not get chauffeurs by port. / Invalid Chuaffeur Id.", Error("ChauffeursByPort", new { PortId = a.PortId, ChauffeurId = Chauffeur(other, "Elsewhere", null) }));
             Assert.Equal("Could not coordinate of vehicle. / Invalid API Key.", Error("VehicleTracking", new { BookingNumber = booking.Number, BookingApiKey = "wrong" }));
-            Assert.Equal("Could not update notification / Object reference not set to an instance of an object",
-                Error("PushNotification", new { UserId = a.ContactId, SubscriptionLevel = new[] { Api.Unique("NoSuchLevel") }, BookingApiKey = a.ApiKey }));
             Assert.Equal("Could not create message / Invalid API key.", Error("PushNotificationMessage", new { UserId = a.ContactId, Title = "x", BookingApiKey = "wrong" }));
             Assert.Equal("Could not create message / Invalid user id.", Error("PushNotificationMessage", new { UserId = other.ContactId, Title = "x", BookingApiKey = a.ApiKey }));
             Assert.Equal("Could not get message / Invalid user id.", Error("ReadNotificationMessage", new { UserId = other.ContactId, FromDate = DateTime.Now, BookingApiKey = a.ApiKey }));

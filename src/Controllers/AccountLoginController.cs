@@ -30,6 +30,8 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 if (accountLoginBodyModel.BookingApiKey == null ||
                     accountLoginBodyModel.BookingApiKey.Length == 0)
                     return InvalidParameterValue("Invalid or empty api key");
+                if (accountLoginBodyModel.Password == null)
+                    return InvalidParameterValue("Invalid or empty password");
 
                 // do your (async) work here
                 return await GetAccountLogin(accountLoginBodyModel);

@@ -22,6 +22,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         [HttpPost]
         public async Task<HttpResponseMessage> Post(ClientContactsBodyModel req)
         {
+            if (req == null)
+            {
+                return InvalidParameterValue("Invalid or empty ClientContacts");
+            }
             var context = new System.ComponentModel.DataAnnotations.ValidationContext(req);
             var results = new List<System.ComponentModel.DataAnnotations.ValidationResult>();
             var isValid = System.ComponentModel.DataAnnotations.Validator.TryValidateObject(req, context, results, true);

@@ -54,7 +54,9 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 List<long?> levelIds = new List<long?>();
                 foreach (var subscriptionLevel in pushNotificationBody.SubscriptionLevel)
                 {
-                    long? subscriptionLevelId = subscriptionLevelModel.Find(s => s.Description == subscriptionLevel).Id;
+                    long? subscriptionLevelId = subscriptionLevelModel.Find(s => s.Description == subscriptionLevel)?.Id;
+                    if (subscriptionLevelId == null)
+                        return InvalidParameterValue("Invalid subscription level");
                     levelIds.Add(subscriptionLevelId);
                 }
 

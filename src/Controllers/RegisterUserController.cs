@@ -31,6 +31,8 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     return InvalidParameterValue("Invalid or empty api key");
                 if (registerUserBodyModel.ClientId < 1)
                     return InvalidParameterValue("Invalid or empty client id");
+                if (registerUserBodyModel.Password == null)
+                    return InvalidParameterValue("Invalid or empty password");
 
                 // do your (async) work here
                 return await RegisterUser(registerUserBodyModel);

@@ -31,6 +31,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
+                if (clientContact == null)
+                {
+                    return InvalidParameterValue("Invalid or empty clientContact");
+                }
                 var validationContext = new System.ComponentModel.DataAnnotations.ValidationContext(clientContact);
                 var results = new System.Collections.Generic.List<System.ComponentModel.DataAnnotations.ValidationResult>();
                 var valid = System.ComponentModel.DataAnnotations.Validator.TryValidateObject(clientContact, validationContext, results, validateAllProperties: true);

@@ -30,6 +30,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
+                if (passenger == null)
+                {
+                    return InvalidParameterValue("Invalid or empty passenger");
+                }
 
                 var validationContext = new System.ComponentModel.DataAnnotations.ValidationContext(passenger);
                 var results = new System.Collections.Generic.List<System.ComponentModel.DataAnnotations.ValidationResult>();

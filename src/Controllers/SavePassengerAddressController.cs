@@ -30,6 +30,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
+                if (address == null)
+                {
+                    return InvalidParameterValue("Invalid or empty address");
+                }
                 var validationContext = new System.ComponentModel.DataAnnotations.ValidationContext(address);
                 var results = new System.Collections.Generic.List<System.ComponentModel.DataAnnotations.ValidationResult>();
                 var valid = System.ComponentModel.DataAnnotations.Validator.TryValidateObject(address, validationContext, results, validateAllProperties: true);
