@@ -206,16 +206,31 @@ namespace CustomerBookingAPI.Tests
             var soon = Vehicle(a, "AV002");
             var later = Vehicle(a, "AV003");
             Vehicle(a, "AV004", available: false);
+            var sensitive = Vehicle(a, "AV005");
             Booking(a, vehicle: soon, minutes: 30);
             var next = Booking(a, vehicle: later, minutes: 180);
             Booking(a, vehicle: later, minutes: 240);
+            // A booking soon, but of a passenger at sensitivity level 3, leaves the car available.
+            var passenger = Api.Id("INSERT INTO passenger (refclient, refsensitivitylevel) VALUES (@p0, 3) RETURNING id", a.ClientId);
+            Api.Sql("INSERT INTO bookingpassenger (refbooking, refpassenger) VALUES (@p0, @p1)", Booking(a, vehicle: sensitive, minutes: 30).Id, passenger);
 
             var (status, body) = Api.Post("api/GetAvailableVehiclesByPort", new { PortId = a.PortId }, a.Token);
 
             Assert.Equal(HttpStatusCode.OK, status);
-            Assert.Equal(new[] { free, later }, body.Select(v => (long)v["VehicleId"]));
+            Assert.Equal(new[] { free, later, sensitive }, body.Select(v => (long)v["VehicleId"]));
             Assert.Equal(JTokenType.Null, body[0]["NextBooking"].Type);
             Assert.Equal(next.Number, (string)body[1]["NextBooking"]["BookingNumber"]);
+            Assert.Equal(3, (long)body[2]["NextBooking"]["ClientSensitivityLevel"]);
+        }
+
+        [Fact]
+        public void VehicleListsAllCarsOrThoseOfOneType()
+        {
+            var a = Api.NewAccount();
+            var id = Vehicle(a, Api.Unique("VL"));
+            Assert.Contains(Api.Get("api/Vehicle", a.Token).Body, v => (long)v["Id"] == id);
+            Assert.Contains(Api.Get("api/Vehicle?vehicleType=SED", a.Token).Body, v => (long)v["Id"] == id);
+            Assert.Empty(Api.Get("api/Vehicle?vehicleType=" + Api.Unique("T"), a.Token).Body);
         }
 
         [Fact]
@@ -359,6 +374,7 @@ namespace CustomerBookingAPI.Tests
         [InlineData("VehicleTracking", "{\"BookingApiKey\":\"k\"}", "Please provide booking number to track vehicle.")]
         [InlineData("PushNotification", "null", "Invalid or empty UpdateNotification")]
         [InlineData("PushNotification", "{\"UserId\":1,\"SubscriptionLevel\":[]}", "Invalid or empty api key")]
+        [InlineData("PushNotification", "{\"UserId\":1,\"SubscriptionLevel\":[\"NoSuchLevel\"],\"BookingApiKey\":\"k\"}", "Invalid subscription level")]
         [InlineData("PushNotificationMessage", "null", "Invalid or empty MessageBody")]
         [InlineData("UpdateNotificationMessage", "[null]", "Invalid or empty MessageBody")]
         [InlineData("UpdateNotificationMessage", "[{\"Id\":1}]", "Invalid or empty api key")]
@@ -403,8 +419,6 @@ namespace CustomerBookingAPI.Tests
             Assert.Equal("Could not get chauffeurs by port. / Invalid Port Id.", Error("ChauffeursByPort", new { PortId = long.MaxValue }));
             Assert.Equal("Could not get chauffeurs by port. / Invalid Chuaffeur Id.", Error("ChauffeursByPort", new { PortId = a.PortId, ChauffeurId = Chauffeur(other, "Elsewhere", null) }));
             Assert.Equal("Could not coordinate of vehicle. / Invalid API Key.", Error("VehicleTracking", new { BookingNumber = booking.Number, BookingApiKey = "wrong" }));
-            Assert.Equal("Could not update notification / Object reference not set to an instance of an object",
-                Error("PushNotification", new { UserId = a.ContactId, SubscriptionLevel = new[] { Api.Unique("NoSuchLevel") }, BookingApiKey = a.ApiKey }));
             Assert.Equal("Could not create message / Invalid API key.", Error("PushNotificationMessage", new { UserId = a.ContactId, Title = "x", BookingApiKey = "wrong" }));
             Assert.Equal("Could not create message / Invalid user id.", Error("PushNotificationMessage", new { UserId = other.ContactId, Title = "x", BookingApiKey = a.ApiKey }));
             Assert.Equal("Could not get message / Invalid user id.", Error("ReadNotificationMessage", new { UserId = other.ContactId, FromDate = DateTime.Now, BookingApiKey = a.ApiKey }));
