@@ -108,7 +108,7 @@ namespace CustomerBookingAPI.Tests
         [InlineData("api/ForgotClientPassword", "{'AccountNumber':'{acc}','Email':''}", 400, "Invalid or empty email.")]
         [InlineData("api/ForgotClientPassword", "{'AccountNumber':'{acc}','Email':'nobody@example.com'}", 203, "Invalid email address.")]
         [InlineData("api/ClientReports", "{'ClientId':0,'BookingApiKey':'x'}", 400, "ClientId must be greater than zero., FromMonth is required., ToMonth is required.")]
-        [InlineData("api/ClientReports", "null", 500, "Parameter name: instance")]
+        [InlineData("api/ClientReports", "null", 400, "Invalid or empty ClientReport")]
         public void MistakesGetTheResponseTheCodeGives(string path, string body, int status, string text)
         {
             var a = Api.NewAccount();

@@ -262,7 +262,7 @@ namespace CustomerBookingAPI.Tests
         [InlineData("api/CancelAccount", "{'UserId':0,'BookingApiKey':'{key}'}", 400, "Invalid or empty user id")]
         [InlineData("api/Passenger", "{'UserId':1,'BookingApiKey':'wrong'}", 500, "Invalid API Key.")]
         [InlineData("api/AccountPassengers", "{'ClientId':{client},'UserId':0,'pageSize':5000,'BookingApiKey':'{key}'}", 400, "userId must be a positive number., Page size must be between 1 and 2000.")]
-        [InlineData("api/AccountPassengers", "null", 500, "Parameter name: instance")]
+        [InlineData("api/AccountPassengers", "null", 400, "Invalid or empty PassengersByClient")]
         [InlineData("api/SaveClientPassenger", "{'RefClient':0,'Email':'nope'}", 400, "RefClient must be a positive number, Invalid email format")]
         [InlineData("api/SaveClientPassenger", "{'Id':999999999,'RefClient':{client}}", 500, "Passenger 999999999 does not exist.")]
         [InlineData("api/ClientAccountDetails", "{'ClientId':{client},'BookingApiKey':''}", 400, "API Key is required.")]

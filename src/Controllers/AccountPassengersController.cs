@@ -21,6 +21,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         [HttpPost]
         public async Task<HttpResponseMessage> Post(PassengerByClientBodyModel req)
         {
+            if (req == null)
+            {
+                return InvalidParameterValue("Invalid or empty PassengersByClient");
+            }
             var context = new System.ComponentModel.DataAnnotations.ValidationContext(req);
             var results = new System.Collections.Generic.List<System.ComponentModel.DataAnnotations.ValidationResult>();
             var isValid = System.ComponentModel.DataAnnotations.Validator.TryValidateObject(req, context, results, true);

@@ -28,6 +28,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
+                if (req == null)
+                {
+                    return InvalidParameterValue("Invalid or empty ClientReport");
+                }
                 var context = new ValidationContext(req);
                 var validationResults = new List<ValidationResult>();
                 
