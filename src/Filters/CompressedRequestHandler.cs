@@ -45,6 +45,10 @@ namespace JalneNia.CustomerBookingAPI.Filters
                 result.Headers.Add(header.Key, header.Value);
             }
 
+            // The copied headers describe the compressed body: drop the gzip encoding and give the decompressed length.
+            result.Headers.ContentEncoding.Remove("gzip");
+            result.Headers.ContentLength = outputStream.Length;
+
             return result;
         }
     }

@@ -21,7 +21,8 @@ namespace JalneNia.CustomerBookingAPI.Identity
                 m_Log.Error("HttpActionContext is null");
             }
 
-            if (!IsAuthorized(actionContext))
+            // IsAuthorized sets its own 403 or 500 response; the base 401 is only for a refusal without one.
+            if (!IsAuthorized(actionContext) && actionContext.Response == null)
             {
                 HandleUnauthorizedRequest(actionContext);
             }
