@@ -110,11 +110,11 @@ namespace CustomerBookingAPI.Tests
             return JObject.Parse(response.Content.ReadAsStringAsync().Result);
         }
 
-        public static (HttpStatusCode Status, JToken Body) Send(HttpMethod method, string path, object body = null, string token = null)
+        public static (HttpStatusCode Status, JToken Body) Send(HttpMethod method, string path, object body = null, string token = null, string mediaType = "application/json")
         {
             var request = new HttpRequestMessage(method, path);
             if (token != null) request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-            if (body != null) request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            if (body != null) request.Content = new StringContent(body as string ?? JsonConvert.SerializeObject(body), Encoding.UTF8, mediaType);
             var response = Http.SendAsync(request).Result;
             var text = response.Content.ReadAsStringAsync().Result;
             return (response.StatusCode, string.IsNullOrEmpty(text) ? null : JToken.Parse(text));

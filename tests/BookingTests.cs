@@ -158,6 +158,17 @@ namespace CustomerBookingAPI.Tests
             Assert.Contains("already", (string)again["Message"]);
         }
 
+        [Fact]
+        public void AnXmlBookingWithANilClientIsStillRead()
+        {
+            var a = Api.NewAccount();
+            var xml = "<BookingModel xmlns=\"http://schemas.datacontract.org/2004/07/JalneNia.CustomerBookingAPI.Models\" xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\">"
+                + $"<BookingApiKey>{a.ApiKey}</BookingApiKey><Client i:nil=\"true\"/></BookingModel>";
+            var (status, answer) = Api.Send(System.Net.Http.HttpMethod.Post, "api/Booking", xml, a.Token, "application/xml");
+            Assert.Equal(HttpStatusCode.BadRequest, status);
+            Assert.Equal("Invalid Parameter Value: Invalid or empty Booking Point List", (string)answer["message"]);
+        }
+
         // {key} is the account's own API key.
         [Theory]
         [InlineData("api/Booking", "null", 400, "Invalid or empty saveBookingModel")]

@@ -166,9 +166,8 @@ namespace JalneNia.CustomerBookingAPI.Models
             set
             {
                 m_Client = value;
-                // Requires a non-null client with an Id. A null client throws
-                // NullReferenceException, and a null Id throws InvalidOperationException.
-                RefClient = m_Client.Id.Value;
+                // A null client, or one without an Id, leaves RefClient as it is.
+                RefClient = m_Client?.Id ?? RefClient;
             }
         }
         [DataMember]

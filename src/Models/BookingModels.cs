@@ -269,14 +269,13 @@ namespace JalneNia.CustomerBookingAPI.Models
         public ClientModel Client
         {
             get { return m_Client; }
-            // Assigning the client also overwrites RefClient, so set Client after any explicit
+            // Assigning a client with an Id also overwrites RefClient, so set Client after any explicit
             // RefClient or the client's Id wins.
             set
             {
                 m_Client = value;
-                // Throws when the assigned client is null or has no Id, because both m_Client and
-                // Id.Value are dereferenced.
-                RefClient = m_Client.Id.Value;
+                // A null client, or one without an Id, leaves RefClient as it is.
+                RefClient = m_Client?.Id ?? RefClient;
             }
         }
 

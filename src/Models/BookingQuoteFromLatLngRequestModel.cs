@@ -134,9 +134,9 @@ namespace JalneNia.CustomerBookingAPI.Models
             set
             {
                 m_Client = value;
-                // Throws if the assigned client, or its Id, is null. Setting RefClient afterwards
-                // can make it differ from Client.Id.
-                RefClient = m_Client.Id.Value;
+                // A null client, or one without an Id, leaves RefClient as it is. Setting RefClient
+                // afterwards can make it differ from Client.Id.
+                RefClient = m_Client?.Id ?? RefClient;
             }
         }
 

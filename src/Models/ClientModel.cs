@@ -13,8 +13,8 @@ namespace JalneNia.CustomerBookingAPI.Models
         #region "Field Members"
 
         /// <summary>
-        /// The booking model copies this Id into RefClient when the client is assigned, and a null
-        /// Id throws there.
+        /// The booking model copies this Id into RefClient when the client is assigned; a null Id
+        /// leaves RefClient as it is.
         /// </summary>
         [DataMember]
         public long? Id { get; set; }

@@ -9,9 +9,7 @@ namespace JalneNia.CustomerBookingAPI.Models
     [DataContract]
     public class PushNotificationModel
     {
-        /// <summary>
-        /// Not marked DataMember, so a data contract serializer leaves it out.
-        /// </summary>
+        [DataMember]
         public string Result { get; set; }
     }
 }
