@@ -44,6 +44,11 @@ namespace CustomerBookingAPI.Tests
             Assert.Equal(a.ApiKey, good["BookingApiKey"].ToString());
             var bad = Api.Token("accounttoken", $"username={a.Login}&password=wrong&AccountNumber={a.AccountNo}");
             Assert.Equal("invalid_grant", bad["error"].ToString());
+            // A contact without a role, of a client without a port, still signs in.
+            Api.Sql("UPDATE contact SET refcontactrole = NULL WHERE id = @p0", a.ContactId);
+            Api.Sql("UPDATE client SET refport = NULL WHERE id = @p0", a.ClientId);
+            good = Api.Token("accounttoken", $"username={a.Login}&password=Secret123&AccountNumber={a.AccountNo}");
+            Assert.Equal(a.ApiKey, good["BookingApiKey"].ToString());
         }
 
         [Fact]

@@ -520,10 +520,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                                 DateOfBirth = r.IsDBNull(ordDOB) ? null : (DateTime?)r.GetDateTime(ordDOB),
                                 IsActive = !r.IsDBNull(ordIsActive) && r.GetInt32(ordIsActive) == 1,
                                 Description = r.IsDBNull(ordDesc) ? string.Empty : r.GetString(ordDesc),
-                                RefPort = r.GetInt64(ordRefPort),
+                                RefPort = r.IsDBNull(ordRefPort) ? null : (long?)r.GetInt64(ordRefPort),
                                 UserId = r.GetInt64(ordRefContact),
                                 BookingApiKey = r.IsDBNull(ordBookingApiKey) ? string.Empty : r.GetString(ordBookingApiKey),
-                                RefContactRole = r.GetInt64(ordRefContactRole),
+                                RefContactRole = r.IsDBNull(ordRefContactRole) ? null : (long?)r.GetInt64(ordRefContactRole),
                             };
                         }
                     }
