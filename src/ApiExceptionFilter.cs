@@ -10,7 +10,7 @@ public class ApiExceptionFilter : ExceptionFilterAttribute
     {
         if (context.Exception is UnauthorizedAccessException)
         {
-            context.Response = context.Request.CreateResponse(HttpStatusCode.Unauthorized, new { error = "unauthorized", message = ((UnauthorizedAccessException)context.Exception).Message });
+            context.Response = context.Request.CreateResponse(HttpStatusCode.Unauthorized, new { error = "unauthorized", message = context.Exception.Message });
         }
         else
         {
