@@ -18,8 +18,7 @@ namespace JalneNia.CustomerBookingAPI
 
         public AuthRepository()
         {
-            Settings s = Settings.Instance;
-            m_Repository = WebAPIDataProvider.GetInstance(s);
+            m_Repository = WebAPIDataProvider.GetInstance(Settings.Instance);
         }
 
         public async Task<IdentityUser> FindUser(string userName, string password, string userAgent, string key)
