@@ -41,7 +41,7 @@ namespace JalneNia.CustomerBookingAPI.Identity
                 if (context.Request.Headers.Authorization != null
                     && context.Request.Headers.Authorization.Parameter != null)
                 {
-                    authHeader = context.Request.Headers.Authorization.Parameter.ToString();
+                    authHeader = context.Request.Headers.Authorization.Parameter;
                 }
                 else if (context.Request.Headers.Authorization != null)
                 {
