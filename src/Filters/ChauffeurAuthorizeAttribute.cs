@@ -21,7 +21,7 @@ namespace JalneNia.CustomerBookingAPI.Filters
             var claimsPrincipal = (ClaimsPrincipal)Thread.CurrentPrincipal;
 
             var userName = claimsPrincipal.Claims
-              .Where(c => c.Type == "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/sid")
+              .Where(c => c.Type == ClaimTypes.Sid)
               .Select(c => c.Value).SingleOrDefault();
 
             //check chauffeurId passed in the url and match with the chauffeur from claims
