@@ -77,7 +77,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             #region Logging
 
             Settings settings = Settings.Instance;
-            var param = string.Empty;
+            var email = string.Empty;
             if (m_Log.IsDebugEnabled && settings.LogReadRequests)
             {
                 m_Log.DebugFormat("ForgotClientPassword(email:{0})", forgotCClientPasswordBodyModel.Email);
@@ -93,18 +93,18 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             try
             {
 
-                param = forgotCClientPasswordBodyModel.Email;
+                email = forgotCClientPasswordBodyModel.Email;
 
-                ClientEmailVerifyModel yClientEmail = new ClientEmailVerifyModel();
-                yClientEmail = await DataProvider.VerifyClientEmail(forgotCClientPasswordBodyModel);
-                if (yClientEmail.IsEmailExist && yClientEmail.ClientId != null)
+                ClientEmailVerifyModel clientEmail = new ClientEmailVerifyModel();
+                clientEmail = await DataProvider.VerifyClientEmail(forgotCClientPasswordBodyModel);
+                if (clientEmail.IsEmailExist && clientEmail.ClientId != null)
                 {
                     List<ParametersModel> parameterList = new List<ParametersModel>();
                     parameterList = await DataProvider.GetParameters();
 
                     ClientActivationModel clientActivationModel = new ClientActivationModel();
                     clientActivationModel.Email = forgotCClientPasswordBodyModel.Email;
-                    clientActivationModel.Id = yClientEmail.ClientId;
+                    clientActivationModel.Id = clientEmail.ClientId;
 
                     var senderEmail = parameterList.Find(o => o.Name.ToUpper() == "BOOKING.SENDERADDRESS").Value;
                     var emailSupplierLogin = parameterList.Find(o => o.Name.ToUpper() == "BOOKING.EMAILSUPPLIERLOGIN").Value;
@@ -131,7 +131,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                         }
                         if (!string.IsNullOrEmpty(ReadableEmail))
                         {
-                            ReadableEmail = ReadableEmail.Replace("@UserEmail", param).Replace("@URL", response);
+                            ReadableEmail = ReadableEmail.Replace("@UserEmail", email).Replace("@URL", response);
                         }
 
                         SLib.TDSmptClient.SMTPHost = emailSupplierSMTP;
@@ -140,7 +140,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                         SLib.TDSmptClient.Password = emailSupplierPassword;
                         SLib.TDSmptClient.EnableSSL = emailSupplierUseSSL;
 
-                        if (!SLib.TDSmptClient.SendMail(senderEmail, "Northwind Chauffeur Service", new string[] { param }, null, mailSubject, ReadableEmail, true, Encoding.Default))
+                        if (!SLib.TDSmptClient.SendMail(senderEmail, "Northwind Chauffeur Service", new string[] { email }, null, mailSubject, ReadableEmail, true, Encoding.Default))
                         {
                             return Request.CreateResponse(HttpStatusCode.Unauthorized, "Could not send email.");
                         }
@@ -149,10 +149,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                             #region Logging
                             if (m_Log.IsDebugEnabled && settings.LogReadRequests && settings.LogDetailed)
                             {
-                                m_Log.DebugFormat("<== GetRequests result for ForgotClientPassword: {0}", JsonConvert.SerializeObject(yClientEmail.ClientId, Formatting.Indented), false);
+                                m_Log.DebugFormat("<== GetRequests result for ForgotClientPassword: {0}", JsonConvert.SerializeObject(clientEmail.ClientId, Formatting.Indented), false);
                             }
                             #endregion Logging
-                            return Request.CreateResponse(HttpStatusCode.OK, yClientEmail.ClientId);
+                            return Request.CreateResponse(HttpStatusCode.OK, clientEmail.ClientId);
                         }
                     }
 

@@ -53,15 +53,15 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 var cardsInformation = await DataProvider.GetCreditCards(creditCardBodyModel);
                 foreach (var item in cardsInformation)
                 {
-                    var set = new GetCardsModel();
-                    set.UserId = item.UserId;
-                    set.CardId = item.CardId;
-                    set.PassengerId = item.PassengerId;
-                    set.UniqueId = item.UniqueId;
-                    set.PAN = item.PAN == null ? null : Tools.Decrypt(item.PAN);
-                    set.ExpiryMonth = item.ExpiryMonth == null ? null : Tools.Decrypt(item.ExpiryMonth);
-                    set.ExpiryYear = item.ExpiryYear == null ? null : Tools.Decrypt(item.ExpiryYear);
-                    responseInformation.Add(set);
+                    var card = new GetCardsModel();
+                    card.UserId = item.UserId;
+                    card.CardId = item.CardId;
+                    card.PassengerId = item.PassengerId;
+                    card.UniqueId = item.UniqueId;
+                    card.PAN = item.PAN == null ? null : Tools.Decrypt(item.PAN);
+                    card.ExpiryMonth = item.ExpiryMonth == null ? null : Tools.Decrypt(item.ExpiryMonth);
+                    card.ExpiryYear = item.ExpiryYear == null ? null : Tools.Decrypt(item.ExpiryYear);
+                    responseInformation.Add(card);
                 }
 
                 if (m_Log.IsDebugEnabled && _settings.LogReadRequests && _settings.LogDetailed)

@@ -51,7 +51,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             }
         }
 
-        private async Task<HttpResponseMessage> SavePassengerAddress(SavePassengerAddressBodyModel passenger)
+        private async Task<HttpResponseMessage> SavePassengerAddress(SavePassengerAddressBodyModel address)
         {
             try
             {
@@ -61,12 +61,12 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 if (m_Log.IsDebugEnabled && instance.LogSaveRequests && instance.LogDetailed)
                 {
                     m_Log.DebugFormat("SavePassengerAddress: {0}",
-                        Newtonsoft.Json.JsonConvert.SerializeObject(passenger), Newtonsoft.Json.Formatting.Indented);
+                        Newtonsoft.Json.JsonConvert.SerializeObject(address), Newtonsoft.Json.Formatting.Indented);
                 }
 
-                await DataProvider.SavePassengerAddress(passenger);
+                await DataProvider.SavePassengerAddress(address);
 
-                return this.Request.CreateResponse(HttpStatusCode.OK, passenger.Id);
+                return this.Request.CreateResponse(HttpStatusCode.OK, address.Id);
             }
             catch (Exception ex)
             {
