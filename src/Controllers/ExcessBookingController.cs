@@ -87,9 +87,9 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (_excessAmount > 0)
                 {
-                    var bookingTask = await DataProvider.ExcessBookingExist(_bookingId, _excessAmount);
+                    var excessBookingExists = await DataProvider.ExcessBookingExist(_bookingId, _excessAmount);
 
-                    if (bookingTask)
+                    if (excessBookingExists)
                     {
                         var booking = new
                         {

@@ -68,24 +68,24 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 {
                     foreach (AvailableVehiclesByPort vehicle in vehicles)
                     {
-                        NextBooking vehicleHasNextBooking = nextBookings.FirstOrDefault(o => o.RefVehicle == vehicle.VehicleId);
-                        if (vehicleHasNextBooking == null)
+                        NextBooking nextBooking = nextBookings.FirstOrDefault(o => o.RefVehicle == vehicle.VehicleId);
+                        if (nextBooking == null)
                         {
                             list.Add(vehicle);
                         }
-                        else if (vehicleHasNextBooking.PortDateTime != null &&
-                                 vehicleHasNextBooking.PickupTime >= vehicleHasNextBooking.PortDateTime.Value.AddMinutes(60))
+                        else if (nextBooking.PortDateTime != null &&
+                                 nextBooking.PickupTime >= nextBooking.PortDateTime.Value.AddMinutes(60))
                         {
                             //If vehicle has another booking and its pickup time is at least 60 minutes after the port time, the vehicle is available
-                            vehicle.NextBooking = vehicleHasNextBooking;
+                            vehicle.NextBooking = nextBooking;
                             list.Add(vehicle);
                         }
-                        else if (vehicleHasNextBooking.PortDateTime != null &&
-                                 vehicleHasNextBooking.PickupTime < vehicleHasNextBooking.PortDateTime.Value.AddMinutes(60))
+                        else if (nextBooking.PortDateTime != null &&
+                                 nextBooking.PickupTime < nextBooking.PortDateTime.Value.AddMinutes(60))
                         {
-                            if (vehicleHasNextBooking.ClientSensitivityLevel == 3)
+                            if (nextBooking.ClientSensitivityLevel == 3)
                             {
-                                vehicle.NextBooking = vehicleHasNextBooking;
+                                vehicle.NextBooking = nextBooking;
                                 list.Add(vehicle);
                             }
                         }

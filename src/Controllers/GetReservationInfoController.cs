@@ -52,10 +52,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
             try
             {
-                ReservationInfoModel reservationInfoModelList = new ReservationInfoModel();
+                ReservationInfoModel reservationInfo;
                 // The result starts as null, so when no slot matches, or the provider returns
                 // null, the response is 200 with a null body.
-                reservationInfoModelList = null;
+                reservationInfo = null;
 
                 //Get driver timeslots
                 List<ReservationInfoModel> driverTimeSlotsfInfoList = await DataProvider.GetReservationInfo(reservationInfoBodyModel);
@@ -78,7 +78,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                                 // serves every vehicle type.
                                 if (reservationInfoBodyModel.PickupDateTime.Value.TimeOfDay > driverTimeSlot.StartTime.Value.TimeOfDay && reservationInfoBodyModel.PickupDateTime.Value.TimeOfDay < driverTimeSlot.EndTime.Value.TimeOfDay && string.IsNullOrEmpty(driverTimeSlot.VehicleTypeIds))
                                 {
-                                    reservationInfoModelList = driverTimeSlot;
+                                    reservationInfo = driverTimeSlot;
                                     break;
                                 }
                                 else if (reservationInfoBodyModel.PickupDateTime.Value.TimeOfDay > driverTimeSlot.StartTime.Value.TimeOfDay && reservationInfoBodyModel.PickupDateTime.Value.TimeOfDay < driverTimeSlot.EndTime.Value.TimeOfDay && !string.IsNullOrEmpty(driverTimeSlot.VehicleTypeIds) && driverTimeSlot.VehicleTypeIds.Contains("~" + reservationInfoBodyModel.VehicleTypeId.ToString() + "~"))
@@ -86,7 +86,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                                     // VehicleTypeIds is a '~'-delimited list. Wrapping the id in
                                     // '~' on both sides stops id 1 matching inside "~12~", so the
                                     // stored string must begin and end with '~'.
-                                    reservationInfoModelList = driverTimeSlot;
+                                    reservationInfo = driverTimeSlot;
                                     break;
                                 }
                             }
@@ -97,7 +97,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                                 // matches if it serves all types or lists the requested type.
                                 if (string.IsNullOrEmpty(driverTimeSlot.VehicleTypeIds))
                                 {
-                                    reservationInfoModelList = driverTimeSlot;
+                                    reservationInfo = driverTimeSlot;
                                     break;
                                 }
                                 else
@@ -106,7 +106,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                                     {
                                         if (driverTimeSlot.VehicleTypeIds.Contains("~" + reservationInfoBodyModel.VehicleTypeId.ToString() + "~"))
                                         {
-                                            reservationInfoModelList = driverTimeSlot;
+                                            reservationInfo = driverTimeSlot;
                                             break;
                                         }
                                     }
@@ -124,7 +124,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                             {
                                 if (driverTimeSlot.VehicleTypeIds.Contains("~" + reservationInfoBodyModel.VehicleTypeId.ToString() + "~"))
                                 {
-                                    reservationInfoModelList = driverTimeSlot;
+                                    reservationInfo = driverTimeSlot;
                                     break;
                                 }
                             }
@@ -135,7 +135,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                         {
                             // A slot with no hours and no vehicle types is the catch-all. It is
                             // only reached when no slot earlier in the list matched.
-                            reservationInfoModelList = driverTimeSlot;
+                            reservationInfo = driverTimeSlot;
                             break;
                         }
                     }
@@ -145,9 +145,9 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 
                 if (m_Log.IsDebugEnabled && st.LogReadRequests && st.LogDetailed)
-                    m_Log.DebugFormat("<== GetRequests result for reservation info: {0}", JsonConvert.SerializeObject(reservationInfoModelList, Newtonsoft.Json.Formatting.Indented), false);
+                    m_Log.DebugFormat("<== GetRequests result for reservation info: {0}", JsonConvert.SerializeObject(reservationInfo, Newtonsoft.Json.Formatting.Indented), false);
 
-                return Request.CreateResponse(HttpStatusCode.OK, reservationInfoModelList);
+                return Request.CreateResponse(HttpStatusCode.OK, reservationInfo);
             }
             catch (Exception ex)
             {

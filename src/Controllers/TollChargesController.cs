@@ -64,10 +64,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 parametersModelList = await BaseController.DataProvider.GetParameters().ConfigureAwait(false);
 
                 List<VehicleTypeModel> vehicleTypeList = new List<VehicleTypeModel>();
-                var vehicleGroupId = await BaseController.DataProvider.GetVehicleTypeForTCList().ConfigureAwait(false);
+                vehicleTypeList = await BaseController.DataProvider.GetVehicleTypeForTCList().ConfigureAwait(false);
                 // An id that passes the range check can still be unknown; that yields an
                 // invalid-parameter response rather than a null dereference further down.
-                var vehicleType = vehicleGroupId.Find(vt=> vt.Id == tollChargesModel.VehicleTypeId);
+                var vehicleType = vehicleTypeList.Find(vt=> vt.Id == tollChargesModel.VehicleTypeId);
                 if(vehicleType == null)
                     return InvalidParameterValue("Vehicle type id not found.");
 
