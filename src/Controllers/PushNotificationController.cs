@@ -61,10 +61,10 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 }
 
                 pushNotificationBody.DelimitedSubscriptionLevelIds =
-                    $"{"~"}{string.Join("~", levelIds)}{"~"}";
+                    $"~{string.Join("~", levelIds)}~";
 
                 var pushNotificationModel = await DataProvider.UpdatePushNotification(pushNotificationBody);
-                pushNotificationModel.Result = $"{"Success"}";
+                pushNotificationModel.Result = "Success";
 
                 // return the result
                 return Request.CreateResponse(HttpStatusCode.OK, pushNotificationModel.Result);

@@ -68,9 +68,9 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 if (registerUserModel != null)
                 {
-                    registerUserModel.RegistrationStatus = $"{"Submitted"}";
+                    registerUserModel.RegistrationStatus = "Submitted";
                     registerUserModel.Details =
-                        $"{"Please check your email for next steps in the registration process"}";
+                        "Please check your email for next steps in the registration process";
 
                     return Request.CreateResponse(HttpStatusCode.OK, registerUserModel);
                 }

@@ -55,7 +55,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 await BaseController.DataProvider.UpdateProxyNumber(proxyContactNumberModel);
 
-                return Request.CreateResponse(HttpStatusCode.OK, $"{ "Success" }");
+                return Request.CreateResponse(HttpStatusCode.OK, "Success");
             }
             catch (Exception ex)
             {

@@ -55,7 +55,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
 
                 TripFeedbackModel tripFeedbackModel = await BaseController.DataProvider.UpdateTripFeedback(tripFeedbackBodyModel);
 
-                tripFeedbackModel.Result = $"{ "Success" }";
+                tripFeedbackModel.Result = "Success";
                 return Request.CreateResponse(HttpStatusCode.OK, tripFeedbackModel.Result);
             }
             catch (Exception ex)
