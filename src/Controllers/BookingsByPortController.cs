@@ -38,9 +38,6 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     return InvalidParameterValue("Invalid or empty bookingsByPortInput");
                 }
 
-                var fromDate = bookingsByPortInput.FromDate;
-                var toDate = bookingsByPortInput.ToDate;
-
                 // The whole body, including dates and key, is passed through unchanged.
                 return await BookingsByPort(bookingsByPortInput);
             }

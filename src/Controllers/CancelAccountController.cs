@@ -68,12 +68,11 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                 m_Log.Debug($"User Cancelling: {JsonConvert.SerializeObject(request, Formatting.Indented)}");
             }
 
-            var incomingRequest = Request;
             try
             {
                 var isCancelled = await DataProvider.CancelUser(request);
 
-                response = incomingRequest.CreateResponse(HttpStatusCode.OK, isCancelled);
+                response = Request.CreateResponse(HttpStatusCode.OK, isCancelled);
             }
             catch (Exception ex)
             {

@@ -48,7 +48,6 @@ namespace JalneNia.CustomerBookingAPI.Controllers
                     return InvalidParameterValue("Invalid or empty client id.");
                 }
 
-                DateTime dtBookingDate = booking.Date;
                 if (booking.BookingApiKey == null || booking.BookingApiKey.Length == 0)
                 {
                     return InvalidParameterValue("Invalid or empty api key");
