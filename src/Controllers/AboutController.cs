@@ -27,7 +27,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             }
             catch (Exception e)
             {
-                return InternalError(innerException: e);
+                return InternalError(ex: e);
             }
         }
 

@@ -133,9 +133,8 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         /// </summary>
         /// <param name="error">the error type</param>
         /// <returns>object indicating that 500 is sent</returns>
-        protected HttpResponseMessage InternalError(string error = null, Exception ex = null, Exception innerException = null, Exception exception = null)
+        protected HttpResponseMessage InternalError(string error = null, Exception ex = null)
         {
-            ex = ex ?? innerException ?? exception;
             return Request.CreateResponse(HttpStatusCode.InternalServerError,
                 new
                 {

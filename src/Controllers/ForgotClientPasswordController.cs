@@ -63,7 +63,7 @@ namespace JalneNia.CustomerBookingAPI.Controllers
             }
             catch (Exception exc)
             {
-                return InternalError(exception: exc);
+                return InternalError(ex: exc);
             }
         }
 
