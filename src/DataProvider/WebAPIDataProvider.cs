@@ -649,7 +649,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
             }).ConfigureAwait(false);
         }
 
-        #region Members without an earlier implementation
+        #region Settings, sundries, excess bookings and client accounts
 
         /// <summary>
         /// Reads one column of the current row as T; a database null gives default(T).
