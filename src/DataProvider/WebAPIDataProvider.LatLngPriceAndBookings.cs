@@ -47,8 +47,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             ?? throw new Exception($"Location could not be fetched from the provided coordinates: {bpl.Latitude},{bpl.Longitude}");
                         DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_Suburb_S", string.Empty, tdTran), cmd =>
                         {
-                            DB.AddParameterWithValue(cmd, "P_DescriptionFilter", location?.Suburb ?? null);
-                            DB.AddParameterWithValue(cmd, "P_StateFilter", location.State ?? null);
+                            DB.AddParameterWithValue(cmd, "P_DescriptionFilter", location.Suburb);
+                            DB.AddParameterWithValue(cmd, "P_StateFilter", location.State);
                             // The first suburb matching both name and state is taken. When nothing
                             // matches, the exception names the suburb that was searched for.
                             var suburb = DB.DbGetList<Suburb>(cmd).FirstOrDefault() ?? throw new Exception($"No Matching suburbs found {location.Suburb}");
@@ -85,24 +85,24 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         m_Log.Debug(string.Format($" getquotee by latlngg  EXEC CustomerAPI_GetQuote_S @P_BookingId = {{0}}, @P_ClientId = {{1}}, @P_PortId = {{2}}, @P_VehicleTypeDelimitedIds = '{{3}}', @P_BookingDate = '{{4}}', @P_BookingPointInfo = '{{5}}', @P_RefFacilityOfStartPoint = {{6}}, @P_NoOfStops = {{7}}, @P_BookingStartTime = '{{8}}', @P_BookingEndTime = '{{9}}', @P_TotalDistance = {{10}}, @P_NoOfPax = {{11}}, @P_UserId = {{12}}, @P_BookingApiKey = '{{13}}', @P_AsDirected = {{14}}, @P_EstimatedEndTime = '{{15}}'", booking.Id.HasValue ? booking.Id.Value.ToString() : "NULL", booking.RefClient.HasValue ? booking.RefClient.Value.ToString() : "NULL", booking.RefPort.HasValue ? booking.RefPort.Value.ToString() : "NULL", booking.RefVehicleTypeRequest ?? string.Empty, booking.BookingDate.ToString("yyyy-MM-ddTHH:mm:ss") ?? "NULL", bookingPoints ?? "NULL", "NULL", booking.NoOfStops.HasValue ? booking.NoOfStops.Value.ToString() : "NULL", startPoint.ETA.HasValue ? startPoint.ETA.Value.ToString("yyyy-MM-ddTHH:mm:ss") : "NULL", endPoint.ETA.HasValue ? endPoint.ETA.Value.ToString("yyyy-MM-ddTHH:mm:ss") : "NULL", booking.TotalDistance.HasValue ? booking.TotalDistance.Value.ToString() : "NULL", booking.NoOfPax.ToString() ?? "NULL", UserId, booking.BookingApiKey != null ? "***" : "NULL", booking.BookByHour.ToString() ?? "NULL", booking.EstimatedEndTime.HasValue ? booking.EstimatedEndTime.Value.ToString("yyyy-MM-ddTHH:mm:ss") : "NULL"));
                     DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_GetQuote_S", string.Empty, tdTran), cmd =>
                     {
-                        DB.AddParameterWithValue(cmd, "P_BookingId", (long?)(booking.Id.HasValue ? ((long?)booking.Id.GetValueOrDefault()) : null));
-                        DB.AddParameterWithValue(cmd, "P_ClientId", (long?)(booking.RefClient.HasValue ? ((long?)booking.RefClient.GetValueOrDefault()) : null));
-                        DB.AddParameterWithValue(cmd, "P_PortId", (long?)(booking.RefPort.HasValue ? ((long?)booking.RefPort.GetValueOrDefault()) : null));
-                        DB.AddParameterWithValue(cmd, "P_VehicleTypeDelimitedIds", (object)(booking.RefVehicleTypeRequest ?? string.Empty));
-                        DB.AddParameterWithValue(cmd, "P_BookingDate", (object)booking.BookingDate);
-                        DB.AddParameterWithValue(cmd, "P_BookingPointInfo", (object)bookingPoints);
+                        DB.AddParameterWithValue(cmd, "P_BookingId", booking.Id);
+                        DB.AddParameterWithValue(cmd, "P_ClientId", booking.RefClient);
+                        DB.AddParameterWithValue(cmd, "P_PortId", booking.RefPort);
+                        DB.AddParameterWithValue(cmd, "P_VehicleTypeDelimitedIds", booking.RefVehicleTypeRequest ?? string.Empty);
+                        DB.AddParameterWithValue(cmd, "P_BookingDate", booking.BookingDate);
+                        DB.AddParameterWithValue(cmd, "P_BookingPointInfo", bookingPoints);
                         // No facility is ever sent for the start point, so this parameter is
                         // always null.
-                        DB.AddParameterWithValue(cmd, "P_RefFacilityOfStartPoint", (object)(long?)null);
-                        DB.AddParameterWithValue(cmd, "P_NoOfStops", (object)booking.NoOfStops);
-                        DB.AddParameterWithValue(cmd, "P_BookingStartTime", (object)(startPoint.ETA.HasValue ? ((DateTime?)startPoint.ETA.GetValueOrDefault()) : null));
-                        DB.AddParameterWithValue(cmd, "P_BookingEndTime", (object)(endPoint.ETA.HasValue ? ((DateTime?)endPoint.ETA.GetValueOrDefault()) : null));
-                        DB.AddParameterWithValue(cmd, "P_TotalDistance", (object)(booking.TotalDistance.HasValue ? ((int?)booking.TotalDistance.GetValueOrDefault()) : null));
-                        DB.AddParameterWithValue(cmd, "P_NoOfPax", (object)booking.NoOfPax);
-                        DB.AddParameterWithValue(cmd, "P_UserId", (object)UserId);
-                        DB.AddParameterWithValue(cmd, "P_BookingApiKey", (object)booking.BookingApiKey);
-                        DB.AddParameterWithValue(cmd, "P_AsDirected", (object)booking.BookByHour);
-                        DB.AddParameterWithValue(cmd, "P_EstimatedEndTime", (object)booking.EstimatedEndTime);
+                        DB.AddParameterWithValue(cmd, "P_RefFacilityOfStartPoint", null);
+                        DB.AddParameterWithValue(cmd, "P_NoOfStops", booking.NoOfStops);
+                        DB.AddParameterWithValue(cmd, "P_BookingStartTime", startPoint.ETA);
+                        DB.AddParameterWithValue(cmd, "P_BookingEndTime", endPoint.ETA);
+                        DB.AddParameterWithValue(cmd, "P_TotalDistance", booking.TotalDistance);
+                        DB.AddParameterWithValue(cmd, "P_NoOfPax", booking.NoOfPax);
+                        DB.AddParameterWithValue(cmd, "P_UserId", UserId);
+                        DB.AddParameterWithValue(cmd, "P_BookingApiKey", booking.BookingApiKey);
+                        DB.AddParameterWithValue(cmd, "P_AsDirected", booking.BookByHour);
+                        DB.AddParameterWithValue(cmd, "P_EstimatedEndTime", booking.EstimatedEndTime);
                         data = DB.DbGetList<QuoteModel>(cmd);
                     });
                     // The commit comes only after the quote rows have been read. Any exception
