@@ -257,12 +257,12 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 ITDTransaction transaction = this.DB.BeginTransaction(true);
                 try
                 {
-                    StringBuilder passengerAddIdDelimitedList1 = new StringBuilder(126);
+                    StringBuilder passengerAddIdBuilder = new StringBuilder(126);
                     foreach (var passengerAdderessId in passengerAdderessIds)
                     {
-                        passengerAddIdDelimitedList1.AppendFormat("{0}~", passengerAdderessId);
+                        passengerAddIdBuilder.AppendFormat("{0}~", passengerAdderessId);
                     }
-                    string passengerAddIdDelimitedList = passengerAddIdDelimitedList1.ToString();
+                    string passengerAddIdDelimitedList = passengerAddIdBuilder.ToString();
                     List<AddressBodyModel> result = new List<AddressBodyModel>();
                     this.DB.ExecuteTDCommand(this.DB.CreateCommand("CustomerAPI_GetPassengerAdd_S", string.Empty, transaction), delegate (ITDCommand cmd)
                     {

@@ -436,7 +436,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 ITDTransaction tran = DB.BeginTransaction(false);
                 try
                 {
-                    GetCardsModel bookingPointTemp = new GetCardsModel();
+                    GetCardsModel card = new GetCardsModel();
                     cmd = DB.CreateCommand("CustomerAPI_CreditCard_IU", string.Empty, tran);
 
                     DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = updateCardModel.CardId;
@@ -461,9 +461,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     cmd.ExecuteNonQuery();
                     // This converts the output value to a long. A DBNull output value makes
                     // Convert.ToInt64 throw, which lands in the catch below.
-                    bookingPointTemp.CardId = Convert.ToInt64(paramResult.Value);
+                    card.CardId = Convert.ToInt64(paramResult.Value);
                     tran.Commit();
-                    return bookingPointTemp;
+                    return card;
 
                 }
                 catch (Exception ex)

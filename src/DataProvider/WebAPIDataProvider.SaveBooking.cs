@@ -156,7 +156,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         DB.AddParameter(cmd, "P_RefTravelClass", DBType.Int64);
                         // This handle is kept so each point's result can be read straight after
                         // its own execution.
-                        var BookingPOintId = DB.AddParameter(cmd, "P_Result", DBType.Int64, System.Data.ParameterDirection.Output);
+                        var bookingPointId = DB.AddParameter(cmd, "P_Result", DBType.Int64, System.Data.ParameterDirection.Output);
 
                         foreach (var bookingPoint in booking.BookingPointList)
                         {
@@ -192,7 +192,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             cmd.ExecuteNonQuery();
                             // The stored id is written back to the point, so the caller sees ids
                             // for points that were just inserted.
-                            bookingPoint.Id = Convert.ToInt64(BookingPOintId.Value);
+                            bookingPoint.Id = Convert.ToInt64(bookingPointId.Value);
 
                             // The booking region is updated only for origin points, and only when
                             // EtgFlag is set. It runs inside the same transaction, so a failure
