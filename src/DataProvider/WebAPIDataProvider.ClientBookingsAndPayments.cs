@@ -133,11 +133,11 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 try
                 {
                     System.Text.StringBuilder temp = new System.Text.StringBuilder(126);
-                    foreach (var BookingStatus in BookingIds)
+                    foreach (var BookingId in BookingIds)
                     {
                         // Ids are joined as "id~" with a trailing separator: { 10, 11 } becomes
                         // "10~11~". An empty array sends an empty string.
-                        temp.AppendFormat("{0}~", BookingStatus);
+                        temp.AppendFormat("{0}~", BookingId);
                     }
                     string BookingsIdDelimitedList = temp.ToString();
 
