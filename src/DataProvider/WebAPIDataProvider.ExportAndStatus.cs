@@ -154,11 +154,11 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // booking against the caller's key.
                     DB.AddParameter(cmd, "P_BookingApiKey", SLib.TDData.Core.DBType.VarChar).Value = cancelBookingModel.BookingApiKey;
 
-                    var internalBookingId = DB.AddParameter(cmd, "P_CancelNumber", SLib.TDData.Core.DBType.VarChar, ParameterDirection.Output);
+                    var cancelNumber = DB.AddParameter(cmd, "P_CancelNumber", SLib.TDData.Core.DBType.VarChar, ParameterDirection.Output);
                     cmd.ExecuteNonQuery();
                     // The output value is read after ExecuteNonQuery and before Commit. A rollback
                     // afterwards would leave the model holding a number that was never saved.
-                    cancelBookingModel.CancelNumber = Convert.ToString(internalBookingId.Value);
+                    cancelBookingModel.CancelNumber = Convert.ToString(cancelNumber.Value);
 
 
                     tran.Commit();
@@ -246,10 +246,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             // becomes an empty string, so string fields are never null.
                             results.Add(new RegionPortModel()
                             {
-                                Id = readeritem.IsDBNull(colId) ? (long?)null : (long?)readeritem.GetInt64(colId),
+                                Id = readeritem.IsDBNull(colId) ? (long?)null : readeritem.GetInt64(colId),
                                 Description = readeritem.IsDBNull(colDescription) ? string.Empty : readeritem.GetString(colDescription),
                                 Code = readeritem.IsDBNull(colCode) ? string.Empty : readeritem.GetString(colCode),
-                                RefPort = readeritem.IsDBNull(colRefPort) ? (long?)null : (long?)readeritem.GetInt64(colRefPort)
+                                RefPort = readeritem.IsDBNull(colRefPort) ? (long?)null : readeritem.GetInt64(colRefPort)
                             });
                         }
                     }
