@@ -454,7 +454,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 ITDTransaction trans = DB.BeginTransaction(true);
                 try
                 {
-                    List<PassengerModel> PassengerModel = new List<PassengerModel>();
+                    List<PassengerModel> passengers = new List<PassengerModel>();
                     ITDCommand cmd = DB.CreateCommand("CustomerAPI_GetPassenger_S", string.Empty, trans);
                     DB.ExecuteTDCommand(cmd, (ITDCommand cmd2) =>
                     {
@@ -462,11 +462,11 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         DB.AddParameter(cmd2, "P_BookingApiKey", DBType.DbType_String).Value = passengerBodyModel.BookingApiKey;
                         // The list is replaced by the result of DbGetList, so the empty list
                         // created above is returned only if the callback never assigns it.
-                        PassengerModel = DB.DbGetList<PassengerModel>(cmd2);
+                        passengers = DB.DbGetList<PassengerModel>(cmd2);
                     });
 
                     trans.Commit();
-                    return PassengerModel;
+                    return passengers;
                 }
                 catch (Exception)
                 {
