@@ -23,8 +23,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 ITDTransaction transaction = this.DB.BeginTransaction(false);
                 try
                 {
-                    string strSP = "BookingAPINew_CCPaymentResponse_I";
-                    cmd = this.DB.CreateCommand(strSP, "@P_Result", transaction);
+                    cmd = this.DB.CreateCommand("BookingAPINew_CCPaymentResponse_I", "@P_Result", transaction);
                     this.DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = CCPaymentResponse.Id;
                     this.DB.AddParameter(cmd, "P_txnID", DBType.AnsiString).Value = CCPaymentResponse.BankTransactionId;
                     this.DB.AddParameter(cmd, "P_TransactionObjectID", DBType.Int64).Value = Convert.ToInt64(CCPaymentResponse.OrderId);

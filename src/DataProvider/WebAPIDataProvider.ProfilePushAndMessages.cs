@@ -246,11 +246,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 try
                 {
                     UserProfileModel response = new UserProfileModel();
-                    ITDCommand cmd = DB.CreateCommand("CustomerAPI_GetUserProfile_S", string.Empty, trans);
-                    DB.ExecuteTDCommand(cmd, (ITDCommand cmd2) =>
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_GetUserProfile_S", string.Empty, trans), (ITDCommand cmd) =>
                     {
-                        DB.AddParameter(cmd2, "P_UserId", DBType.DbType_String).Value = UserId;
-                        response = DB.DbGetObject<UserProfileModel>(cmd2);
+                        DB.AddParameter(cmd, "P_UserId", DBType.DbType_String).Value = UserId;
+                        response = DB.DbGetObject<UserProfileModel>(cmd);
                     });
 
                     // Push subscriptions are loaded only when a profile was found. A missing
@@ -259,11 +258,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
                         // The second query runs in the same transaction as the profile read, so
                         // both come from one unit of work.
-                        ITDCommand cmd3 = DB.CreateCommand("CustomerAPI_GetPuNotification_S", string.Empty, trans);
-                        DB.ExecuteTDCommand(cmd3, (ITDCommand cmd4) =>
+                        DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_GetPuNotification_S", string.Empty, trans), (ITDCommand cmd) =>
                         {
-                            DB.AddParameter(cmd4, "P_UserId", DBType.DbType_String).Value = UserId;
-                            response.PushNotificationSubscriptions = DB.DbGetList<PuNotificationsModel>(cmd4);
+                            DB.AddParameter(cmd, "P_UserId", DBType.DbType_String).Value = UserId;
+                            response.PushNotificationSubscriptions = DB.DbGetList<PuNotificationsModel>(cmd);
                         });
                     }
 
@@ -455,14 +453,13 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 try
                 {
                     List<PassengerModel> passengers = new List<PassengerModel>();
-                    ITDCommand cmd = DB.CreateCommand("CustomerAPI_GetPassenger_S", string.Empty, trans);
-                    DB.ExecuteTDCommand(cmd, (ITDCommand cmd2) =>
+                    DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_GetPassenger_S", string.Empty, trans), (ITDCommand cmd) =>
                     {
-                        DB.AddParameter(cmd2, "P_ContactId", DBType.DbType_Int64).Value = passengerBodyModel.UserId;
-                        DB.AddParameter(cmd2, "P_BookingApiKey", DBType.DbType_String).Value = passengerBodyModel.BookingApiKey;
+                        DB.AddParameter(cmd, "P_ContactId", DBType.DbType_Int64).Value = passengerBodyModel.UserId;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.DbType_String).Value = passengerBodyModel.BookingApiKey;
                         // The list is replaced by the result of DbGetList, so the empty list
                         // created above is returned only if the callback never assigns it.
-                        passengers = DB.DbGetList<PassengerModel>(cmd2);
+                        passengers = DB.DbGetList<PassengerModel>(cmd);
                     });
 
                     trans.Commit();
