@@ -47,10 +47,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     CCPaymentResponse.Id = Convert.ToInt64(myparam.Value);
                     transaction.Commit();
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     transaction.Rollback();
-                    DBManager.LogCommandError("SaveCreditCardResponse", ex1, cmd, m_Log);
+                    DBManager.LogCommandError("SaveCreditCardResponse", ex, cmd, m_Log);
                     throw;
                 }
                 finally
@@ -209,10 +209,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     transaction.Commit();
                     return registerUserResultModel;
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     transaction.Rollback();
-                    DBManager.LogCommandError("UpdateProfile", ex1, cmd, m_Log);
+                    DBManager.LogCommandError("UpdateProfile", ex, cmd, m_Log);
                     throw;
                 }
                 finally
@@ -308,10 +308,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     transaction.Commit();
                     return addressResultModel;
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     transaction.Rollback();
-                    DBManager.LogCommandError("UpdateAddress", ex1, cmd, m_Log);
+                    DBManager.LogCommandError("UpdateAddress", ex, cmd, m_Log);
                     throw;
                 }
                 finally
