@@ -28,12 +28,12 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // 126 is only the starting capacity, and the builder grows past it for longer
                     // lists.
                     var sb = new StringBuilder(126);
-                    foreach (long? card in creditCardBodyModel.Ids)
+                    foreach (long? cardId in creditCardBodyModel.Ids)
                     {
                         // Each id is followed by "~", so the list ends with a trailing separator:
                         // ids 12 and 7 give "12~7~". A null id adds a bare "~", and an empty Ids
                         // list sends an empty string.
-                        sb.AppendFormat("{0}~", card);
+                        sb.AppendFormat("{0}~", cardId);
                     }
 
                     var cardsIdDelimitedList = sb.ToString();
