@@ -23,8 +23,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 ITDTransaction transaction = this.DB.BeginTransaction(false);
                 try
                 {
-                    string strSP = "BookingAPINew_CCPaymentResponse_I";
-                    cmd = this.DB.CreateCommand(strSP, "@P_Result", transaction);
+                    cmd = this.DB.CreateCommand("BookingAPINew_CCPaymentResponse_I", "@P_Result", transaction);
                     this.DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = CCPaymentResponse.Id;
                     this.DB.AddParameter(cmd, "P_txnID", DBType.AnsiString).Value = CCPaymentResponse.BankTransactionId;
                     this.DB.AddParameter(cmd, "P_TransactionObjectID", DBType.Int64).Value = Convert.ToInt64(CCPaymentResponse.OrderId);
@@ -48,10 +47,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     CCPaymentResponse.Id = Convert.ToInt64(myparam.Value);
                     transaction.Commit();
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     transaction.Rollback();
-                    DBManager.LogCommandError("SaveCreditCardResponse", ex1, cmd, m_Log);
+                    DBManager.LogCommandError("SaveCreditCardResponse", ex, cmd, m_Log);
                     throw;
                 }
                 finally
@@ -210,10 +209,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     transaction.Commit();
                     return registerUserResultModel;
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     transaction.Rollback();
-                    DBManager.LogCommandError("UpdateProfile", ex1, cmd, m_Log);
+                    DBManager.LogCommandError("UpdateProfile", ex, cmd, m_Log);
                     throw;
                 }
                 finally
@@ -257,12 +256,12 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 ITDTransaction transaction = this.DB.BeginTransaction(true);
                 try
                 {
-                    StringBuilder passengerAddIdDelimitedList1 = new StringBuilder(126);
+                    StringBuilder passengerAddIdBuilder = new StringBuilder(126);
                     foreach (var passengerAdderessId in passengerAdderessIds)
                     {
-                        passengerAddIdDelimitedList1.AppendFormat("{0}~", passengerAdderessId);
+                        passengerAddIdBuilder.AppendFormat("{0}~", passengerAdderessId);
                     }
-                    string passengerAddIdDelimitedList = passengerAddIdDelimitedList1.ToString();
+                    string passengerAddIdDelimitedList = passengerAddIdBuilder.ToString();
                     List<AddressBodyModel> result = new List<AddressBodyModel>();
                     this.DB.ExecuteTDCommand(this.DB.CreateCommand("CustomerAPI_GetPassengerAdd_S", string.Empty, transaction), delegate (ITDCommand cmd)
                     {
@@ -309,10 +308,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     transaction.Commit();
                     return addressResultModel;
                 }
-                catch (Exception ex1)
+                catch (Exception ex)
                 {
                     transaction.Rollback();
-                    DBManager.LogCommandError("UpdateAddress", ex1, cmd, m_Log);
+                    DBManager.LogCommandError("UpdateAddress", ex, cmd, m_Log);
                     throw;
                 }
                 finally
