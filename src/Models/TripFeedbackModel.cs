@@ -22,7 +22,7 @@ namespace JalneNia.CustomerBookingAPI.Models
         public String Feedback { set; get; }
 
         /// <summary>
-        /// The shown code puts no range on the rating, so any Int64 value is accepted here.
+        /// Nothing here puts a range on the rating, so any Int64 value is accepted.
         /// </summary>
         [DataMember]
         public Int64 Rating { set; get; }
