@@ -41,9 +41,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingsByClient_S", string.Empty, transaction),
                         cmd =>
                         {
-                            DB.AddParameter(cmd, "P_ClientId", DBType.INT64).Value = ClientId;
-                            DB.AddParameter(cmd, "P_BookingStatusIds", DBType.STRING).Value = BookingsStatusDelimitedList;
-                            DB.AddParameter(cmd, "P_bookingApiKey", DBType.STRING).Value = BookingApiKey;
+                            DB.AddParameter(cmd, "P_ClientId", DBType.Int64).Value = ClientId;
+                            DB.AddParameter(cmd, "P_BookingStatusIds", DBType.String).Value = BookingsStatusDelimitedList;
+                            DB.AddParameter(cmd, "P_bookingApiKey", DBType.String).Value = BookingApiKey;
                             cmd.ExecuteNonQuery();
                             results = DB.DbGetList<BookingModel>(cmd);
                         });
@@ -63,7 +63,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                                 // The client is looked up by the booking's RefClient, not by the
                                 // ClientId argument, so each booking carries the client it
                                 // actually references.
-                                DB.AddParameter(cmd, "P_Id", DBType.INT64).Value = result.RefClient;
+                                DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = result.RefClient;
                                 result.Client = DB.DbGetObject<ClientModel>(cmd);
                             });
 
@@ -73,35 +73,35 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                                 // Discount and stops take P_BookingId, while passengers, requests
                                 // and extras take P_RefBooking. Both receive the booking Id, and
                                 // the names must match what each procedure declares.
-                                DB.AddParameter(cmd, "P_BookingId", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = result.Id;
                                 result.Discount = DB.DbGetObject<DiscountModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPoint_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = result.Id;
                                 result.BookingPointList = DB.DbGetList<BookingPointModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPassenger_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingPassengerList = DB.DbGetList<BookingPassengerModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingRequest_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingRequestList = DB.DbGetList<BookingRequestModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingSundry_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingSundryList = DB.DbGetList<BookingSundryListModel>(cmd);
                             });
                         }
@@ -147,8 +147,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingsByBookingIds_S", string.Empty, transaction),
                         cmd =>
                         {
-                            DB.AddParameter(cmd, "P_BookingIds", DBType.STRING).Value = BookingsIdDelimitedList;
-                            DB.AddParameter(cmd, "P_bookingApiKey", DBType.STRING).Value = BookingApiKey;
+                            DB.AddParameter(cmd, "P_BookingIds", DBType.String).Value = BookingsIdDelimitedList;
+                            DB.AddParameter(cmd, "P_bookingApiKey", DBType.String).Value = BookingApiKey;
                             cmd.ExecuteNonQuery();
                             results = DB.DbGetList<BookingModel>(cmd);
                         });
@@ -161,42 +161,42 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_Client_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_Id", DBType.INT64).Value = result.RefClient;
+                                DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = result.RefClient;
                                 result.Client = DB.DbGetObject<ClientModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingDiscount_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = result.Id;
                                 result.Discount = DB.DbGetObject<DiscountModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPoint_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = result.Id;
                                 result.BookingPointList = DB.DbGetList<BookingPointModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPassenger_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingPassengerList = DB.DbGetList<BookingPassengerModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingRequest_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingRequestList = DB.DbGetList<BookingRequestModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingSundry_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingSundryList = DB.DbGetList<BookingSundryListModel>(cmd);
                             });
                         }
@@ -228,12 +228,12 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingsByClientId_S", string.Empty, transaction),
                         cmd =>
                         {
-                            DB.AddParameter(cmd, "P_ClientId", DBType.INT64).Value = ClientId;
+                            DB.AddParameter(cmd, "P_ClientId", DBType.Int64).Value = ClientId;
                             // BookingDate is nullable and is passed as it stands. When it has no
                             // value, the parameter receives null, and the procedure alone decides
                             // what a missing date means.
-                            DB.AddParameter(cmd, "P_BookingDate", DBType.DATETIME).Value = BookingDate;
-                            DB.AddParameter(cmd, "P_bookingApiKey", DBType.STRING).Value = BookingApiKey;
+                            DB.AddParameter(cmd, "P_BookingDate", DBType.DateTime).Value = BookingDate;
+                            DB.AddParameter(cmd, "P_bookingApiKey", DBType.String).Value = BookingApiKey;
                             // The procedure runs twice: once here and once while the rows are
                             // read.
                             cmd.ExecuteNonQuery();
@@ -248,42 +248,42 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_Client_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_Id", DBType.INT64).Value = result.RefClient;
+                                DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = result.RefClient;
                                 result.Client = DB.DbGetObject<ClientModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingDiscount_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = result.Id;
                                 result.Discount = DB.DbGetObject<DiscountModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPoint_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = result.Id;
                                 result.BookingPointList = DB.DbGetList<BookingPointModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPassenger_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingPassengerList = DB.DbGetList<BookingPassengerModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingRequest_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingRequestList = DB.DbGetList<BookingRequestModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingSundry_S", string.Empty, transaction),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingSundryList = DB.DbGetList<BookingSundryListModel>(cmd);
                             });
                         }
@@ -326,40 +326,40 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // "@P_Result" names the output value the procedure returns. It must stay in
                     // step with the output parameter added below.
                     command = DB.CreateCommand("CustomerAPI_ApplePayResponse_I", "@P_Result", transaction);
-                    DB.AddParameter(command, "P_Id", DBType.INT64).Value = applePayResponseModel.Id;
-                    DB.AddParameter(command, "P_txnID", DBType.STRING).Value = applePayResponseModel.BankTransactionId;
+                    DB.AddParameter(command, "P_Id", DBType.Int64).Value = applePayResponseModel.Id;
+                    DB.AddParameter(command, "P_txnID", DBType.String).Value = applePayResponseModel.BankTransactionId;
                     // Convert.ToInt64 throws if BookingId is not numeric text. A null BookingId
                     // becomes 0 rather than an error.
-                    DB.AddParameter(command, "P_TransactionObjectID", DBType.INT64).Value = Convert.ToInt64(applePayResponseModel.BookingId);
-                    DB.AddParameter(command, "P_OrderId", DBType.STRING).Value = applePayResponseModel.OrderId;
-                    DB.AddParameter(command, "P_ResponseCode", DBType.STRING).Value = applePayResponseModel.GatewayResponseCode;
-                    DB.AddParameter(command, "P_ResponseText", DBType.STRING).Value = applePayResponseModel.GatewayResponseMessage;
-                    DB.AddParameter(command, "P_StatusCode", DBType.STRING).Value = applePayResponseModel.StatusCode;
-                    DB.AddParameter(command, "P_StatusDescription", DBType.STRING).Value = applePayResponseModel.StatusDescription;
-                    DB.AddParameter(command, "P_Successful", DBType.BOOLEAN).Value = applePayResponseModel.Successful;
-                    DB.AddParameter(command, "P_MerchantCode", DBType.STRING).Value = applePayResponseModel.MerchantCode;
-                    DB.AddParameter(command, "P_Ip", DBType.STRING).Value = applePayResponseModel.Ip;
+                    DB.AddParameter(command, "P_TransactionObjectID", DBType.Int64).Value = Convert.ToInt64(applePayResponseModel.BookingId);
+                    DB.AddParameter(command, "P_OrderId", DBType.String).Value = applePayResponseModel.OrderId;
+                    DB.AddParameter(command, "P_ResponseCode", DBType.String).Value = applePayResponseModel.GatewayResponseCode;
+                    DB.AddParameter(command, "P_ResponseText", DBType.String).Value = applePayResponseModel.GatewayResponseMessage;
+                    DB.AddParameter(command, "P_StatusCode", DBType.String).Value = applePayResponseModel.StatusCode;
+                    DB.AddParameter(command, "P_StatusDescription", DBType.String).Value = applePayResponseModel.StatusDescription;
+                    DB.AddParameter(command, "P_Successful", DBType.Boolean).Value = applePayResponseModel.Successful;
+                    DB.AddParameter(command, "P_MerchantCode", DBType.String).Value = applePayResponseModel.MerchantCode;
+                    DB.AddParameter(command, "P_Ip", DBType.String).Value = applePayResponseModel.Ip;
                     // Convert.ToDateTime turns a null CreatedAt into DateTime.MinValue rather than
                     // failing. Unparseable text throws, and the catch then rolls back and logs the
                     // command.
-                    DB.AddParameter(command, "P_TransactionDate", DBType.DATETIME).Value = Convert.ToDateTime(applePayResponseModel.CreatedAt);
-                    DB.AddParameter(command, "P_ErrorCode", DBType.STRING).Value = applePayResponseModel.ErrorCode;
+                    DB.AddParameter(command, "P_TransactionDate", DBType.DateTime).Value = Convert.ToDateTime(applePayResponseModel.CreatedAt);
+                    DB.AddParameter(command, "P_ErrorCode", DBType.String).Value = applePayResponseModel.ErrorCode;
                     // A missing amount is stored as 0.00, so a zero amount in the table does not
                     // show whether the gateway sent one.
-                    DB.AddParameter(command, "P_TransactionAmount", DBType.DECIMAL).Value = (applePayResponseModel.Amount == null ? 0.00m : Convert.ToDecimal(applePayResponseModel.Amount));
-                    DB.AddParameter(command, "P_RefCreditCardTransactionObject", DBType.INT64).Value = 3L;
-                    DB.AddParameter(command, "P_RefCreditCardTransactionType", DBType.INT64).Value = 3L;
+                    DB.AddParameter(command, "P_TransactionAmount", DBType.Decimal).Value = (applePayResponseModel.Amount == null ? 0.00m : Convert.ToDecimal(applePayResponseModel.Amount));
+                    DB.AddParameter(command, "P_RefCreditCardTransactionObject", DBType.Int64).Value = 3L;
+                    DB.AddParameter(command, "P_RefCreditCardTransactionType", DBType.Int64).Value = 3L;
                     // The payment type is what tells this row apart from PayPal rows in the same
                     // tables. SavePayPalResponse sends PaymentType.PayPal here.
-                    DB.AddParameter(command, "P_RefPaymentType", DBType.INT64).Value = (long)PaymentType.ApplePay;
+                    DB.AddParameter(command, "P_RefPaymentType", DBType.Int64).Value = (long)PaymentType.ApplePay;
                     // The row is stamped with this provider's UserId, not with anything taken from
                     // the request.
-                    DB.AddParameter(command, "P_RefUser", DBType.INT64).Value = UserId;
+                    DB.AddParameter(command, "P_RefUser", DBType.Int64).Value = UserId;
                     #endregion Command Texts
 
                     // The output parameter is added after all the inputs and must be in place
                     // before execution, or its value cannot be read back.
-                    IDbDataParameter idResult = DB.AddParameter(command, "P_Result", DBType.INT64, ParameterDirection.Output);
+                    IDbDataParameter idResult = DB.AddParameter(command, "P_Result", DBType.Int64, ParameterDirection.Output);
 
                     command.ExecuteNonQuery();
 
@@ -411,31 +411,31 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 {
                     #region Command Texts
                     command = DB.CreateCommand("CustomerAPI_PayPalResponse_I", "@P_Result", transaction);
-                    DB.AddParameter(command, "P_Id", DBType.INT64).Value = payPalResponseModel.Id;
-                    DB.AddParameter(command, "P_txnID", DBType.STRING).Value = payPalResponseModel.TransactionId;
+                    DB.AddParameter(command, "P_Id", DBType.Int64).Value = payPalResponseModel.Id;
+                    DB.AddParameter(command, "P_txnID", DBType.String).Value = payPalResponseModel.TransactionId;
                     // A non-numeric BookingId throws here and rolls the insert back. A null
                     // BookingId becomes 0.
-                    DB.AddParameter(command, "P_TransactionObjectID", DBType.INT64).Value = Convert.ToInt64(payPalResponseModel.BookingId);
-                    DB.AddParameter(command, "P_OrderId", DBType.STRING).Value = payPalResponseModel.OrderId;
-                    DB.AddParameter(command, "P_PayerName", DBType.STRING).Value = payPalResponseModel.PayerName;
-                    DB.AddParameter(command, "P_PayerEmail", DBType.STRING).Value = payPalResponseModel.PayerEmail;
+                    DB.AddParameter(command, "P_TransactionObjectID", DBType.Int64).Value = Convert.ToInt64(payPalResponseModel.BookingId);
+                    DB.AddParameter(command, "P_OrderId", DBType.String).Value = payPalResponseModel.OrderId;
+                    DB.AddParameter(command, "P_PayerName", DBType.String).Value = payPalResponseModel.PayerName;
+                    DB.AddParameter(command, "P_PayerEmail", DBType.String).Value = payPalResponseModel.PayerEmail;
                     // A missing TransactionAmount is stored as 0.00.
-                    DB.AddParameter(command, "P_TransactionAmount", DBType.DECIMAL).Value = (payPalResponseModel.TransactionAmount == null ? 0.00m : Convert.ToDecimal(payPalResponseModel.TransactionAmount));
+                    DB.AddParameter(command, "P_TransactionAmount", DBType.Decimal).Value = (payPalResponseModel.TransactionAmount == null ? 0.00m : Convert.ToDecimal(payPalResponseModel.TransactionAmount));
                     // A null TransactionDate becomes DateTime.MinValue, which the database column
                     // may reject.
-                    DB.AddParameter(command, "P_TransactionDate", DBType.DATETIME).Value = Convert.ToDateTime(payPalResponseModel.TransactionDate);
-                    DB.AddParameter(command, "P_Successful", DBType.BOOLEAN).Value = payPalResponseModel.IsPaymentSuccessful;
-                    DB.AddParameter(command, "P_StatusCode", DBType.STRING).Value = payPalResponseModel.StatusCode;
-                    DB.AddParameter(command, "P_StatusDescription", DBType.STRING).Value = payPalResponseModel.StatusDescription;
-                    DB.AddParameter(command, "P_ResponseCode", DBType.STRING).Value = payPalResponseModel.PayPalResponseCode;
-                    DB.AddParameter(command, "P_ResponseText", DBType.STRING).Value = payPalResponseModel.PayPalResponseMessage;
-                    DB.AddParameter(command, "P_RefCreditCardTransactionObject", DBType.INT64).Value = 3L;
-                    DB.AddParameter(command, "P_RefCreditCardTransactionType", DBType.INT64).Value = 3L;
-                    DB.AddParameter(command, "P_RefPaymentType", DBType.INT64).Value = (long)PaymentType.PayPal;
-                    DB.AddParameter(command, "P_RefUser", DBType.INT64).Value = UserId;
+                    DB.AddParameter(command, "P_TransactionDate", DBType.DateTime).Value = Convert.ToDateTime(payPalResponseModel.TransactionDate);
+                    DB.AddParameter(command, "P_Successful", DBType.Boolean).Value = payPalResponseModel.IsPaymentSuccessful;
+                    DB.AddParameter(command, "P_StatusCode", DBType.String).Value = payPalResponseModel.StatusCode;
+                    DB.AddParameter(command, "P_StatusDescription", DBType.String).Value = payPalResponseModel.StatusDescription;
+                    DB.AddParameter(command, "P_ResponseCode", DBType.String).Value = payPalResponseModel.PayPalResponseCode;
+                    DB.AddParameter(command, "P_ResponseText", DBType.String).Value = payPalResponseModel.PayPalResponseMessage;
+                    DB.AddParameter(command, "P_RefCreditCardTransactionObject", DBType.Int64).Value = 3L;
+                    DB.AddParameter(command, "P_RefCreditCardTransactionType", DBType.Int64).Value = 3L;
+                    DB.AddParameter(command, "P_RefPaymentType", DBType.Int64).Value = (long)PaymentType.PayPal;
+                    DB.AddParameter(command, "P_RefUser", DBType.Int64).Value = UserId;
                     #endregion Command Texts
 
-                    IDbDataParameter idResult = DB.AddParameter(command, "P_Result", DBType.INT64, ParameterDirection.Output);
+                    IDbDataParameter idResult = DB.AddParameter(command, "P_Result", DBType.Int64, ParameterDirection.Output);
 
                     command.ExecuteNonQuery();
 

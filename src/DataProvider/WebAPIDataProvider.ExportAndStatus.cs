@@ -33,16 +33,16 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 try
                 {
                     cmd = DB.CreateCommand("BookingAPI_SupplierBooking_U", string.Empty, tran);
-                    DB.AddParameter(cmd, "P_BookingNumber", SLib.TDData.Core.DBType.VarChar).Value = UpdateSuppBookingModel.BookingNumber;
-                    DB.AddParameter(cmd, "P_ConfirmationNumber", SLib.TDData.Core.DBType.VarChar).Value = UpdateSuppBookingModel.SupplierConfirmationNo;
-                    DB.AddParameter(cmd, "P_OffloadCost", SLib.TDData.Core.DBType.Numeric).Value = UpdateSuppBookingModel.OffloadCost;
-                    DB.AddParameter(cmd, "P_DriverName", SLib.TDData.Core.DBType.VarChar).Value = UpdateSuppBookingModel.DriverName;
-                    DB.AddParameter(cmd, "P_DriverMobileNumber", SLib.TDData.Core.DBType.VarChar).Value = UpdateSuppBookingModel.DriverMobileNumber;
-                    DB.AddParameter(cmd, "P_RegoNumber", SLib.TDData.Core.DBType.VarChar).Value = UpdateSuppBookingModel.RegoNumber;
+                    DB.AddParameter(cmd, "P_BookingNumber", SLib.TDData.Core.DBType.AnsiString).Value = UpdateSuppBookingModel.BookingNumber;
+                    DB.AddParameter(cmd, "P_ConfirmationNumber", SLib.TDData.Core.DBType.AnsiString).Value = UpdateSuppBookingModel.SupplierConfirmationNo;
+                    DB.AddParameter(cmd, "P_OffloadCost", SLib.TDData.Core.DBType.Decimal).Value = UpdateSuppBookingModel.OffloadCost;
+                    DB.AddParameter(cmd, "P_DriverName", SLib.TDData.Core.DBType.AnsiString).Value = UpdateSuppBookingModel.DriverName;
+                    DB.AddParameter(cmd, "P_DriverMobileNumber", SLib.TDData.Core.DBType.AnsiString).Value = UpdateSuppBookingModel.DriverMobileNumber;
+                    DB.AddParameter(cmd, "P_RegoNumber", SLib.TDData.Core.DBType.AnsiString).Value = UpdateSuppBookingModel.RegoNumber;
                     // The user is taken from the provider's own UserId, not from the model, so a
                     // caller cannot write under another user.
-                    DB.AddParameter(cmd, "P_RefUser", SLib.TDData.Core.DBType.BigInt).Value = UserId;
-                    DB.AddParameter(cmd, "P_IsViewed", SLib.TDData.Core.DBType.Bit).Value = UpdateSuppBookingModel.Viewed;
+                    DB.AddParameter(cmd, "P_RefUser", SLib.TDData.Core.DBType.Int64).Value = UserId;
+                    DB.AddParameter(cmd, "P_IsViewed", SLib.TDData.Core.DBType.Boolean).Value = UpdateSuppBookingModel.Viewed;
                     cmd.ExecuteNonQuery();
 
                     tran.Commit();
@@ -83,7 +83,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     DB.ExecuteTDCommand(DB.CreateCommand("BookingAPINew_GetTravelDistance_S", string.Empty, tran),
                         (cmd) =>
                         {
-                            DB.AddParameter(cmd, "P_DelimitedSuburbId", SLib.TDData.Core.DBType.VarChar).Value = suburbDistanceBodyModel.DelimitedSuburbId;
+                            DB.AddParameter(cmd, "P_DelimitedSuburbId", SLib.TDData.Core.DBType.AnsiString).Value = suburbDistanceBodyModel.DelimitedSuburbId;
                             suburbDistanceModel.travelDistanceList = DB.DbGetList<LegDistanceModel>(cmd);
                         });
 
@@ -134,27 +134,27 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // P_CancelNumber is given both here and as the output parameter below. The
                     // cancel number only exists once the procedure has run.
                     cmd = DB.CreateCommand("CustomerAPI_CancelBookingStatus_U", "P_CancelNumber", tran);
-                    DB.AddParameter(cmd, "P_BookingId", SLib.TDData.Core.DBType.BigInt).Value = cancelBookingModel.BookingId;
+                    DB.AddParameter(cmd, "P_BookingId", SLib.TDData.Core.DBType.Int64).Value = cancelBookingModel.BookingId;
                     // The status value is fixed here, and the caller cannot choose it.
-                    DB.AddParameter(cmd, "P_BookingStatusId", SLib.TDData.Core.DBType.BigInt).Value = 12L;
+                    DB.AddParameter(cmd, "P_BookingStatusId", SLib.TDData.Core.DBType.Int64).Value = 12L;
                     // Vehicle and chauffeur are sent as null and the despatched flag as 0 for
                     // every cancellation.
-                    DB.AddParameter(cmd, "P_VehicleId", SLib.TDData.Core.DBType.BigInt).Value = null;
-                    DB.AddParameter(cmd, "P_ChauffeurId", SLib.TDData.Core.DBType.BigInt).Value = null;
+                    DB.AddParameter(cmd, "P_VehicleId", SLib.TDData.Core.DBType.Int64).Value = null;
+                    DB.AddParameter(cmd, "P_ChauffeurId", SLib.TDData.Core.DBType.Int64).Value = null;
                     DB.AddParameter(cmd, "P_BookingStatusDate", SLib.TDData.Core.DBType.DateTime).Value = DateTime.Now;
-                    DB.AddParameter(cmd, "P_BookingIsDespatched", SLib.TDData.Core.DBType.Bit).Value = 0;
-                    DB.AddParameter(cmd, "P_Notes", SLib.TDData.Core.DBType.VarChar).Value = string.Empty;
+                    DB.AddParameter(cmd, "P_BookingIsDespatched", SLib.TDData.Core.DBType.Boolean).Value = 0;
+                    DB.AddParameter(cmd, "P_Notes", SLib.TDData.Core.DBType.AnsiString).Value = string.Empty;
 
-                    DB.AddParameter(cmd, "P_CancelReason", SLib.TDData.Core.DBType.VarChar).Value = cancelBookingModel.CancelReason;
+                    DB.AddParameter(cmd, "P_CancelReason", SLib.TDData.Core.DBType.AnsiString).Value = cancelBookingModel.CancelReason;
                     // The cancel user is a fixed literal, while P_UserId still carries the
                     // authenticated user.
-                    DB.AddParameter(cmd, "P_CancelUser", SLib.TDData.Core.DBType.VarChar).Value = "CustomerAPI";
-                    DB.AddParameter(cmd, "P_UserId", SLib.TDData.Core.DBType.BigInt).Value = UserId;
+                    DB.AddParameter(cmd, "P_CancelUser", SLib.TDData.Core.DBType.AnsiString).Value = "CustomerAPI";
+                    DB.AddParameter(cmd, "P_UserId", SLib.TDData.Core.DBType.Int64).Value = UserId;
                     // The API key goes in with the booking id, so the procedure can match the
                     // booking against the caller's key.
-                    DB.AddParameter(cmd, "P_BookingApiKey", SLib.TDData.Core.DBType.VarChar).Value = cancelBookingModel.BookingApiKey;
+                    DB.AddParameter(cmd, "P_BookingApiKey", SLib.TDData.Core.DBType.AnsiString).Value = cancelBookingModel.BookingApiKey;
 
-                    var cancelNumber = DB.AddParameter(cmd, "P_CancelNumber", SLib.TDData.Core.DBType.VarChar, ParameterDirection.Output);
+                    var cancelNumber = DB.AddParameter(cmd, "P_CancelNumber", SLib.TDData.Core.DBType.AnsiString, ParameterDirection.Output);
                     cmd.ExecuteNonQuery();
                     // The output value is read after ExecuteNonQuery and before Commit. A rollback
                     // afterwards would leave the model holding a number that was never saved.
@@ -192,8 +192,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 try
                 {
                     cmd = DB.CreateCommand("ApiBookingNoticeHours_S", string.Empty, tran);
-                    DB.AddParameter(cmd, "P_RefPort", SLib.TDData.Core.DBType.BigInt).Value = noticeHoursBodyModel.PortId;
-                    DB.AddParameter(cmd, "P_RefVehicleType", SLib.TDData.Core.DBType.BigInt).Value = noticeHoursBodyModel.VehicleTypeId;
+                    DB.AddParameter(cmd, "P_RefPort", SLib.TDData.Core.DBType.Int64).Value = noticeHoursBodyModel.PortId;
+                    DB.AddParameter(cmd, "P_RefVehicleType", SLib.TDData.Core.DBType.Int64).Value = noticeHoursBodyModel.VehicleTypeId;
 
                     List<BookingNoticeHourModel> data = DB.DbGetList<BookingNoticeHourModel>(cmd);
 
@@ -310,7 +310,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                                 {
                                     // The child rows are keyed by ExternalId, not by any other id
                                     // on the model.
-                                    DB.AddParameter(cmd, "P_BookingId", SLib.TDData.Core.DBType.BigInt).Value = result.ExternalId;
+                                    DB.AddParameter(cmd, "P_BookingId", SLib.TDData.Core.DBType.Int64).Value = result.ExternalId;
 
                                     result.BookingPointList = DB.DbGetList<BookingPointModel>(cmd);
                                 });
@@ -318,7 +318,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             DB.ExecuteTDCommand(DB.CreateCommand("ExportBookingPassenger_S", string.Empty, tran),
                             (cmd) =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", SLib.TDData.Core.DBType.BigInt).Value = result.ExternalId;
+                                DB.AddParameter(cmd, "P_RefBooking", SLib.TDData.Core.DBType.Int64).Value = result.ExternalId;
 
                                 result.BookingPassengerList = DB.DbGetList<BookingPassengerModel>(cmd);
                             });
@@ -326,7 +326,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             DB.ExecuteTDCommand(DB.CreateCommand("ExportBookingRequest_S", string.Empty, tran),
                             (cmd) =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", SLib.TDData.Core.DBType.BigInt).Value = result.ExternalId;
+                                DB.AddParameter(cmd, "P_RefBooking", SLib.TDData.Core.DBType.Int64).Value = result.ExternalId;
 
                                 result.BookingRequestList = DB.DbGetList<BookingRequestModel>(cmd);
                             });
@@ -368,8 +368,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 try
                 {
                     cmd = DB.CreateCommand("ExportBooking_U", string.Empty, tran);
-                    DB.AddParameter(cmd, "P_BookingDetails", SLib.TDData.Core.DBType.VarChar).Value = bookingDetails;
-                    DB.AddParameter(cmd, "P_RefUser", SLib.TDData.Core.DBType.BigInt).Value = UserId;
+                    DB.AddParameter(cmd, "P_BookingDetails", SLib.TDData.Core.DBType.AnsiString).Value = bookingDetails;
+                    DB.AddParameter(cmd, "P_RefUser", SLib.TDData.Core.DBType.Int64).Value = UserId;
                     cmd.ExecuteNonQuery();
 
                     tran.Commit();
@@ -450,11 +450,11 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     cmd = DB.CreateCommand("ImportBookingResult_U", string.Empty, tran);
                     // Parameters are added once and their values are replaced for each item, so
                     // one prepared command serves the whole list.
-                    DB.AddParameter(cmd, "P_ClientReferenceNo", SLib.TDData.Core.DBType.VarChar);
-                    DB.AddParameter(cmd, "P_PriceComputed", SLib.TDData.Core.DBType.Numeric);
+                    DB.AddParameter(cmd, "P_ClientReferenceNo", SLib.TDData.Core.DBType.AnsiString);
+                    DB.AddParameter(cmd, "P_PriceComputed", SLib.TDData.Core.DBType.Decimal);
                     DB.AddParameter(cmd, "P_DateCompleted", SLib.TDData.Core.DBType.DateTime);
-                    DB.AddParameter(cmd, "P_RefUser", SLib.TDData.Core.DBType.BigInt);
-                    var internalBookingId = DB.AddParameter(cmd, "P_BookingID", SLib.TDData.Core.DBType.BigInt, ParameterDirection.Output);
+                    DB.AddParameter(cmd, "P_RefUser", SLib.TDData.Core.DBType.Int64);
+                    var internalBookingId = DB.AddParameter(cmd, "P_BookingID", SLib.TDData.Core.DBType.Int64, ParameterDirection.Output);
 
                     foreach (var item in saveBookingResult)
                     {
@@ -471,11 +471,11 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // BOOKING SUNDRIES
                     cmd.Dispose();
                     cmd = DB.CreateCommand("ImportBookingSundries_IU", string.Empty, tran);
-                    DB.AddParameter(cmd, "P_Description", SLib.TDData.Core.DBType.VarChar);
-                    DB.AddParameter(cmd, "P_Amount", SLib.TDData.Core.DBType.Numeric);
-                    DB.AddParameter(cmd, "P_Code", SLib.TDData.Core.DBType.VarChar);
-                    DB.AddParameter(cmd, "P_RefBooking", SLib.TDData.Core.DBType.BigInt);
-                    DB.AddParameter(cmd, "P_RefUser", SLib.TDData.Core.DBType.BigInt);
+                    DB.AddParameter(cmd, "P_Description", SLib.TDData.Core.DBType.AnsiString);
+                    DB.AddParameter(cmd, "P_Amount", SLib.TDData.Core.DBType.Decimal);
+                    DB.AddParameter(cmd, "P_Code", SLib.TDData.Core.DBType.AnsiString);
+                    DB.AddParameter(cmd, "P_RefBooking", SLib.TDData.Core.DBType.Int64);
+                    DB.AddParameter(cmd, "P_RefUser", SLib.TDData.Core.DBType.Int64);
 
                     // This loop must run after the first one, because P_RefBooking comes from the
                     // BookingId filled in there.
@@ -523,8 +523,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     (cmd) =>
                     {
 
-                        DB.AddParameter(cmd, "P_BookingId", SLib.TDData.Core.DBType.BigInt).Value = driverBodyModel.BookingId;
-                        DB.AddParameter(cmd, "P_BookingApiKey", SLib.TDData.Core.DBType.VarChar).Value = driverBodyModel.BookingApiKey;
+                        DB.AddParameter(cmd, "P_BookingId", SLib.TDData.Core.DBType.Int64).Value = driverBodyModel.BookingId;
+                        DB.AddParameter(cmd, "P_BookingApiKey", SLib.TDData.Core.DBType.AnsiString).Value = driverBodyModel.BookingApiKey;
                         // The model assigned here replaces the empty one created above, so the
                         // caller gets whatever DbGetObject returns.
                         driver = DB.DbGetObject<DriverModel>(cmd);
@@ -558,7 +558,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     DB.ExecuteTDCommand(DB.CreateCommand("BookingAPI_GetTimeInfoByPort_S", String.Empty, tran),
                     (cmd) =>
                     {
-                        DB.AddParameter(cmd, "P_PortId", SLib.TDData.Core.DBType.BigInt).Value = timeInfoByPortBodyModel.PortId;
+                        DB.AddParameter(cmd, "P_PortId", SLib.TDData.Core.DBType.Int64).Value = timeInfoByPortBodyModel.PortId;
                         timeInfo = DB.DbGetObject<TimeInfoModel>(cmd);
                     });
 

@@ -7,7 +7,7 @@ using JalneNia.CommonClasses;
 using JalneNia.CustomerBookingAPI.Models;
 using JalneNia.CustomerBookingAPI.Models.BodyModels;
 using JalneNia.DatabaseProvider;
-using EnumLib = SLib.TDData.Core;
+using SLib.TDData.Core;
 
 namespace JalneNia.CustomerBookingAPI.DataProvider
 {
@@ -135,9 +135,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         DB.CreateCommand("CustomerAPI_Booking_S", string.Empty, tdTran),
                         cmd =>
                         {
-                            DB.AddParameter(cmd, "P_Id", EnumLib.DBType.Long).Value = bookingId;
-                            DB.AddParameter(cmd, "P_BookingNumber", EnumLib.DBType.String).Value = bookingNumber;
-                            DB.AddParameter(cmd, "P_BookingApiKey", EnumLib.DBType.String).Value = bookingApiKey;
+                            DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = bookingId;
+                            DB.AddParameter(cmd, "P_BookingNumber", DBType.String).Value = bookingNumber;
+                            DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = bookingApiKey;
                             // DbGetObject may leave data null when no booking matches. In that
                             // case the detail loads are skipped and null is returned after the
                             // commit.
@@ -154,42 +154,42 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             {
                                 // The client is looked up by the booking's RefClient, while the
                                 // other child queries use the booking's Id.
-                                DB.AddParameter(cmd, "P_Id", EnumLib.DBType.Long).Value = data.RefClient;
+                                DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = data.RefClient;
                                 data.Client = DB.DbGetObject<ClientModel>(cmd);
                             });
                         DB.ExecuteTDCommand(
                             DB.CreateCommand("CustomerAPI_BookingDiscount_S", string.Empty, tdTran),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", EnumLib.DBType.Long).Value = data.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = data.Id;
                                 data.Discount = DB.DbGetObject<DiscountModel>(cmd);
                             });
                         DB.ExecuteTDCommand(
                             DB.CreateCommand("BookingAPI_BookingPoint_S", string.Empty, tdTran),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", EnumLib.DBType.Long).Value = data.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = data.Id;
                                 data.BookingPointList = DB.DbGetList<BookingPointModel>(cmd);
                             });
                         DB.ExecuteTDCommand(
                             DB.CreateCommand("BookingAPI_BookingPassenger_S", string.Empty, tdTran),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", EnumLib.DBType.Long).Value = data.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = data.Id;
                                 data.BookingPassengerList = DB.DbGetList<BookingPassengerModel>(cmd);
                             });
                         DB.ExecuteTDCommand(
                             DB.CreateCommand("BookingAPI_BookingRequest_S", string.Empty, tdTran),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", EnumLib.DBType.Long).Value = data.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = data.Id;
                                 data.BookingRequestList = DB.DbGetList<BookingRequestModel>(cmd);
                             });
                         DB.ExecuteTDCommand(
                             DB.CreateCommand("CustomerAPI_BookingSundry_S", string.Empty, tdTran),
                             cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", EnumLib.DBType.Long).Value = data.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = data.Id;
                                 data.BookingSundryList = DB.DbGetList<BookingSundryListModel>(cmd);
                             });
                     }
@@ -219,10 +219,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         DB.CreateCommand("BookingApiNew_SupplierBooking_S", string.Empty, tdTran),
                         cmd =>
                         {
-                            DB.AddParameter(cmd, "P_Code", EnumLib.DBType.String).Value = bookingsBySupplierBodyModel.SupplierCode;
-                            DB.AddParameter(cmd, "P_SupplierPort", EnumLib.DBType.Long).Value = bookingsBySupplierBodyModel.SupplierPort;
-                            DB.AddParameter(cmd, "P_BookingApiKey", EnumLib.DBType.String).Value = bookingsBySupplierBodyModel.BookingApiKey;
-                            DB.AddParameter(cmd, "P_RefUser", EnumLib.DBType.Long).Value = UserId;
+                            DB.AddParameter(cmd, "P_Code", DBType.String).Value = bookingsBySupplierBodyModel.SupplierCode;
+                            DB.AddParameter(cmd, "P_SupplierPort", DBType.Int64).Value = bookingsBySupplierBodyModel.SupplierPort;
+                            DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = bookingsBySupplierBodyModel.BookingApiKey;
+                            DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = UserId;
                             // The list initialised above is replaced by the procedure result. The
                             // null check that follows guards against that result being null.
                             data = DB.DbGetList<SupplierBookingModel>(cmd);
@@ -237,21 +237,21 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                                 DB.CreateCommand("BookingAPI_SupplierBookingPoint_S", string.Empty, tdTran),
                                 cmd =>
                                 {
-                                    DB.AddParameter(cmd, "P_BookingId", EnumLib.DBType.Long).Value = booking.BookingId;
+                                    DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = booking.BookingId;
                                     booking.BookingPointList = DB.DbGetList<SupplierBookingPointModel>(cmd);
                                 });
                             DB.ExecuteTDCommand(
                                 DB.CreateCommand("BookingAPI_SupplierBookingPassenger_S", string.Empty, tdTran),
                                 cmd =>
                                 {
-                                    DB.AddParameter(cmd, "P_RefBooking", EnumLib.DBType.Long).Value = booking.BookingId;
+                                    DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = booking.BookingId;
                                     booking.BookingPassengerList = DB.DbGetList<SupplierBookingPassengerModel>(cmd);
                                 });
                             DB.ExecuteTDCommand(
                                 DB.CreateCommand("BookingAPI_SupplierBookingRequest_S", string.Empty, tdTran),
                                 cmd =>
                                 {
-                                    DB.AddParameter(cmd, "P_RefBooking", EnumLib.DBType.Long).Value = booking.BookingId;
+                                    DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = booking.BookingId;
                                     booking.BookingRequestList = DB.DbGetList<SupplierBookingRequestModel>(cmd);
                                 });
                         }

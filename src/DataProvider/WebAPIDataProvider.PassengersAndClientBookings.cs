@@ -35,11 +35,11 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         cmd = DB.CreateCommand("BookingAPI_Passenger_IU", "@Result", tdTran);
 
 
-                        DB.AddParameter(cmd, "P_Id", DBType.Numeric).Value = passenger.Id;
-                        DB.AddParameter(cmd, "@P_RefClient", DBType.Numeric).Value = passenger.RefClient;
-                        DB.AddParameter(cmd, "@P_RefVehicleType", DBType.Numeric).Value = passenger.RefVehicleType;
-                        DB.AddParameter(cmd, "@P_RefChauffeur", DBType.Numeric).Value = passenger.RefChauffer;
-                        DB.AddParameter(cmd, "@P_RefContactTitle", DBType.Numeric).Value = passenger.RefContactTitle;
+                        DB.AddParameter(cmd, "P_Id", DBType.Decimal).Value = passenger.Id;
+                        DB.AddParameter(cmd, "@P_RefClient", DBType.Decimal).Value = passenger.RefClient;
+                        DB.AddParameter(cmd, "@P_RefVehicleType", DBType.Decimal).Value = passenger.RefVehicleType;
+                        DB.AddParameter(cmd, "@P_RefChauffeur", DBType.Decimal).Value = passenger.RefChauffer;
+                        DB.AddParameter(cmd, "@P_RefContactTitle", DBType.Decimal).Value = passenger.RefContactTitle;
                         DB.AddParameter(cmd, "@P_Code", DBType.String).Value = passenger.Code;
                         DB.AddParameter(cmd, "@P_StartDate", DBType.DateTime).Value = passenger.StartDate;
                         DB.AddParameter(cmd, "@P_IsActive", DBType.Boolean).Value = passenger.IsActive;
@@ -50,8 +50,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         DB.AddParameter(cmd, "@P_Email", DBType.String).Value = passenger.Email;
                         // The acting user comes from the provider's UserId, not from the request
                         // body.
-                        DB.AddParameter(cmd, "@P_RefUser", DBType.Numeric).Value = UserId;
-                        var result = DB.AddParameter(cmd, "@P_Result", DBType.Numeric, ParameterDirection.Output);
+                        DB.AddParameter(cmd, "@P_RefUser", DBType.Decimal).Value = UserId;
+                        var result = DB.AddParameter(cmd, "@P_Result", DBType.Decimal, ParameterDirection.Output);
                         cmd.ExecuteNonQuery();
 
                         // The output parameter carries the stored row's Id. Convert.ToInt64 throws
@@ -95,8 +95,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
                         // A null Id asks for all addresses of the passenger rather than a single
                         // one.
-                        DB.AddParameter(cmd, "@P_Id", DBType.Numeric).Value = null;
-                        DB.AddParameter(cmd, "@P_PassengerId", DBType.Numeric).Value = req.PassengerId;
+                        DB.AddParameter(cmd, "@P_Id", DBType.Decimal).Value = null;
+                        DB.AddParameter(cmd, "@P_PassengerId", DBType.Decimal).Value = req.PassengerId;
                         DB.AddParameter(cmd, "@P_BookingAPIKey", DBType.String).Value = req.BookingApiKey;
 
                         result = DB.DbGetList<PassengerAddressModel>(cmd);
@@ -135,14 +135,14 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
                         // Setup command
                         cmd = DB.CreateCommand("BookingApi_PassengerAddress_IU", "@Result", tdTran);
-                        DB.AddParameter(cmd, "P_Id", DBType.Numeric).Value = address.Id;
-                        DB.AddParameter(cmd, "@P_RefPassenger", DBType.Numeric).Value = address.RefPassenger;
-                        DB.AddParameter(cmd, "@P_RefSuburb", DBType.Numeric).Value = address.RefSuburb;
+                        DB.AddParameter(cmd, "P_Id", DBType.Decimal).Value = address.Id;
+                        DB.AddParameter(cmd, "@P_RefPassenger", DBType.Decimal).Value = address.RefPassenger;
+                        DB.AddParameter(cmd, "@P_RefSuburb", DBType.Decimal).Value = address.RefSuburb;
                         DB.AddParameter(cmd, "@P_AddressDescription", DBType.String).Value = address.AddressDescription;
                         DB.AddParameter(cmd, "@P_AddressLine", DBType.String).Value = address.AddressLine;
                         DB.AddParameter(cmd, "@P_IsActive", DBType.Boolean).Value = address.IsActive;
-                        DB.AddParameter(cmd, "@P_RefUser", DBType.Numeric).Value = UserId;
-                        var result = DB.AddParameter(cmd, "@P_Result", DBType.Numeric, ParameterDirection.Output);
+                        DB.AddParameter(cmd, "@P_RefUser", DBType.Decimal).Value = UserId;
+                        var result = DB.AddParameter(cmd, "@P_Result", DBType.Decimal, ParameterDirection.Output);
                         cmd.ExecuteNonQuery();
 
                         address.Id = Convert.ToInt64(result.Value);
@@ -181,7 +181,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         DB.AddParameter(cmd, "P_FromDate", DBType.DateTime).Value = req.FromDate;
                         DB.AddParameter(cmd, "P_ToDate", DBType.DateTime).Value = req.ToDate;
                         DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = req.BookingApiKey;
-                        DB.AddParameter(cmd, "P_RefClient", DBType.Numeric).Value = req.ClientId;
+                        DB.AddParameter(cmd, "P_RefClient", DBType.Decimal).Value = req.ClientId;
                         DB.AddParameter(cmd, "P_BookingNumber", DBType.String).Value = req.BookingNumber;
                         DB.AddParameter(cmd, "P_ReferenceNumber", DBType.String).Value = req.RefenceBookingNumber;
 
@@ -198,7 +198,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             // grows linearly with the number of bookings returned.
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_Client_S", string.Empty, tdTran), cmd =>
                             {
-                                DB.AddParameter(cmd, "P_Id", DBType.Numeric).Value = result.RefClient;
+                                DB.AddParameter(cmd, "P_Id", DBType.Decimal).Value = result.RefClient;
                                 result.Client = DB.DbGetObject<ClientModel>(cmd);
                             });
 
@@ -206,31 +206,31 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             // requests and extras are read as lists.
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingDiscount_S", string.Empty, tdTran), cmd =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", DBType.Numeric).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Decimal).Value = result.Id;
                                 result.Discount = DB.DbGetObject<DiscountModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPoint_S", string.Empty, tdTran), cmd =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", DBType.Numeric).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Decimal).Value = result.Id;
                                 result.BookingPointList = DB.DbGetList<BookingPointModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPassenger_S", string.Empty, tdTran), cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.Numeric).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Decimal).Value = result.Id;
                                 result.BookingPassengerList = DB.DbGetList<BookingPassengerModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingRequest_S", string.Empty, tdTran), cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.Numeric).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Decimal).Value = result.Id;
                                 result.BookingRequestList = DB.DbGetList<BookingRequestModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingSundry_S", string.Empty, tdTran), cmd =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.Numeric).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Decimal).Value = result.Id;
                                 result.BookingSundryList = DB.DbGetList<BookingSundryListModel>(cmd);
                             });
                         }
@@ -330,15 +330,15 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 {
                     cmd = DB.CreateCommand("CustomerAPI_BookingStatus_U", null, tdTran);
 
-                    DB.AddParameter(cmd, "P_BookingId", DBType.Numeric).Value = updateBookingModel.BookingId;
-                    DB.AddParameter(cmd, "P_BookingStatusId", DBType.Numeric).Value = updateBookingModel.BookingStatusId;
+                    DB.AddParameter(cmd, "P_BookingId", DBType.Decimal).Value = updateBookingModel.BookingId;
+                    DB.AddParameter(cmd, "P_BookingStatusId", DBType.Decimal).Value = updateBookingModel.BookingStatusId;
                     DB.AddParameter(cmd, "P_BookingStatusDate", DBType.DateTime).Value = updateBookingModel.BookingStatusDate;
-                    DB.AddParameter(cmd, "P_UserId", DBType.Numeric).Value = UserId;
+                    DB.AddParameter(cmd, "P_UserId", DBType.Decimal).Value = UserId;
                     DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = updateBookingModel.BookingApiKey;
                     // A null vehicle or chauffeur is sent as DBNull, so the database receives SQL
                     // NULL rather than an unset parameter.
-                    DB.AddParameter(cmd, "P_BookingRefVehicle", DBType.Numeric).Value = updateBookingModel.BookingRefVehicle == null ? DBNull.Value : (object)updateBookingModel.BookingRefVehicle;
-                    DB.AddParameter(cmd, "P_BookingRefChauffeur", DBType.Numeric).Value = updateBookingModel.BookingRefChauffeur == null ? DBNull.Value : (object)updateBookingModel.BookingRefChauffeur;
+                    DB.AddParameter(cmd, "P_BookingRefVehicle", DBType.Decimal).Value = updateBookingModel.BookingRefVehicle == null ? DBNull.Value : (object)updateBookingModel.BookingRefVehicle;
+                    DB.AddParameter(cmd, "P_BookingRefChauffeur", DBType.Decimal).Value = updateBookingModel.BookingRefChauffeur == null ? DBNull.Value : (object)updateBookingModel.BookingRefChauffeur;
                     var message = DB.AddParameter(cmd, "P_Message", DBType.String, ParameterDirection.Output);
 
                     // An output string parameter needs an explicit size. Messages longer than 1024

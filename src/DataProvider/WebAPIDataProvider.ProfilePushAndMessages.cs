@@ -39,23 +39,23 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 {
                     //save in ApiCreditCard_I
                     cmd = DB.CreateCommand("ApiCreditCard_I", "@P_Result", trans);
-                    DB.AddParameter(cmd, "P_Id", DBType.DbType_Int64).Value = creditCard.Id;
-                    DB.AddParameter(cmd, "P_RefClient", DBType.DbType_Int64).Value = creditCard.RefClient;
-                    DB.AddParameter(cmd, "P_RefCreditCardType", DBType.DbType_Int64).Value = creditCard.RefCardType;
-                    DB.AddParameter(cmd, "P_CreditCardNumber", DBType.DbType_String).Value = creditCard.CreditCardNumberEncrypt;
-                    DB.AddParameter(cmd, "P_CreditCardName", DBType.DbType_String).Value = creditCard.NameOnCard;
-                    DB.AddParameter(cmd, "P_CreditCardExpiryMonth", DBType.DbType_String).Value = creditCard.ExpiryMonthEncrypt;
-                    DB.AddParameter(cmd, "P_CreditCardExpiryYear", DBType.DbType_String).Value = creditCard.ExpiryYearEncrypt;
-                    DB.AddParameter(cmd, "P_IsActive", DBType.DbType_Boolean).Value = creditCard.IsActive;
-                    DB.AddParameter(cmd, "P_IsRegisterd", DBType.DbType_Boolean).Value = creditCard.IsRegistered;
-                    DB.AddParameter(cmd, "P_RefPassanger", DBType.DbType_Int64).Value = creditCard.RefPassenger;
-                    DB.AddParameter(cmd, "P_CRNNumber", DBType.DbType_String).Value = creditCard.TokenEncrypt;
-                    DB.AddParameter(cmd, "P_Email", DBType.DbType_String).Value = creditCard.Email;
-                    DB.AddParameter(cmd, "P_RefUser", DBType.DbType_Int64).Value = this.UserId;
+                    DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = creditCard.Id;
+                    DB.AddParameter(cmd, "P_RefClient", DBType.Int64).Value = creditCard.RefClient;
+                    DB.AddParameter(cmd, "P_RefCreditCardType", DBType.Int64).Value = creditCard.RefCardType;
+                    DB.AddParameter(cmd, "P_CreditCardNumber", DBType.String).Value = creditCard.CreditCardNumberEncrypt;
+                    DB.AddParameter(cmd, "P_CreditCardName", DBType.String).Value = creditCard.NameOnCard;
+                    DB.AddParameter(cmd, "P_CreditCardExpiryMonth", DBType.String).Value = creditCard.ExpiryMonthEncrypt;
+                    DB.AddParameter(cmd, "P_CreditCardExpiryYear", DBType.String).Value = creditCard.ExpiryYearEncrypt;
+                    DB.AddParameter(cmd, "P_IsActive", DBType.Boolean).Value = creditCard.IsActive;
+                    DB.AddParameter(cmd, "P_IsRegisterd", DBType.Boolean).Value = creditCard.IsRegistered;
+                    DB.AddParameter(cmd, "P_RefPassanger", DBType.Int64).Value = creditCard.RefPassenger;
+                    DB.AddParameter(cmd, "P_CRNNumber", DBType.String).Value = creditCard.TokenEncrypt;
+                    DB.AddParameter(cmd, "P_Email", DBType.String).Value = creditCard.Email;
+                    DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = this.UserId;
                     // A null currency code stays null, so the stored procedure receives no value.
                     // Any other code is upper-cased, so "aud" is stored as "AUD".
-                    DB.AddParameter(cmd, "P_ISOCurrencyCode", DBType.DbType_String).Value = creditCard.ISOCurrencyCode?.ToUpper();
-                    IDbDataParameter lcID = DB.AddParameter(cmd, "P_Result", DBType.DbType_Int64, ParameterDirection.Output);
+                    DB.AddParameter(cmd, "P_ISOCurrencyCode", DBType.String).Value = creditCard.ISOCurrencyCode?.ToUpper();
+                    IDbDataParameter lcID = DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
                     cmd.ExecuteNonQuery();
 
                     // Copy the card id the insert returned back into the model before the response
@@ -70,35 +70,35 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // CreditCardResponse is read without a null check. If it is null, a
                     // NullReferenceException is thrown, the catch block rolls back the card
                     // insert, and the exception is rethrown.
-                    DB.AddParameter(cmd, "P_Id", DBType.DbType_Int64).Value = creditCard.CreditCardResponse.Id;
-                    DB.AddParameter(cmd, "P_txnID", DBType.DbType_String).Value = creditCard.CreditCardResponse.txnID;
-                    DB.AddParameter(cmd, "P_TransactionObjectID", DBType.DbType_Int64).Value = creditCard.CreditCardResponse.BookingId;
-                    DB.AddParameter(cmd, "P_OrderId", DBType.DbType_String).Value = creditCard.CreditCardResponse.OrderId;
-                    DB.AddParameter(cmd, "P_responseCode", DBType.DbType_String).Value = creditCard.CreditCardResponse.responseCode;
-                    DB.AddParameter(cmd, "P_responseText", DBType.DbType_String).Value = creditCard.CreditCardResponse.responseText;
-                    DB.AddParameter(cmd, "P_statusCode", DBType.DbType_String).Value = creditCard.CreditCardResponse.statusCode;
-                    DB.AddParameter(cmd, "P_statusDescription", DBType.DbType_String).Value = creditCard.CreditCardResponse.statusDescription;
-                    DB.AddParameter(cmd, "P_successful", DBType.DbType_Boolean).Value = creditCard.CreditCardResponse.successful;
-                    DB.AddParameter(cmd, "P_settlementDate", DBType.DbType_DateTime).Value = creditCard.CreditCardResponse.settlementDate;
-                    DB.AddParameter(cmd, "P_messageID", DBType.DbType_String).Value = creditCard.CreditCardResponse.messageID;
-                    DB.AddParameter(cmd, "P_messageTimestamp", DBType.DbType_String).Value = creditCard.CreditCardResponse.messageTimestamp;
+                    DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = creditCard.CreditCardResponse.Id;
+                    DB.AddParameter(cmd, "P_txnID", DBType.String).Value = creditCard.CreditCardResponse.txnID;
+                    DB.AddParameter(cmd, "P_TransactionObjectID", DBType.Int64).Value = creditCard.CreditCardResponse.BookingId;
+                    DB.AddParameter(cmd, "P_OrderId", DBType.String).Value = creditCard.CreditCardResponse.OrderId;
+                    DB.AddParameter(cmd, "P_responseCode", DBType.String).Value = creditCard.CreditCardResponse.responseCode;
+                    DB.AddParameter(cmd, "P_responseText", DBType.String).Value = creditCard.CreditCardResponse.responseText;
+                    DB.AddParameter(cmd, "P_statusCode", DBType.String).Value = creditCard.CreditCardResponse.statusCode;
+                    DB.AddParameter(cmd, "P_statusDescription", DBType.String).Value = creditCard.CreditCardResponse.statusDescription;
+                    DB.AddParameter(cmd, "P_successful", DBType.Boolean).Value = creditCard.CreditCardResponse.successful;
+                    DB.AddParameter(cmd, "P_settlementDate", DBType.DateTime).Value = creditCard.CreditCardResponse.settlementDate;
+                    DB.AddParameter(cmd, "P_messageID", DBType.String).Value = creditCard.CreditCardResponse.messageID;
+                    DB.AddParameter(cmd, "P_messageTimestamp", DBType.String).Value = creditCard.CreditCardResponse.messageTimestamp;
                     // The same encrypted token that was stored on the card row is passed again
                     // here, so the card row and the response row carry the same token value.
-                    DB.AddParameter(cmd, "P_CRNNumber", DBType.DbType_String).Value = creditCard.TokenEncrypt;
-                    DB.AddParameter(cmd, "P_PAN", DBType.DbType_String).Value = creditCard.CreditCardResponse.PANEncrypt;
-                    DB.AddParameter(cmd, "P_TransactionDate", DBType.DbType_DateTime).Value = creditCard.CreditCardResponse.TransactionDate;
-                    DB.AddParameter(cmd, "P_TransactionAmount", DBType.DbType_Decimal).Value = creditCard.CreditCardResponse.TransactionAmount;
-                    DB.AddParameter(cmd, "P_BatchId", DBType.DbType_Int64).Value = creditCard.CreditCardResponse.BatchId;
+                    DB.AddParameter(cmd, "P_CRNNumber", DBType.String).Value = creditCard.TokenEncrypt;
+                    DB.AddParameter(cmd, "P_PAN", DBType.String).Value = creditCard.CreditCardResponse.PANEncrypt;
+                    DB.AddParameter(cmd, "P_TransactionDate", DBType.DateTime).Value = creditCard.CreditCardResponse.TransactionDate;
+                    DB.AddParameter(cmd, "P_TransactionAmount", DBType.Decimal).Value = creditCard.CreditCardResponse.TransactionAmount;
+                    DB.AddParameter(cmd, "P_BatchId", DBType.Int64).Value = creditCard.CreditCardResponse.BatchId;
                     // The transaction object, status and type are fixed reference ids. Every
                     // response saved by this method gets the same three values whatever the caller
                     // supplies.
-                    DB.AddParameter(cmd, "P_RefCreditCardTransactionObject", DBType.DbType_Int64).Value = 3L;
-                    DB.AddParameter(cmd, "P_RefCreditCardTransactionStatus", DBType.DbType_Int64).Value = 1;
-                    DB.AddParameter(cmd, "P_RefCreditCardTransactionType", DBType.DbType_Int64).Value = 3L;
-                    DB.AddParameter(cmd, "P_RefCreditCard", DBType.DbType_Int64).Value = (Int64)creditCard.Id;
-                    DB.AddParameter(cmd, "P_RefUser", DBType.DbType_String).Value = this.UserId;
+                    DB.AddParameter(cmd, "P_RefCreditCardTransactionObject", DBType.Int64).Value = 3L;
+                    DB.AddParameter(cmd, "P_RefCreditCardTransactionStatus", DBType.Int64).Value = 1;
+                    DB.AddParameter(cmd, "P_RefCreditCardTransactionType", DBType.Int64).Value = 3L;
+                    DB.AddParameter(cmd, "P_RefCreditCard", DBType.Int64).Value = (Int64)creditCard.Id;
+                    DB.AddParameter(cmd, "P_RefUser", DBType.String).Value = this.UserId;
 
-                    IDbDataParameter lcResponseID = DB.AddParameter(cmd, "P_Result", DBType.DbType_Int64, ParameterDirection.Output);
+                    IDbDataParameter lcResponseID = DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
                     cmd.ExecuteNonQuery();
 
                     // The new response id is written back into the caller's model. The caller sees
@@ -207,13 +207,13 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     cmd = DB.CreateCommand("CustomerAPI_PushNotification_IU", string.Empty, trans);
                     // P_RefContact comes from the request body, while P_RefUser is the id of the
                     // caller making the request. These are two separate users.
-                    DB.AddParameter(cmd, "P_RefContact", DBType.DbType_Int64).Value = pushNotificationBodyModel.UserId;
-                    DB.AddParameter(cmd, "P_DeviceInformation", DBType.DbType_String).Value = pushNotificationBodyModel.DeviceInformation;
-                    DB.AddParameter(cmd, "P_DelimitedSubscriptionLevelIds", DBType.DbType_String).Value = pushNotificationBodyModel.DelimitedSubscriptionLevelIds;
-                    DB.AddParameter(cmd, "P_SubscriptionStatus", DBType.DbType_String).Value = pushNotificationBodyModel.SubscriptionStatus;
-                    DB.AddParameter(cmd, "P_BookingApiKey", DBType.DbType_String).Value = pushNotificationBodyModel.BookingApiKey;
-                    DB.AddParameter(cmd, "P_RefUser", DBType.DbType_Int64).Value = this.UserId;
-                    DB.AddParameter(cmd, "P_Result", DBType.DbType_Int64, ParameterDirection.Output);
+                    DB.AddParameter(cmd, "P_RefContact", DBType.Int64).Value = pushNotificationBodyModel.UserId;
+                    DB.AddParameter(cmd, "P_DeviceInformation", DBType.String).Value = pushNotificationBodyModel.DeviceInformation;
+                    DB.AddParameter(cmd, "P_DelimitedSubscriptionLevelIds", DBType.String).Value = pushNotificationBodyModel.DelimitedSubscriptionLevelIds;
+                    DB.AddParameter(cmd, "P_SubscriptionStatus", DBType.String).Value = pushNotificationBodyModel.SubscriptionStatus;
+                    DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = pushNotificationBodyModel.BookingApiKey;
+                    DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = this.UserId;
+                    DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
                     cmd.ExecuteNonQuery();
                     trans.Commit();
                     return model;
@@ -248,7 +248,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     UserProfileModel response = new UserProfileModel();
                     DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_GetUserProfile_S", string.Empty, trans), (ITDCommand cmd) =>
                     {
-                        DB.AddParameter(cmd, "P_UserId", DBType.DbType_String).Value = UserId;
+                        DB.AddParameter(cmd, "P_UserId", DBType.String).Value = UserId;
                         response = DB.DbGetObject<UserProfileModel>(cmd);
                     });
 
@@ -260,7 +260,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         // both come from one unit of work.
                         DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_GetPuNotification_S", string.Empty, trans), (ITDCommand cmd) =>
                         {
-                            DB.AddParameter(cmd, "P_UserId", DBType.DbType_String).Value = UserId;
+                            DB.AddParameter(cmd, "P_UserId", DBType.String).Value = UserId;
                             response.PushNotificationSubscriptions = DB.DbGetList<PuNotificationsModel>(cmd);
                         });
                     }
@@ -297,20 +297,20 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 {
                     PushNotificationMessageModel model = new PushNotificationMessageModel();
                     cmd = DB.CreateCommand("CustomerAPI_PushNotificationMessage_I", string.Empty, trans);
-                    DB.AddParameter(cmd, "P_Id", DBType.DbType_Int64).Value = messageBodyModel.Id;
-                    DB.AddParameter(cmd, "P_RefMessageGroup", DBType.DbType_Int64).Value = messageBodyModel.RefMessageGroup;
-                    DB.AddParameter(cmd, "P_Content", DBType.DbType_String).Value = messageBodyModel.Content;
-                    DB.AddParameter(cmd, "P_RefPushNotificationStatus", DBType.DbType_Int64).Value = messageBodyModel.RefPushNotificationStatus;
-                    DB.AddParameter(cmd, "P_Title", DBType.DbType_String).Value = messageBodyModel.Title;
-                    DB.AddParameter(cmd, "P_RefContact", DBType.DbType_Int64).Value = messageBodyModel.UserId;
-                    DB.AddParameter(cmd, "P_PublishDateTime", DBType.DbType_DateTime).Value = messageBodyModel.PublishDateTime;
-                    DB.AddParameter(cmd, "P_RefBooking", DBType.DbType_Int64).Value = messageBodyModel.BookingId;
-                    DB.AddParameter(cmd, "P_PushNotification", DBType.DbType_Boolean).Value = messageBodyModel.PushNotification;
-                    DB.AddParameter(cmd, "P_DeviceInformation", DBType.DbType_String).Value = messageBodyModel.DeviceInformation;
-                    DB.AddParameter(cmd, "P_RefPushStatus", DBType.DbType_Int64).Value = messageBodyModel.RefPushStatus;
-                    DB.AddParameter(cmd, "P_RefUser", DBType.DbType_Int64).Value = this.UserId;
-                    DB.AddParameter(cmd, "P_BookingApiKey", DBType.DbType_String).Value = messageBodyModel.BookingApiKey;
-                    IDbDataParameter lcMessageID = DB.AddParameter(cmd, "P_Result", DBType.DbType_Int64, ParameterDirection.Output);
+                    DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = messageBodyModel.Id;
+                    DB.AddParameter(cmd, "P_RefMessageGroup", DBType.Int64).Value = messageBodyModel.RefMessageGroup;
+                    DB.AddParameter(cmd, "P_Content", DBType.String).Value = messageBodyModel.Content;
+                    DB.AddParameter(cmd, "P_RefPushNotificationStatus", DBType.Int64).Value = messageBodyModel.RefPushNotificationStatus;
+                    DB.AddParameter(cmd, "P_Title", DBType.String).Value = messageBodyModel.Title;
+                    DB.AddParameter(cmd, "P_RefContact", DBType.Int64).Value = messageBodyModel.UserId;
+                    DB.AddParameter(cmd, "P_PublishDateTime", DBType.DateTime).Value = messageBodyModel.PublishDateTime;
+                    DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = messageBodyModel.BookingId;
+                    DB.AddParameter(cmd, "P_PushNotification", DBType.Boolean).Value = messageBodyModel.PushNotification;
+                    DB.AddParameter(cmd, "P_DeviceInformation", DBType.String).Value = messageBodyModel.DeviceInformation;
+                    DB.AddParameter(cmd, "P_RefPushStatus", DBType.Int64).Value = messageBodyModel.RefPushStatus;
+                    DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = this.UserId;
+                    DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = messageBodyModel.BookingApiKey;
+                    IDbDataParameter lcMessageID = DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
                     cmd.ExecuteNonQuery();
                     // The generated message id is converted to Int32. Convert.ToInt32 throws
                     // OverflowException for a value above Int32.MaxValue, and that exception rolls
@@ -353,19 +353,19 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 {
                     PushNotificationMessageModel model = new PushNotificationMessageModel();
                     cmd = DB.CreateCommand("CustomerAPI_PushNotificationMessage_U", string.Empty, trans);
-                    DB.AddParameter(cmd, "P_Id", DBType.DbType_Int64).Value = messageBodyModel.Id;
-                    DB.AddParameter(cmd, "P_RefPushNotificationStatus", DBType.DbType_Int64).Value = messageBodyModel.RefPushNotificationStatus;
-                    DB.AddParameter(cmd, "P_RefPushStatus", DBType.DbType_Int64).Value = messageBodyModel.RefPushStatus;
-                    DB.AddParameter(cmd, "P_RefUser", DBType.DbType_Int64).Value = this.UserId;
+                    DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = messageBodyModel.Id;
+                    DB.AddParameter(cmd, "P_RefPushNotificationStatus", DBType.Int64).Value = messageBodyModel.RefPushNotificationStatus;
+                    DB.AddParameter(cmd, "P_RefPushStatus", DBType.Int64).Value = messageBodyModel.RefPushStatus;
+                    DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = this.UserId;
                     // The update returns the stored message through output parameters, so the
                     // caller gets the saved values and not the ones it sent.
-                    IDbDataParameter lcMessageID = DB.AddParameter(cmd, "P_ResultMessageId", DBType.DbType_Int64, ParameterDirection.Output);
-                    IDbDataParameter lsRefMessageGroup = DB.AddParameter(cmd, "P_ResultRefMessageGroup", DBType.DbType_Int64, ParameterDirection.Output);
-                    IDbDataParameter lsResultContent = DB.AddParameter(cmd, "P_ResultContent", DBType.DbType_String, ParameterDirection.Output);
+                    IDbDataParameter lcMessageID = DB.AddParameter(cmd, "P_ResultMessageId", DBType.Int64, ParameterDirection.Output);
+                    IDbDataParameter lsRefMessageGroup = DB.AddParameter(cmd, "P_ResultRefMessageGroup", DBType.Int64, ParameterDirection.Output);
+                    IDbDataParameter lsResultContent = DB.AddParameter(cmd, "P_ResultContent", DBType.String, ParameterDirection.Output);
                     // These two names carry the "@" prefix while the others do not. Keep each name
                     // exactly as the procedure expects.
-                    IDbDataParameter lsResultRefPNstatus = DB.AddParameter(cmd, "@P_ResultRefPNStatus", DBType.DbType_Int64, ParameterDirection.Output);
-                    IDbDataParameter lsResultRefPushStatus = DB.AddParameter(cmd, "@P_ResultRefPushStatus", DBType.DbType_Int64, ParameterDirection.Output);
+                    IDbDataParameter lsResultRefPNstatus = DB.AddParameter(cmd, "@P_ResultRefPNStatus", DBType.Int64, ParameterDirection.Output);
+                    IDbDataParameter lsResultRefPushStatus = DB.AddParameter(cmd, "@P_ResultRefPushStatus", DBType.Int64, ParameterDirection.Output);
                     cmd.ExecuteNonQuery();
                     // Each output is converted with Convert. A DBNull value becomes 0 or an empty
                     // string, and an Int64 larger than Int32 throws, which rolls back the update.
@@ -413,13 +413,13 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 try
                 {
                     cmd = DB.CreateCommand("CustomerAPI_TripFeedback_IU", string.Empty, trans);
-                    DB.AddParameter(cmd, "P_BookingId", DBType.DbType_Int64).Value = tripFeedbackBodyModel.BookingId;
-                    DB.AddParameter(cmd, "P_Feedback", DBType.DbType_String).Value = tripFeedbackBodyModel.Feedback;
+                    DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = tripFeedbackBodyModel.BookingId;
+                    DB.AddParameter(cmd, "P_Feedback", DBType.String).Value = tripFeedbackBodyModel.Feedback;
                     // Rating is passed through as it is, with no range check in this method.
-                    DB.AddParameter(cmd, "P_Rating", DBType.DbType_Int64).Value = tripFeedbackBodyModel.Rating;
+                    DB.AddParameter(cmd, "P_Rating", DBType.Int64).Value = tripFeedbackBodyModel.Rating;
                     // Here P_RefUser is sent as a string, while most other calls send it as Int64.
-                    DB.AddParameter(cmd, "P_RefUser", DBType.DbType_String).Value = this.UserId;
-                    DB.AddParameter(cmd, "P_Result", DBType.DbType_Int64, ParameterDirection.Output);
+                    DB.AddParameter(cmd, "P_RefUser", DBType.String).Value = this.UserId;
+                    DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
                     cmd.ExecuteNonQuery();
 
                     trans.Commit();
@@ -455,8 +455,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     List<PassengerModel> passengers = new List<PassengerModel>();
                     DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_GetPassenger_S", string.Empty, trans), (ITDCommand cmd) =>
                     {
-                        DB.AddParameter(cmd, "P_ContactId", DBType.DbType_Int64).Value = passengerBodyModel.UserId;
-                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.DbType_String).Value = passengerBodyModel.BookingApiKey;
+                        DB.AddParameter(cmd, "P_ContactId", DBType.Int64).Value = passengerBodyModel.UserId;
+                        DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = passengerBodyModel.BookingApiKey;
                         // The list is replaced by the result of DbGetList, so the empty list
                         // created above is returned only if the callback never assigns it.
                         passengers = DB.DbGetList<PassengerModel>(cmd);

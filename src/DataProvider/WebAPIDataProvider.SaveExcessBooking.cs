@@ -51,80 +51,80 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // This procedure both inserts and updates: a positive Id updates that booking,
                     // and any other Id is sent as null so a new row is made.
                     itdcommand = DB.CreateCommand("CustomerAPI_ExcessBooking_IU", "@P_Result", itdtransaction);
-                    itdcommand.DB.AddParameter(itdcommand, "P_Id", DBType.DBInt64).Value = booking.Id > 0 ? booking.Id : null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefBookingEvent", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefBookingType", DBType.DBInt64).Value = booking.RefBookingType;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefClient", DBType.DBInt64).Value = booking.RefClient;
-                    itdcommand.DB.AddParameter(itdcommand, "P_AccountNo", DBType.DBInt64).Value = booking.AccountNo;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefPort", DBType.DBInt64).Value = booking.RefPort;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefVehicleTypeRequest", DBType.DBInt64).Value = booking.RefVehicleTypeRequest;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefVehicleRequest", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefChauffeurRequest", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefChauffeur", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefBookingStatus", DBType.DBInt64).Value = booking.RefBookingStatus;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefContact", DBType.DBInt64).Value = booking.UserId;
-                    itdcommand.DB.AddParameter(itdcommand, "P_BookingNumber", DBType.DBString).Value = booking.BookingNumber;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefSupplier", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfPax", DBType.DBInt64).Value = booking.NoOfPax;
+                    itdcommand.DB.AddParameter(itdcommand, "P_Id", DBType.Int64).Value = booking.Id > 0 ? booking.Id : null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefBookingEvent", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefBookingType", DBType.Int64).Value = booking.RefBookingType;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefClient", DBType.Int64).Value = booking.RefClient;
+                    itdcommand.DB.AddParameter(itdcommand, "P_AccountNo", DBType.Int64).Value = booking.AccountNo;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefPort", DBType.Int64).Value = booking.RefPort;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefVehicleTypeRequest", DBType.Int64).Value = booking.RefVehicleTypeRequest;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefVehicleRequest", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefChauffeurRequest", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefChauffeur", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefBookingStatus", DBType.Int64).Value = booking.RefBookingStatus;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefContact", DBType.Int64).Value = booking.UserId;
+                    itdcommand.DB.AddParameter(itdcommand, "P_BookingNumber", DBType.String).Value = booking.BookingNumber;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefSupplier", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfPax", DBType.Int64).Value = booking.NoOfPax;
                     // Only the date part is stored; any time of day on BookingDate is dropped.
-                    itdcommand.DB.AddParameter(itdcommand, "P_BookingDate", DBType.DBDate).Value = booking.BookingDate.Date;
-                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfBags", DBType.DBInt32).Value = booking.NoOfBags;
-                    itdcommand.DB.AddParameter(itdcommand, "P_CostOffload", DBType.DBDouble).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_BookingDate", DBType.Date).Value = booking.BookingDate.Date;
+                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfBags", DBType.Int32).Value = booking.NoOfBags;
+                    itdcommand.DB.AddParameter(itdcommand, "P_CostOffload", DBType.Double).Value = null;
                     // The excess amount is stored as the quote to the client, not as a cost.
-                    itdcommand.DB.AddParameter(itdcommand, "P_QuoteToClient", DBType.DBDouble).Value = booking.ExcessAmount;
-                    itdcommand.DB.AddParameter(itdcommand, "P_ChauffeurInstructions", DBType.DBString).Value = booking.ChauffeurInstructions;
-                    itdcommand.DB.AddParameter(itdcommand, "P_DispatchInstructions", DBType.DBString).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_AdminInstructions", DBType.DBString).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_NoOFStops", DBType.DBInt32).Value = booking.NoOfStops;
-                    itdcommand.DB.AddParameter(itdcommand, "P_ClientInstructions", DBType.DBString).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_CheckedBaggage", DBType.DBInt16).Value = booking.CheckedBaggage;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefBookingSource", DBType.DBInt64).Value = booking.BookingSourceId;
-                    itdcommand.DB.AddParameter(itdcommand, "P_EmailToClient", DBType.DBInt16).Value = 0;
-                    itdcommand.DB.AddParameter(itdcommand, "P_EmailToPassenger", DBType.DBInt16).Value = 0;
-                    itdcommand.DB.AddParameter(itdcommand, "P_EmailToSupplier", DBType.DBInt16).Value = 0;
-                    itdcommand.DB.AddParameter(itdcommand, "P_EmailToOther", DBType.DBInt16).Value = 0;
-                    itdcommand.DB.AddParameter(itdcommand, "P_EmailExtra", DBType.DBString).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_ClientReferenceNo", DBType.DBString).Value = booking.ClientReferenceNo;
-                    itdcommand.DB.AddParameter(itdcommand, "P_ContactRequester", DBType.DBString).Value = booking.ContactRequester;
-                    itdcommand.DB.AddParameter(itdcommand, "P_ContactRequesterPhone", DBType.DBString).Value = booking.ContactRequesterPhone;
-                    itdcommand.DB.AddParameter(itdcommand, "P_ContactRequesterEmail", DBType.DBString).Value = booking.ContactRequesterEmail;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.DBInt64).Value = this.UserId;
-                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfLegs", DBType.DBInt64).Value = booking.NoOfLegs;
-                    itdcommand.DB.AddParameter(itdcommand, "P_IsQuote", DBType.DBInt16).Value = 1;
+                    itdcommand.DB.AddParameter(itdcommand, "P_QuoteToClient", DBType.Double).Value = booking.ExcessAmount;
+                    itdcommand.DB.AddParameter(itdcommand, "P_ChauffeurInstructions", DBType.String).Value = booking.ChauffeurInstructions;
+                    itdcommand.DB.AddParameter(itdcommand, "P_DispatchInstructions", DBType.String).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_AdminInstructions", DBType.String).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_NoOFStops", DBType.Int32).Value = booking.NoOfStops;
+                    itdcommand.DB.AddParameter(itdcommand, "P_ClientInstructions", DBType.String).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_CheckedBaggage", DBType.Int16).Value = booking.CheckedBaggage;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefBookingSource", DBType.Int64).Value = booking.BookingSourceId;
+                    itdcommand.DB.AddParameter(itdcommand, "P_EmailToClient", DBType.Int16).Value = 0;
+                    itdcommand.DB.AddParameter(itdcommand, "P_EmailToPassenger", DBType.Int16).Value = 0;
+                    itdcommand.DB.AddParameter(itdcommand, "P_EmailToSupplier", DBType.Int16).Value = 0;
+                    itdcommand.DB.AddParameter(itdcommand, "P_EmailToOther", DBType.Int16).Value = 0;
+                    itdcommand.DB.AddParameter(itdcommand, "P_EmailExtra", DBType.String).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_ClientReferenceNo", DBType.String).Value = booking.ClientReferenceNo;
+                    itdcommand.DB.AddParameter(itdcommand, "P_ContactRequester", DBType.String).Value = booking.ContactRequester;
+                    itdcommand.DB.AddParameter(itdcommand, "P_ContactRequesterPhone", DBType.String).Value = booking.ContactRequesterPhone;
+                    itdcommand.DB.AddParameter(itdcommand, "P_ContactRequesterEmail", DBType.String).Value = booking.ContactRequesterEmail;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.Int64).Value = this.UserId;
+                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfLegs", DBType.Int64).Value = booking.NoOfLegs;
+                    itdcommand.DB.AddParameter(itdcommand, "P_IsQuote", DBType.Int16).Value = 1;
                     // The booking is created with charge status 1. The last step sets the charge
                     // status to 3 through BookingRejectReason_IUD in the same transaction, so a
                     // committed quote carries 3 there.
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefChargeStatus", DBType.DBInt64).Value = 1L;
-                    itdcommand.DB.AddParameter(itdcommand, "P_BookingPaxEmail", DBType.DBString).Value = booking.BookingPaxEmail;
-                    itdcommand.DB.AddParameter(itdcommand, "P_BookingPaxContact", DBType.DBString).Value = booking.BookingPaxContact;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefModifiedUser", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefCreditCard", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_BaseContractorCost", DBType.DBDouble).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_DriverPayStatus", DBType.DBString).Value = "C";
-                    itdcommand.DB.AddParameter(itdcommand, "P_AppointmentDate", DBType.DBDateTime).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefCreditCardTransactionStatus", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_ClientReferenceNo1", DBType.DBString).Value = booking.ClientReferenceNo2;
-                    itdcommand.DB.AddParameter(itdcommand, "P_IsImported", DBType.DBInt16).Value = 0;
-                    itdcommand.DB.AddParameter(itdcommand, "P_PaxNameSign", DBType.DBString).Value = booking.PaxNameSign;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefChargeStatus", DBType.Int64).Value = 1L;
+                    itdcommand.DB.AddParameter(itdcommand, "P_BookingPaxEmail", DBType.String).Value = booking.BookingPaxEmail;
+                    itdcommand.DB.AddParameter(itdcommand, "P_BookingPaxContact", DBType.String).Value = booking.BookingPaxContact;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefModifiedUser", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefCreditCard", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_BaseContractorCost", DBType.Double).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_DriverPayStatus", DBType.String).Value = "C";
+                    itdcommand.DB.AddParameter(itdcommand, "P_AppointmentDate", DBType.DateTime).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefCreditCardTransactionStatus", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_ClientReferenceNo1", DBType.String).Value = booking.ClientReferenceNo2;
+                    itdcommand.DB.AddParameter(itdcommand, "P_IsImported", DBType.Int16).Value = 0;
+                    itdcommand.DB.AddParameter(itdcommand, "P_PaxNameSign", DBType.String).Value = booking.PaxNameSign;
                     // The booking's suburb is taken from the pickup point. With no pickup point it
                     // is null.
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefSuburb", DBType.DBInt64).Value = pickupPoint != null ? pickupPoint.RefSuburb : null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefRegionPort", DBType.DBInt64).Value = booking.RefRegionPort;
-                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfSuitcase", DBType.DBByte).Value = 0;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefSuburb", DBType.Int64).Value = pickupPoint != null ? pickupPoint.RefSuburb : null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefRegionPort", DBType.Int64).Value = booking.RefRegionPort;
+                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfSuitcase", DBType.Byte).Value = 0;
                     // A booking with no IsActive value is saved as active.
-                    itdcommand.DB.AddParameter(itdcommand, "P_IsActive", DBType.DBInt16).Value = booking.IsActive.HasValue ? booking.IsActive.Value : true;
-                    itdcommand.DB.AddParameter(itdcommand, "P_OffloadRegoNumber", DBType.DBString).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_OffloadChaufferName", DBType.DBString).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_OffloadMobileNumber", DBType.DBString).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefFocVehicleType", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_TotalDistance", DBType.DBInt32).Value = booking.TotalDistance;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefCopyBooking", DBType.DBInt64).Value = null;
-                    itdcommand.DB.AddParameter(itdcommand, "P_IsLevyApplied", DBType.DBInt16).Value = booking.IsLevyApplied;
-                    itdcommand.DB.AddParameter(itdcommand, "P_LevyAmount", DBType.DBDouble).Value = 0;
-                    itdcommand.DB.AddParameter(itdcommand, "P_IsReturnBooking", DBType.DBInt16).Value = booking.IsReturnBooking;
-                    itdcommand.DB.AddParameter(itdcommand, "P_ReferenceBookingNumber", DBType.DBString).Value = booking.ReferenceBookingNumber;
-                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfCarryOn", DBType.DBInt32).Value = booking.NoOfCarryOn;
-                    IDbDataParameter p_Result = itdcommand.DB.AddParameter(itdcommand, "P_Result", DBType.DBInt64, ParameterDirection.Output);
+                    itdcommand.DB.AddParameter(itdcommand, "P_IsActive", DBType.Int16).Value = booking.IsActive.HasValue ? booking.IsActive.Value : true;
+                    itdcommand.DB.AddParameter(itdcommand, "P_OffloadRegoNumber", DBType.String).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_OffloadChaufferName", DBType.String).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_OffloadMobileNumber", DBType.String).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefFocVehicleType", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_TotalDistance", DBType.Int32).Value = booking.TotalDistance;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefCopyBooking", DBType.Int64).Value = null;
+                    itdcommand.DB.AddParameter(itdcommand, "P_IsLevyApplied", DBType.Int16).Value = booking.IsLevyApplied;
+                    itdcommand.DB.AddParameter(itdcommand, "P_LevyAmount", DBType.Double).Value = 0;
+                    itdcommand.DB.AddParameter(itdcommand, "P_IsReturnBooking", DBType.Int16).Value = booking.IsReturnBooking;
+                    itdcommand.DB.AddParameter(itdcommand, "P_ReferenceBookingNumber", DBType.String).Value = booking.ReferenceBookingNumber;
+                    itdcommand.DB.AddParameter(itdcommand, "P_NoOfCarryOn", DBType.Int32).Value = booking.NoOfCarryOn;
+                    IDbDataParameter p_Result = itdcommand.DB.AddParameter(itdcommand, "P_Result", DBType.Int64, ParameterDirection.Output);
                     itdcommand.ExecuteNonQuery();
 
                     // The procedure's output is the booking key. Every later step writes rows
@@ -137,31 +137,31 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         // change in each pass.
                         itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("CustomerAPI_BookingPoint_IU", "P_Result", itdtransaction);
-                        DB.AddParameter(itdcommand, "P_Id", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_RefBookingPointType", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_RefSuburb", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_RefFacility", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_IsActive", DBType.DBInt16);
-                        DB.AddParameter(itdcommand, "P_FlightNo", DBType.DBString);
-                        DB.AddParameter(itdcommand, "P_AddressLine", DBType.DBString);
-                        DB.AddParameter(itdcommand, "P_AddressDescription", DBType.DBString);
-                        DB.AddParameter(itdcommand, "P_PhoneNo", DBType.DBString);
-                        DB.AddParameter(itdcommand, "P_ETA", DBType.DBDateTime);
-                        DB.AddParameter(itdcommand, "P_SpecialInstructions", DBType.DBString);
-                        DB.AddParameter(itdcommand, "P_Latitude", DBType.DBDouble);
-                        DB.AddParameter(itdcommand, "P_Longitude", DBType.DBDouble);
-                        DB.AddParameter(itdcommand, "P_LegNo", DBType.DBInt32);
-                        DB.AddParameter(itdcommand, "P_RefUser", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_SuburbName", DBType.DBString);
-                        DB.AddParameter(itdcommand, "P_RefFacilityMeetingPoint", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_RefVehicleType", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_RefPort", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_RefContact", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "P_AsDirected", DBType.DBInt16);
-                        DB.AddParameter(itdcommand, "P_EstimatedEndTime", DBType.DBDateTime);
-                        DB.AddParameter(itdcommand, "P_RefTravelClass", DBType.DBInt64);
-                        IDbDataParameter p_Result_BookingPoint = DB.AddParameter(itdcommand, "P_Result", DBType.DBInt64, ParameterDirection.Output);
+                        DB.AddParameter(itdcommand, "P_Id", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_RefBooking", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_RefBookingPointType", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_RefSuburb", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_RefFacility", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_IsActive", DBType.Int16);
+                        DB.AddParameter(itdcommand, "P_FlightNo", DBType.String);
+                        DB.AddParameter(itdcommand, "P_AddressLine", DBType.String);
+                        DB.AddParameter(itdcommand, "P_AddressDescription", DBType.String);
+                        DB.AddParameter(itdcommand, "P_PhoneNo", DBType.String);
+                        DB.AddParameter(itdcommand, "P_ETA", DBType.DateTime);
+                        DB.AddParameter(itdcommand, "P_SpecialInstructions", DBType.String);
+                        DB.AddParameter(itdcommand, "P_Latitude", DBType.Double);
+                        DB.AddParameter(itdcommand, "P_Longitude", DBType.Double);
+                        DB.AddParameter(itdcommand, "P_LegNo", DBType.Int32);
+                        DB.AddParameter(itdcommand, "P_RefUser", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_SuburbName", DBType.String);
+                        DB.AddParameter(itdcommand, "P_RefFacilityMeetingPoint", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_RefVehicleType", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_RefPort", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_RefContact", DBType.Int64);
+                        DB.AddParameter(itdcommand, "P_AsDirected", DBType.Int16);
+                        DB.AddParameter(itdcommand, "P_EstimatedEndTime", DBType.DateTime);
+                        DB.AddParameter(itdcommand, "P_RefTravelClass", DBType.Int64);
+                        IDbDataParameter p_Result_BookingPoint = DB.AddParameter(itdcommand, "P_Result", DBType.Int64, ParameterDirection.Output);
 
                         foreach (BookingPointModel bookingPoint in booking.BookingPointList)
                         {
@@ -209,10 +209,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                                 // with everything else.
                                 DB.ExecuteTDCommand(DB.CreateCommand("BookingRegion_U", string.Empty, itdtransaction), delegate (ITDCommand cmdBR)
                                 {
-                                    cmdBR.DB.AddParameter(cmdBR, "P_BookingId", DBType.DBInt64).Value = booking.Id;
-                                    cmdBR.DB.AddParameter(cmdBR, "P_PortId", DBType.DBInt64).Value = booking.RefPort;
-                                    cmdBR.DB.AddParameter(cmdBR, "P_SuburbId", DBType.DBInt64).Value = bookingPoint.RefSuburb;
-                                    cmdBR.DB.AddParameter(cmdBR, "P_RefUser", DBType.DBInt64).Value = UserId;
+                                    cmdBR.DB.AddParameter(cmdBR, "P_BookingId", DBType.Int64).Value = booking.Id;
+                                    cmdBR.DB.AddParameter(cmdBR, "P_PortId", DBType.Int64).Value = booking.RefPort;
+                                    cmdBR.DB.AddParameter(cmdBR, "P_SuburbId", DBType.Int64).Value = bookingPoint.RefSuburb;
+                                    cmdBR.DB.AddParameter(cmdBR, "P_RefUser", DBType.Int64).Value = UserId;
                                     cmdBR.ExecuteNonQuery();
                                 });
                             }
@@ -227,28 +227,28 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         // firstly save the passenger details
                         itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("Passenger_IU", string.Empty, itdtransaction);
-                        DB.AddParameter(itdcommand, "@P_ID", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_RefClient", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_RefVehicleType", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_RefChauffeur", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_RefPassengerPriority", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_RefPassengerSensitivityLevel", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_RefContactTitle", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_Code", DBType.DBString);
-                        DB.AddParameter(itdcommand, "@P_StartDate", DBType.DBDateTime);
-                        DB.AddParameter(itdcommand, "@P_IsActive", DBType.DBInt16);
-                        DB.AddParameter(itdcommand, "@P_FirstName", DBType.DBString);
-                        DB.AddParameter(itdcommand, "@P_LastName", DBType.DBString);
-                        DB.AddParameter(itdcommand, "@P_IsPermanent", DBType.DBInt16);
-                        DB.AddParameter(itdcommand, "@P_PhoneNo", DBType.DBString);
-                        DB.AddParameter(itdcommand, "@P_Email", DBType.DBString);
-                        DB.AddParameter(itdcommand, "@P_SpecialInstructions", DBType.DBString);
-                        DB.AddParameter(itdcommand, "@P_RefUser", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_IsFrequentFlyer", DBType.DBInt16);
-                        DB.AddParameter(itdcommand, "@P_RefContact", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_RefSensitivityLevel", DBType.DBInt64);
-                        DB.AddParameter(itdcommand, "@P_IsUnder18", DBType.DBInt16);
-                        IDbDataParameter p_Result_BookingPassenger = DB.AddParameter(itdcommand, "@P_Result", DBType.DBInt64, ParameterDirection.Output);
+                        DB.AddParameter(itdcommand, "@P_ID", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_RefClient", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_RefVehicleType", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_RefChauffeur", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_RefPassengerPriority", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_RefPassengerSensitivityLevel", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_RefContactTitle", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_Code", DBType.String);
+                        DB.AddParameter(itdcommand, "@P_StartDate", DBType.DateTime);
+                        DB.AddParameter(itdcommand, "@P_IsActive", DBType.Int16);
+                        DB.AddParameter(itdcommand, "@P_FirstName", DBType.String);
+                        DB.AddParameter(itdcommand, "@P_LastName", DBType.String);
+                        DB.AddParameter(itdcommand, "@P_IsPermanent", DBType.Int16);
+                        DB.AddParameter(itdcommand, "@P_PhoneNo", DBType.String);
+                        DB.AddParameter(itdcommand, "@P_Email", DBType.String);
+                        DB.AddParameter(itdcommand, "@P_SpecialInstructions", DBType.String);
+                        DB.AddParameter(itdcommand, "@P_RefUser", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_IsFrequentFlyer", DBType.Int16);
+                        DB.AddParameter(itdcommand, "@P_RefContact", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_RefSensitivityLevel", DBType.Int64);
+                        DB.AddParameter(itdcommand, "@P_IsUnder18", DBType.Int16);
+                        IDbDataParameter p_Result_BookingPassenger = DB.AddParameter(itdcommand, "@P_Result", DBType.Int64, ParameterDirection.Output);
 
                         foreach (BookingPassengerModel bookingPassenger in booking.BookingPassengerList)
                         {
@@ -293,7 +293,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         // then save the bridge table
                         itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("BookingPassenger_IU", string.Empty, itdtransaction);
-                        itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
+                        itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.Int64).Value = booking.Id;
 
                         // The closing "~" is only added when at least one Id was appended, so the
                         // list is either empty or wrapped in "~" on both sides.
@@ -304,8 +304,8 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
 
                         // The bridge procedure receives all passenger keys in one string instead
                         // of one call per passenger.
-                        itdcommand.DB.AddParameter(itdcommand, "P_PassengerIdList", DBType.DBString).Value = passengerListReference;
-                        itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.DBInt64).Value = UserId;
+                        itdcommand.DB.AddParameter(itdcommand, "P_PassengerIdList", DBType.String).Value = passengerListReference;
+                        itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.Int64).Value = UserId;
 
                         itdcommand.ExecuteNonQuery();
 
@@ -317,10 +317,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
                         itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("CustomerAPI_BookingExtension_IU", string.Empty, itdtransaction);
-                        itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
-                        itdcommand.DB.AddParameter(itdcommand, "P_RefCostCenter", DBType.DBInt64).Value = booking.CostCenterId;
-                        itdcommand.DB.AddParameter(itdcommand, "P_AsDirected", DBType.DBInt16).Value = booking.BookByHour;
-                        itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.DBInt64).Value = UserId;
+                        itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.Int64).Value = booking.Id;
+                        itdcommand.DB.AddParameter(itdcommand, "P_RefCostCenter", DBType.Int64).Value = booking.CostCenterId;
+                        itdcommand.DB.AddParameter(itdcommand, "P_AsDirected", DBType.Int16).Value = booking.BookByHour;
+                        itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.Int64).Value = UserId;
                         itdcommand.ExecuteNonQuery();
                     }
 
@@ -328,10 +328,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // empty, so the procedure is expected to cope with both.
                     itdcommand.Dispose();
                     itdcommand = DB.CreateCommand("CustomerAPI_BookingRequest_IU", string.Empty, itdtransaction);
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RequestIdList", DBType.DBString).Value = booking.delimitedRequestId;
-                    itdcommand.DB.AddParameter(itdcommand, "P_AsDirected", DBType.DBInt16).Value = booking.BookByHour;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.DBInt64).Value = UserId;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.Int64).Value = booking.Id;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RequestIdList", DBType.String).Value = booking.delimitedRequestId;
+                    itdcommand.DB.AddParameter(itdcommand, "P_AsDirected", DBType.Int16).Value = booking.BookByHour;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.Int64).Value = UserId;
                     itdcommand.ExecuteNonQuery();
 
                     // A voucher is linked only when one was given with a positive Id and the
@@ -340,9 +340,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     {
                         itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("CustomerAPI_Discount_IU", string.Empty, itdtransaction);
-                        itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.DBInt64).Value = booking.Id;
-                        itdcommand.DB.AddParameter(itdcommand, "P_VoucherId", DBType.DBInt64).Value = booking.Discount.Id;
-                        itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.DBInt64).Value = UserId;
+                        itdcommand.DB.AddParameter(itdcommand, "P_RefBooking", DBType.Int64).Value = booking.Id;
+                        itdcommand.DB.AddParameter(itdcommand, "P_VoucherId", DBType.Int64).Value = booking.Discount.Id;
+                        itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.Int64).Value = UserId;
                         itdcommand.ExecuteNonQuery();
                     }
 
@@ -350,11 +350,11 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     // booking has no passengers it gets an empty string.
                     itdcommand.Dispose();
                     itdcommand = DB.CreateCommand("ApiBookingMisc_U", string.Empty, itdtransaction);
-                    itdcommand.DB.AddParameter(itdcommand, "P_BookingId", DBType.DBInt64).Value = booking.Id;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefPassenger", DBType.DBString).Value = passengerListReference;
-                    itdcommand.DB.AddParameter(itdcommand, "P_Port", DBType.DBInt64).Value = booking.RefPort;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefCreditCard", DBType.DBInt64).Value = booking.RefCreditCard;
-                    itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.DBInt64).Value = UserId;
+                    itdcommand.DB.AddParameter(itdcommand, "P_BookingId", DBType.Int64).Value = booking.Id;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefPassenger", DBType.String).Value = passengerListReference;
+                    itdcommand.DB.AddParameter(itdcommand, "P_Port", DBType.Int64).Value = booking.RefPort;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefCreditCard", DBType.Int64).Value = booking.RefCreditCard;
+                    itdcommand.DB.AddParameter(itdcommand, "P_RefUser", DBType.Int64).Value = UserId;
                     itdcommand.ExecuteNonQuery();
 
                     if (booking.Id > 0)
@@ -362,9 +362,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                         // Records no reject reason and sets charge status 3 on the booking.
                         itdcommand.Dispose();
                         itdcommand = DB.CreateCommand("BookingRejectReason_IUD", string.Empty, itdtransaction);
-                        itdcommand.DB.AddParameter(itdcommand, "P_BookingId", DBType.DBInt64).Value = booking.Id;
-                        itdcommand.DB.AddParameter(itdcommand, "P_RejectReason", DBType.DBInt64).Value = null;
-                        itdcommand.DB.AddParameter(itdcommand, "P_ChargeStatus", DBType.DBInt64).Value = 3L;
+                        itdcommand.DB.AddParameter(itdcommand, "P_BookingId", DBType.Int64).Value = booking.Id;
+                        itdcommand.DB.AddParameter(itdcommand, "P_RejectReason", DBType.Int64).Value = null;
+                        itdcommand.DB.AddParameter(itdcommand, "P_ChargeStatus", DBType.Int64).Value = 3L;
                         itdcommand.ExecuteNonQuery();
                     }
 

@@ -32,12 +32,12 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 try
                 {
                     cmd = DB.CreateCommand("CustomerAPI_BookingPickupTime_U", string.Empty, transaction);
-                    DB.AddParameter(cmd, "P_BookingId", DBType.INT64).Value = bookingPickupTimeModel.BookingId;
-                    DB.AddParameter(cmd, "P_BookingNumber", DBType.STRING).Value = bookingPickupTimeModel.BookingNumber;
-                    DB.AddParameter(cmd, "P_PickupTime", DBType.DATETIME).Value = bookingPickupTimeModel.PickupTime;
-                    DB.AddParameter(cmd, "P_BookingApiKey", DBType.STRING).Value = bookingPickupTimeModel.BookingApiKey;
-                    DB.AddParameter(cmd, "P_RefUser", DBType.INT64).Value = UserId;
-                    IDbDataParameter rstParam = DB.AddParameter(cmd, "P_Result", DBType.INT64, ParameterDirection.Output);
+                    DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = bookingPickupTimeModel.BookingId;
+                    DB.AddParameter(cmd, "P_BookingNumber", DBType.String).Value = bookingPickupTimeModel.BookingNumber;
+                    DB.AddParameter(cmd, "P_PickupTime", DBType.DateTime).Value = bookingPickupTimeModel.PickupTime;
+                    DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = bookingPickupTimeModel.BookingApiKey;
+                    DB.AddParameter(cmd, "P_RefUser", DBType.Int64).Value = UserId;
+                    IDbDataParameter rstParam = DB.AddParameter(cmd, "P_Result", DBType.Int64, ParameterDirection.Output);
                     cmd.ExecuteNonQuery();
                     // The procedure's result code is read only after ExecuteNonQuery has filled
                     // the output parameter. It is returned from the lambda, but the outer Task
@@ -313,17 +313,17 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_OtherBookings_S", string.Empty, transaction),
                         (cmd) =>
                         {
-                            DB.AddParameter(cmd, "P_BookingDates", DBType.STRING).Value = otherBookingsBodyModel.BookingDates;
+                            DB.AddParameter(cmd, "P_BookingDates", DBType.String).Value = otherBookingsBodyModel.BookingDates;
                             // P_ContactId is filled from the request's UserId, not from the
                             // authenticated UserId used by UpdateBookingPickupTime.
-                            DB.AddParameter(cmd, "P_ContactId", DBType.INT64).Value = otherBookingsBodyModel.UserId;
-                            DB.AddParameter(cmd, "P_NoOfBookings", DBType.INT32).Value = otherBookingsBodyModel.NoOfBookings;
-                            DB.AddParameter(cmd, "P_Page", DBType.INT32).Value = otherBookingsBodyModel.Page;
-                            DB.AddParameter(cmd, "P_BookingApiKey", DBType.STRING).Value = otherBookingsBodyModel.BookingApiKey;
-                            DB.AddParameter(cmd, "P_Firstname", DBType.STRING).Value = otherBookingsBodyModel.Firstname;
-                            DB.AddParameter(cmd, "P_Surname", DBType.STRING).Value = otherBookingsBodyModel.Surname;
-                            DB.AddParameter(cmd, "P_PhoneNumber", DBType.STRING).Value = otherBookingsBodyModel.PhoneNumber;
-                            DB.AddParameter(cmd, "P_Email", DBType.STRING).Value = otherBookingsBodyModel.Email;
+                            DB.AddParameter(cmd, "P_ContactId", DBType.Int64).Value = otherBookingsBodyModel.UserId;
+                            DB.AddParameter(cmd, "P_NoOfBookings", DBType.Int32).Value = otherBookingsBodyModel.NoOfBookings;
+                            DB.AddParameter(cmd, "P_Page", DBType.Int32).Value = otherBookingsBodyModel.Page;
+                            DB.AddParameter(cmd, "P_BookingApiKey", DBType.String).Value = otherBookingsBodyModel.BookingApiKey;
+                            DB.AddParameter(cmd, "P_Firstname", DBType.String).Value = otherBookingsBodyModel.Firstname;
+                            DB.AddParameter(cmd, "P_Surname", DBType.String).Value = otherBookingsBodyModel.Surname;
+                            DB.AddParameter(cmd, "P_PhoneNumber", DBType.String).Value = otherBookingsBodyModel.PhoneNumber;
+                            DB.AddParameter(cmd, "P_Email", DBType.String).Value = otherBookingsBodyModel.Email;
                             // ExecuteNonQuery runs the procedure once, and DbGetList then reads
                             // from the same command, so the procedure may execute twice.
                             cmd.ExecuteNonQuery();
@@ -346,14 +346,14 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                                 // discount and stop lookups use P_BookingId, and the passenger,
                                 // request and sundry lookups use P_RefBooking; these names must
                                 // match each procedure's own parameter.
-                                DB.AddParameter(cmd, "P_Id", DBType.INT64).Value = result.RefClient;
+                                DB.AddParameter(cmd, "P_Id", DBType.Int64).Value = result.RefClient;
                                 result.Client = DB.DbGetObject<ClientModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingDiscount_S", string.Empty, transaction),
                             (cmd) =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = result.Id;
                                 // DbGetObject yields a single discount per booking; the list
                                 // lookups below attach every matching row.
                                 result.Discount = DB.DbGetObject<DiscountModel>(cmd);
@@ -362,28 +362,28 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPoint_S", string.Empty, transaction),
                             (cmd) =>
                             {
-                                DB.AddParameter(cmd, "P_BookingId", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_BookingId", DBType.Int64).Value = result.Id;
                                 result.BookingPointList = DB.DbGetList<BookingPointModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingPassenger_S", string.Empty, transaction),
                             (cmd) =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingPassengerList = DB.DbGetList<BookingPassengerModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingRequest_S", string.Empty, transaction),
                             (cmd) =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingRequestList = DB.DbGetList<BookingRequestModel>(cmd);
                             });
 
                             DB.ExecuteTDCommand(DB.CreateCommand("CustomerAPI_BookingSundry_S", string.Empty, transaction),
                             (cmd) =>
                             {
-                                DB.AddParameter(cmd, "P_RefBooking", DBType.INT64).Value = result.Id;
+                                DB.AddParameter(cmd, "P_RefBooking", DBType.Int64).Value = result.Id;
                                 result.BookingSundryList = DB.DbGetList<BookingSundryListModel>(cmd);
                             });
 

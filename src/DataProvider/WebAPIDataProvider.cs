@@ -226,7 +226,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
             {
                 command = DB.CreateCommand("UserId_S", "Id", transaction);
 
-                command.Parameters.Add("@P_Login", DBType.VarChar).Value = loginName.ToUpper();
+                command.Parameters.Add("@P_Login", DBType.AnsiString).Value = loginName.ToUpper();
 
                 long res;
                 using (var r = command.ExecuteReader())
@@ -266,9 +266,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     command = DB.CreateCommand("CustomerAPI_ValidateUser_S", "Id, Login, FirstName, LastName, IsActive, BookingApiKey, RefClient, RefUser, RefSupplier, AccountNumber, Email, Role",
                                                 transaction);
 
-                    command.Parameters.Add("P_Login", DBType.VarChar).Value = userName;
-                    command.Parameters.Add("P_Password", DBType.VarChar).Value = password;
-                    command.Parameters.Add("P_BookingApikey", DBType.VarChar).Value = bookingApiKey;
+                    command.Parameters.Add("P_Login", DBType.AnsiString).Value = userName;
+                    command.Parameters.Add("P_Password", DBType.AnsiString).Value = password;
+                    command.Parameters.Add("P_BookingApikey", DBType.AnsiString).Value = bookingApiKey;
 
                     IdentityUser identityUser = null;
                     using (var r = command.ExecuteReader())
@@ -332,10 +332,10 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                 {
                     command = DB.CreateCommand("CustomerAPI_ValidateAppSecretUser_S", "Id, Login, FirstName, LastName, IsActive, BookingApiKey, RefClient, RefUser, RefSupplier, AccountNumber, Email, Role", transaction);
 
-                    command.Parameters.Add("P_Username", DBType.VarChar).Value = username;
-                    command.Parameters.Add("P_AppId", DBType.VarChar).Value = appId;
-                    command.Parameters.Add("P_AppKey", DBType.VarChar).Value = appKey;
-                    command.Parameters.Add("P_BookingApikey", DBType.VarChar).Value = apiKey;
+                    command.Parameters.Add("P_Username", DBType.AnsiString).Value = username;
+                    command.Parameters.Add("P_AppId", DBType.AnsiString).Value = appId;
+                    command.Parameters.Add("P_AppKey", DBType.AnsiString).Value = appKey;
+                    command.Parameters.Add("P_BookingApikey", DBType.AnsiString).Value = apiKey;
 
                     IdentityUser identityUser = null;
                     using (var r = command.ExecuteReader())
@@ -400,9 +400,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     command = DB.CreateCommand("CustomerAPI_ValidateAppUser_S", "Id",
                                                 transaction);
 
-                    command.Parameters.Add("P_AppId", DBType.VarChar).Value = appId;
-                    command.Parameters.Add("P_AppKey", DBType.VarChar).Value = appKey;
-                    command.Parameters.Add("P_BookingApikey", DBType.VarChar).Value = apiKey;
+                    command.Parameters.Add("P_AppId", DBType.AnsiString).Value = appId;
+                    command.Parameters.Add("P_AppKey", DBType.AnsiString).Value = appKey;
+                    command.Parameters.Add("P_BookingApikey", DBType.AnsiString).Value = apiKey;
 
                     IdentityAppUser identityUser = null;
                     using (var r = command.ExecuteReader())
@@ -479,9 +479,9 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
                     command = DB.CreateCommand("CustomerAPI_ValidateAccountUser_S", "ClientId, Code, AccountNumber, PhoneNo, MobileNo, Email, ContactName, Login, FirstName, LastName, DateOfBirth, IsActive, Description, RefPort, RefContact, BookingApiKey, RefContactRole",
                                                 transaction);
 
-                    command.Parameters.Add("P_UserName", DBType.VarChar).Value = userName;
-                    command.Parameters.Add("P_Password", DBType.VarChar).Value = password;
-                    command.Parameters.Add("P_AccountNumber", DBType.VarChar).Value = accountNumber;
+                    command.Parameters.Add("P_UserName", DBType.AnsiString).Value = userName;
+                    command.Parameters.Add("P_Password", DBType.AnsiString).Value = password;
+                    command.Parameters.Add("P_AccountNumber", DBType.AnsiString).Value = accountNumber;
 
                     IdentityAccountUser identityUser = null;
                     using (var r = command.ExecuteReader())

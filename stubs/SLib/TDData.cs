@@ -15,12 +15,7 @@ namespace SLib.TDData.Core
 {
     public enum DBType
     {
-        Int64, INT64, DBInt64, DbType_Int64, BigInt, Long,
-        String, STRING, DBString, DbType_String, VarChar, AnsiString,
-        Numeric, Decimal, DECIMAL, DbType_Decimal, Double, DBDouble,
-        Boolean, BOOLEAN, DbType_Boolean, Bit,
-        Int32, INT32, DBInt32, Int16, DBInt16, DBByte,
-        Date, DBDate, DateTime, DATETIME, DBDateTime, DbType_DateTime
+        Int64, String, AnsiString, Decimal, Double, Boolean, Int32, Int16, Byte, Date, DateTime
     }
 
     public interface IDBSettings
