@@ -64,8 +64,6 @@ namespace JalneNia.CustomerBookingAPI.Controllers
         {
             try
             {
-                // The user agent is passed as an argument but the format string has no
-                // placeholder, so it never appears in the log text.
                 m_Log.DebugFormat("Update Address... {0}", this.GetUserAgent());
                 var settings = Settings.Instance;
                 // The full address body is logged only when debug, save-request logging and
