@@ -13,7 +13,7 @@ namespace JalneNia.CustomerBookingAPI.DataProvider
     /// </summary>
     public partial class WebAPIDataProvider : IJalneNiaAPIDataProvider, IJalneNiaAPIAuthRepository
     {
-        #region IJalneNiaAPIRepository
+        #region IJalneNiaAPIDataProvider
 
         /// <summary>
         /// Every read in this file runs on a thread-pool thread through Task.Run, inside its own
