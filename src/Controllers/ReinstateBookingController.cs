@@ -6,7 +6,6 @@ using System.Web.Http;
 using SLib.Logger;
 using JalneNia.CustomerBookingAPI.Filters;
 using JalneNia.CustomerBookingAPI.Models;
-using static JalneNia.CustomerBookingAPI.Models.DataTypes;
 
 namespace JalneNia.CustomerBookingAPI.Controllers
 {

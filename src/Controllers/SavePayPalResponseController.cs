@@ -6,7 +6,6 @@ using JalneNia.CustomerBookingAPI.Filters;
 using JalneNia.CustomerBookingAPI.Models;
 using System.Net;
 using System.Net.Http;
-using static JalneNia.CustomerBookingAPI.Models.DataTypes;
 
 namespace JalneNia.CustomerBookingAPI.Controllers
 {

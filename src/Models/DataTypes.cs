@@ -1,6 +1,0 @@
-namespace JalneNia.CustomerBookingAPI.Models
-{
-    public static class DataTypes
-    {
-    }
-}
